@@ -1,0 +1,571 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Civic.AppInterface;
+using Civic.CivicAPIs;
+using Civic.CivicUI;
+using DLToolkit.Forms.Controls;
+using Plugin.FilePicker;
+using Plugin.FilePicker.Abstractions;
+using Plugin.Media;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Civic.StaffUI
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Staff_NewAssetEquip : ContentPage
+    {
+        #region initialise
+        AppAPIHandler appAPI = new AppAPIHandler();
+        AssetRootObject x = new AssetRootObject();
+        AssetRootObject subCat = new AssetRootObject();
+        AssetRootObject subType = new AssetRootObject();
+        PropertyListInfo propList = new PropertyListInfo();
+        PropfeatureObj propfeature = new PropfeatureObj();
+        ManufactureObj ManufactureList = new ManufactureObj();
+        SubmitResponse info = new SubmitResponse();
+        SupplierInfo supplierList = new SupplierInfo();
+        public Staff_NewAssetEquip(string propID)
+        {
+            InitializeComponent();
+            GetAssetEquip();
+            GetPropertyList(propID);
+
+            var dps = new TapGestureRecognizer();
+            dps.NumberOfTapsRequired = 1;
+            img_DatePicker.GestureRecognizers.Add(dps);
+            dps.Tapped += (s, e) =>
+            {
+                // The DatePicker is hidden, so tapping the calendar image focuses it to open the
+                // native dialog.
+                dp_Expire.Focus();
+            };
+            dp_Expire.DateSelected += (e, s) =>
+            {
+                lbl_DateExpire.Text = dp_Expire.Date.ToString("dd-MM-yyyy");
+            };
+
+            // Images can only be attached after the asset has been created, because uploads need
+            // its entity id.
+            btn_PickImg.Clicked += async (object sender, EventArgs e) =>
+            {
+                if (info.EntityId != null)
+                {
+                    await Navigation.PushAsync(new Staff_UploadImage(info.EntityId, "rsa_asset", "*BeforeTaskImage*"));
+
+                }
+            };
+
+            sw_Owned.Toggled += async (e, s) =>
+            {
+                if (sw_Owned.IsToggled)
+                {
+                    // The list is fetched again each time the switch turns on. It is cleared on
+                    // the off path, so entries are not duplicated.
+                    await GetAssetOwnerList();
+                    stack_AssetOwner.IsVisible = true;
+                }
+                else
+                {
+                    stack_AssetOwner.IsVisible = false;
+                    // Clearing the owner list when the switch is off stops a stale owner from
+                    // being sent, since SelectedIndex becomes -1.
+                    pkr_AssetOwner.Items.Clear();
+                }
+            };
+
+            btn_Submit.Clicked += async (e, s) =>
+            {
+                try
+                {
+
+                    var _entities = new CRM_Entities();
+                    var _fields = new CRMReference();
+                    var _fields1 = new CRMReference();
+                    var _fields2 = new CRMReference();
+                    var _fields3 = new CRMReference();
+                    var _fields4 = new CRMReference();
+                    var _fields5 = new CRMReference();
+                    var _fields6 = new CRMReference();
+                    var _fields7 = new CRMReference();
+                    var _fields8 = new CRMReference();
+                    var _fields9 = new CRMReference();
+
+                    _entities.fields = new Dictionary<string, CRMField>();
+
+                    if (pkr_AssetCat.SelectedIndex > 0)
+                    {
+                        // Every picker lists a "<Blank>" entry at index 0, so index n maps to
+                        // payload entry n - 1, and index 0 (or -1 when nothing is picked) leaves
+                        // the field out of the request.
+                        _fields.id = System.Guid.Parse(x.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
+                        _fields.RelatedEntityName = "rsabuild_asset_category1";
+                        _entities.fields.Add("rsabuild_asset_category", new CRMField(null, "Guid", _fields));
+                    }
+
+                    if (pkr_AssetSub.SelectedIndex > 0)
+                    {
+                        _fields1.id = System.Guid.Parse(subCat.payload[0].AssetEquip[pkr_AssetSub.SelectedIndex - 1].Key);
+                        _fields1.RelatedEntityName = "rsabuild_asset_subcategory";
+                        _entities.fields.Add("rsabuild_asset_subcategory", new CRMField(null, "Guid", _fields1));
+                    }
+                    if (pkr_AssetType.SelectedIndex > 0)
+                    {
+                        _fields2.id = System.Guid.Parse(subType.payload[0].AssetEquip[pkr_AssetType.SelectedIndex - 1].Key);
+                        _fields2.RelatedEntityName = "rsabuild_asset_subcategory_type";
+                        _entities.fields.Add("rsabuild_asset_subcategory_type", new CRMField(null, "Guid", _fields2));
+                    }
+                    if (pkr_prop.SelectedIndex > 0)
+                    {
+                        _fields3.id = System.Guid.Parse(propList.payload[pkr_prop.SelectedIndex - 1].propID);
+                        _fields3.RelatedEntityName = "rsabuild_building";
+                        _entities.fields.Add("rsabuild_building", new CRMField(null, "Guid", _fields3));
+                    }
+                    if (dp_propFeature.SelectedIndex > 0)
+                    {
+                        _fields4.id = System.Guid.Parse(propfeature.payload[dp_propFeature.SelectedIndex - 1].PropfeatureID);
+                        _fields4.RelatedEntityName = "rsabuild_profile_property_characteristic";
+                        _entities.fields.Add("rsabuild_property_feature", new CRMField(null, "Guid", _fields4));
+                    }
+                    if (pkr_Manufacture.SelectedIndex > 0)
+                    {
+                        // AccountID is used as is, with no Guid.Parse, unlike the other lookups.
+                        _fields5.id = ManufactureList.payload[pkr_Manufacture.SelectedIndex - 1].AccountID;
+                        _fields5.RelatedEntityName = "account";
+                        _entities.fields.Add("rsandis_manufacturer", new CRMField(null, "Guid", _fields5));
+                    }
+                    if (pkr_MainResponse.SelectedIndex > 0)
+                    {
+                        // Maintenance responsibility shares the manufacturer payload, because
+                        // GetManufactureList fills both pickers from the same list in the same
+                        // order.
+                        _fields9.id = ManufactureList.payload[pkr_MainResponse.SelectedIndex - 1].AccountID;
+                        _fields9.RelatedEntityName = "account";
+                        _entities.fields.Add("rsabuild_maintenance_responsibility", new CRMField(null, "Guid", _fields9));
+                    }
+                    if (pkr_AssetOwner.SelectedIndex > 0)
+                    {
+                        // Positions in this picker come from the tenant list filled by
+                        // GetAssetOwnerList, but the Key is read from subType, the third-level
+                        // category payload, so the two lists must line up for the chosen index to
+                        // resolve.
+                        _fields6.id = System.Guid.Parse(subType.payload[0].AssetEquip[pkr_AssetOwner.SelectedIndex - 1].Key);
+                        _fields6.RelatedEntityName = "contact";
+                        _entities.fields.Add("rsabuild_owner_contact", new CRMField(null, "Guid", _fields6));
+                    }
+
+                    if (pkr_Supplier.SelectedIndex > 0)
+                    {
+                        _fields7.id = System.Guid.Parse(supplierList.payload[0].SuppList[pkr_Supplier.SelectedIndex - 1].Key);
+                        _fields7.RelatedEntityName = "account";
+                        _entities.fields.Add("rsabuild_assetequipsupplier", new CRMField(null, "Guid", _fields7));
+                    }
+
+                    _fields8.id = BaseAPIs._UserID;
+                    _fields8.RelatedEntityName = "systemuser";
+
+                    _entities.EntityLogicalName = "rsa_asset";
+                    _entities.createdby = BaseAPIs._UserID;
+                    _entities.UserType = "systemuser";
+
+                    // The four switches map to option-set values: on sends 866760000 and off sends
+                    // 866760001.
+                    int isClean = sw_IsClean.IsToggled ? 866760000 : 866760001;
+                    int isWorking = sw_IsWorking.IsToggled ? 866760000 : 866760001;
+                    int isUndamaged = sw_IsUndamaged.IsToggled ? 866760000 : 866760001;
+                    int isOwned = sw_Owned.IsToggled ? 866760000 : 866760001;
+
+                    _entities.fields.Add("rsa_name", new CRMField(txt_title.Text, "String", null));
+                    _entities.fields.Add("rsabuild_assetequipmentdescription", new CRMField(txt_desc.Text, "String", null));
+                    _entities.fields.Add("rsandis_cost_centre", new CRMField(txt_Cost.Text, "String", null));
+                    _entities.fields.Add("rsandis_model", new CRMField(txt_Model.Text, "String", null));
+                    _entities.fields.Add("rsandis_asset_serial_number", new CRMField(txt_SerialNo.Text, "String", null));
+
+                    // The warranty date is sent only when the entry has text. DateTime.Parse reads
+                    // it with the device culture, so the "dd-MM-yyyy" text written by the picker
+                    // handler, such as 05-11-2024, may parse as day-first or month-first, or
+                    // throw, depending on the locale.
+                    if (!string.IsNullOrEmpty(lbl_DateExpire.Text))
+                    {
+                        _entities.fields.Add("rsabuild_warrantyexpires", new CRMField(DateTime.Parse(lbl_DateExpire.Text), "DateTime", null));
+                    }
+                    _entities.fields.Add("ownerid", new CRMField(null, "Guid", _fields8));
+                    _entities.fields.Add("rsabuild_owned_by_a_tenant", new CRMField(isOwned, "OptionSet", null));
+                    _entities.fields.Add("rsabuild_clean", new CRMField(isClean, "OptionSet", null));
+                    _entities.fields.Add("rsabuild_working", new CRMField(isWorking, "OptionSet", null));
+                    _entities.fields.Add("rsabuild_undamaged", new CRMField(isUndamaged, "OptionSet", null));
+
+                    // The button is disabled before the await so a second tap cannot create a
+                    // duplicate record. It is enabled again only on a non-zero status, so an
+                    // exception leaves it disabled.
+                    btn_Submit.IsEnabled = false;
+                    loader.IsVisible = true;
+
+                    // info is replaced here, and its EntityId later enables "Add Image" and the
+                    // photo reload in OnAppearing.
+                    info = await appAPI.NewServiceReq(this, _entities);
+
+                    loader.IsVisible = false;
+                    // When there are notes, the success UI is shown by SaveDescToNotes only after
+                    // the note call succeeds. Without notes it is shown right away.
+                    if (info.StatusCode == 0)
+                    {
+                        if (!string.IsNullOrEmpty(txt_Notes.Text))
+                        {
+                            await SaveDescToNotes(info.EntityId, "rsa_asset");
+                        }
+
+                        else
+                        {
+                            btn_Submit.IsVisible = false;
+                            DependencyService.Get<IToast>().Msg("New Asset Added");
+                            stack_done.IsVisible = true;
+                        }
+                    }
+                    else
+                    {
+                        await DisplayAlert("Error", "Please try again", "OK");
+                        btn_Submit.IsEnabled = true;
+                    }
+                }
+                catch (Exception)
+                {
+
+                }
+
+            };
+
+            btn_done.Clicked += async (e, s) =>
+            {
+                await Navigation.PopAsync();
+            };
+
+            pkr_AssetSub.SelectedIndexChanged += async (e, s) =>
+            {
+                if (pkr_AssetSub.SelectedIndex > 0)
+                {
+                    try
+                    {
+                        // Only the third-level picker is reset here. A previously chosen type
+                        // stays cleared until the new list loads.
+                        pkr_AssetType.Items.Clear();
+                        loader.IsVisible = true;
+                        subType = await appAPI.GetAssetCatByEqupSubCat(this,
+                                    subCat.payload[0].AssetEquip[pkr_AssetSub.SelectedIndex - 1].Key);
+                        loader.IsVisible = false;
+                        if (subType.payload[0].AssetEquip != null)
+                        {
+                            pkr_AssetType.IsEnabled = true;
+                            pkr_AssetType.Items.Add("<Blank>");
+                            foreach (var item in subType.payload[0].AssetEquip)
+                            {
+
+                                pkr_AssetType.Items.Add(item.Value);
+                            }
+                        }
+                    }
+                    catch (Exception)
+                    {
+
+                    }
+                }
+            };
+
+            pkr_AssetCat.SelectedIndexChanged += async (e, s) =>
+            {
+                if (pkr_AssetCat.SelectedIndex > 0)
+                {
+                    try
+                    {
+                        // Changing the top level reloads the second level only. The third-level
+                        // picker keeps its old entries until a new second-level item is chosen.
+                        pkr_AssetSub.Items.Clear();
+                        loader.IsVisible = true;
+                        subCat = await appAPI.GetAssetEquipSubCat(this,
+                                  x.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
+
+                        loader.IsVisible = false;
+                        if (subCat.payload[0].AssetEquip != null)
+                        {
+                            pkr_AssetSub.IsEnabled = true;
+                            pkr_AssetSub.Items.Add("<Blank>");
+                            foreach (var item in subCat.payload[0].AssetEquip)
+                            {
+                                pkr_AssetSub.Items.Add(item.Value);
+                            }
+                        }
+                    }
+                    catch (Exception)
+                    {
+
+                    }
+                }
+            };
+
+            pkr_prop.SelectedIndexChanged += async (e, s) =>
+            {
+                if (pkr_prop.SelectedIndex > 0)
+                {
+                    try
+                    {
+                        dp_propFeature.Items.Clear();
+                        loader.IsVisible = true;
+                        propfeature = await appAPI.GetPropfeaturebyPropID(this,
+                                      System.Guid.Parse(propList.payload[pkr_prop.SelectedIndex - 1].propID));
+
+                        if (propfeature.payload != null)
+                        {
+                            dp_propFeature.Items.Add("<Blank>");
+                            foreach (var _pkr in propfeature.payload)
+                            {
+                                dp_propFeature.Items.Add(_pkr.PropCharacteristic);
+                            }
+                        }
+
+                        // This hide runs after the list is filled, so an exception above leaves
+                        // the loader showing.
+                        loader.IsVisible = false;
+                    }
+                    catch (Exception)
+                    {
+
+                    }
+                }
+            };
+        }
+
+
+        /// <summary>
+        /// The local x shadows the category field x. Only the tenant list is read from it.
+        /// </summary>
+        private async Task GetAssetOwnerList()
+        {
+            try
+            {
+                loader.IsVisible = true;
+                var x = await appAPI.GetTenantList(this);
+                loader.IsVisible = false;
+                // This assumes payload has at least one element. An empty or null payload throws,
+                // and the catch swallows it.
+                if (x.payload[0].Tenantlist != null)
+                {
+                    pkr_AssetOwner.Items.Add("<Blank>");
+                    foreach (var item in x.payload[0].Tenantlist)
+                    {
+
+                        pkr_AssetOwner.Items.Add(item.Value);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+        /// <summary>
+        /// Opens the tapped thumbnail in a popup viewer.
+        /// </summary>
+        private async void ImageList_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            var image = (PictureData)e.Item;
+            await PopupNavigation.Instance.PushAsync(new ImageViewer(image));
+        }
+
+        /// <summary>
+        /// Reloads the uploaded photos for the asset. Each payload filename holds base64 image
+        /// data, not a path.
+        /// </summary>
+        private async Task GetUploadedImgData(string id)
+        {
+            var dataList = new List<PictureData>();
+
+            AnimationLoader.IsVisible = true;
+            var x = await appAPI.GetNodeImagebyAssetID(this, id);
+            AnimationLoader.IsVisible = false;
+            if (x.payload != null)
+            {
+                // The height is 100 per returned image even though the list shows three per row,
+                // so 6 images give a height of 600 for 2 rows.
+                stack_img.HeightRequest = x.payload.Count * 100;
+                stack_img.IsVisible = true;
+                int i = 0;
+                foreach (var item in x.payload)
+                {
+
+                    byte[] imageAsBytes = Convert.FromBase64String(item.filename);
+                    // Names are running indexes "0", "1", and so on, in payload order.
+                    dataList.Add(new PictureData() { Name = (i++).ToString(), ImageBytes = imageAsBytes });
+                }
+
+                imglist.FlowItemsSource = dataList;
+            }
+            else
+            {
+                imglist.IsVisible = false;
+            }
+        }
+
+        /// <summary>
+        /// Loads the staff member's properties and preselects propID when it matches. Setting
+        /// SelectedIndex raises SelectedIndexChanged, which loads that property's features.
+        /// </summary>
+        private async Task GetPropertyList(string propID)
+        {
+            try
+            {
+                pkr_prop.Items.Clear();
+                loader.IsVisible = true;
+                propList = await appAPI.GetPropertyListbyStaff(this, BaseAPIs._UserID);
+                loader.IsVisible = false;
+                if (propList.payload != null)
+                {
+                    pkr_prop.Items.Add("<Blank>");
+                    foreach (var item in propList.payload)
+                    {
+                        pkr_prop.Items.Add(item.PropName);
+                    }
+                    if (!string.IsNullOrEmpty(propID))
+                    {
+                        for (int i = 0; i < propList.payload.Count; i++)
+                        {
+                            if (propList.payload[i].propID == propID)
+                            {
+                                // i + 1 skips the "<Blank>" entry.
+                                pkr_prop.SelectedIndex = i + 1;
+                                break;
+                            }
+                        }
+                    }
+                }
+                // The supplier list is chained here so it loads after the properties. Its
+                // exceptions are swallowed by this method's catch.
+                await GetSupplierList();
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+
+        /// <summary>
+        /// This has no try/catch of its own and relies on its caller. It throws if payload is null
+        /// or empty.
+        /// </summary>
+        private async Task GetSupplierList()
+        {
+            loader.IsVisible = true;
+            supplierList = await appAPI.GetSupplierList(this);
+            loader.IsVisible = false;
+            pkr_Supplier.Items.Clear();
+            if(supplierList.payload[0].SuppList!=null)
+            {
+                pkr_Supplier.Items.Add("<Blank>");
+                foreach (var item in supplierList.payload[0].SuppList)
+                {
+                    pkr_Supplier.Items.Add(item.Value);
+                }
+            }
+        }
+
+        private async Task GetAssetEquip()
+        {
+            try
+            {
+                pkr_AssetCat.Items.Clear();
+                loader.IsVisible = true;
+                x = await appAPI.GetAssetCatStaff(this, BaseAPIs._UserID);
+                loader.IsVisible = false;
+                if (x.payload[0].AssetEquip != null)
+                {
+                    pkr_AssetCat.IsEnabled = true;
+
+                    pkr_AssetCat.Items.Add("<Blank>");
+
+                    foreach (var item in x.payload[0].AssetEquip)
+                    {
+                        pkr_AssetCat.Items.Add(item.Value);
+                    }
+                    // Index 1 is the first real category, so a default is always chosen and its
+                    // subcategories load through SelectedIndexChanged.
+                    pkr_AssetCat.SelectedIndex = 1;
+                }
+
+                // The manufacturer list loads only after the categories succeed. An earlier
+                // exception skips it.
+                await GetManufactureList();
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+
+        private async Task GetManufactureList()
+        {
+            pkr_Manufacture.Items.Clear();
+
+            loader.IsVisible = true;
+            ManufactureList = await appAPI.GetManufactureList(this, BaseAPIs._UserID);
+            loader.IsVisible = false;
+            if (ManufactureList.payload != null)
+            {
+                pkr_Manufacture.Items.Add("<Blank>");
+                pkr_MainResponse.Items.Add("<Blank>");
+                foreach (var item in ManufactureList.payload)
+                {
+                    pkr_Manufacture.Items.Add(item.Name);
+                    pkr_MainResponse.Items.Add(item.Name);
+                }
+                for (int i = 0; i < ManufactureList.payload.Count; i++)
+                {
+                    // The loop does not break, so if the name appears more than once the last
+                    // match stays selected.
+                    if (ManufactureList.payload[i].Name == "Civic Disability Services")
+                    {
+                        pkr_MainResponse.SelectedIndex = i + 1;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends txt_Notes as a note on the new entity through a GET query string. The note text is
+        /// escaped, but the id and entity name are passed as given. A non-success status gives no
+        /// message and leaves Submit visible but disabled.
+        /// </summary>
+        public async Task SaveDescToNotes(string entityID, string entityName)
+        {
+            // A new HttpClient is created on every call.
+            var client = new HttpClient();
+            var uri = new Uri
+             (BaseAPIs.BaseURL + "SubmitNoteDescription?description="
+              + Uri.EscapeDataString(txt_Notes.Text ?? string.Empty) + "&entityId=" + entityID + "&EntityName=" + entityName);
+            var response = await client.GetAsync(uri);
+
+            loader.IsVisible = false;
+            if (response.IsSuccessStatusCode)
+            {
+                btn_Submit.IsVisible = false;
+                DependencyService.Get<IToast>().Msg("New Asset Added");
+                stack_done.IsVisible = true;
+            }
+        }
+        #endregion
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (info.EntityId != null)
+            {
+                imglist.IsVisible = true;
+                // Not awaited, so errors from the image fetch are unobserved. This reruns on every
+                // return to the page, for example after the upload page pops.
+                GetUploadedImgData(info.EntityId);
+            }
+        }
+    }
+}
