@@ -253,10 +253,17 @@ namespace Civic.CivicAPIs
         }
 
         /// <summary>
-        /// The zone is looked up once per converter instance, from the local zone's ToString()
-        /// value when the instance is created.
+        /// The device's own zone, taken once per converter instance when it is created.
         /// </summary>
-        TimeZoneInfo pacificZone = TimeZoneInfo.FindSystemTimeZoneById(TimeZoneInfo.Local.ToString());
+        TimeZoneInfo pacificZone = TimeZoneInfo.Local;
     }
 
+}
+
+namespace Civic
+{
+    /// <summary>
+    /// The name JsonData.cs gives the converter above.
+    /// </summary>
+    public class UTCDateTimeConverter : CivicAPIs.UTCDateTimeConverter { }
 }

@@ -16,6 +16,7 @@ using System.IO;
 using Plugin.Media.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 
 namespace Civic.Contractor
 {
