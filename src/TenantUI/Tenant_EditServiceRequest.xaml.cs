@@ -94,7 +94,7 @@ namespace Civic.TenantUI
                     entity.UserType = "contact";
                     entity.fields = new Dictionary<string, CRMField>()
                     {
-                        {"ixnonex_request_urgency", new CRMField(pkr.flxKey[pkr_flex.SelectedIndex],nameof(CRMField.baseType.OptionSet)) }
+                        {"ixnonex_timing_flexibility", new CRMField(pkr.flxKey[pkr_flex.SelectedIndex],nameof(CRMField.baseType.OptionSet)) }
                     };
 
                     loader.IsVisible = true;
@@ -107,7 +107,7 @@ namespace Civic.TenantUI
                     }
                     else
                     {
-                        DependencyService.Get<IToast>().Msg("Request urgency updated");
+                        DependencyService.Get<IToast>().Msg("Timing flexibility updated");
                         
                     }
                     // Not reached when an exception is thrown, so the loader stays visible after a
