@@ -40,7 +40,7 @@ namespace Civic.Tests
             return Phone.Execute("tap btn_login");
         }
 
-        public string Do(params string[] commands) => commands.Select(Phone.Execute).LastOrDefault();
+        public string Do(params string[] commands) => commands.Select(Phone.Execute).ToList().LastOrDefault();
 
         public void Dispose()
         {
