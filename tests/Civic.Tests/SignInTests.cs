@@ -20,7 +20,6 @@ namespace Civic.Tests
     public class SignInTests
     {
         /// <summary>Every command in turn (Session.Do runs only the last one).</summary>
-        static void Do(Session s, params string[] commands) { foreach (var c in commands) s.Phone.Execute(c); }
         /// <summary>The page shown, or the tabbed page that holds it.</summary>
         static Page Shown(Session s) => s.Phone.CurrentPage.Parent is TabbedPage t ? t : s.Phone.CurrentPage;
         static Server.Rec User(Session s, string name) { lock (s.Store) return s.Store.Records.Values.Single(r => r.S("username") == name); }
@@ -73,10 +72,10 @@ namespace Civic.Tests
         {
             using var s = Session.Start("new@civic.test", "any");
             Assert.IsType<ResetFTP>(s.Phone.CurrentPage);
-            Do(s, "type \"Enter New Password\" first1", "type \"Confirm Password\" other", "tap \"Reset Password\"");
+            s.Do("type \"Enter New Password\" first1", "type \"Confirm Password\" other", "tap \"Reset Password\"");
             Assert.Equal("Password not match.", s.Phone.Toasts.Single());
             Assert.Null(Password(s, "new@civic.test"));
-            Do(s, "type \"Confirm Password\" first1", "tap \"Reset Password\"");
+            s.Do("type \"Confirm Password\" first1", "tap \"Reset Password\"");
             Assert.IsType<TenantHome>(Shown(s));
             Assert.Equal("first1", Password(s, "new@civic.test"));
             Assert.False(User(s, "new@civic.test").B("isdisabled"));
@@ -89,12 +88,12 @@ namespace Civic.Tests
         public void ForgotPassword_WrongCodeRefused_RightCodeThenNewPasswordSignsIn()
         {
             using var s = Session.Start();
-            Do(s, "tap btn_ForgotPwd", "type \"Enter E-Mail ID\" contractor@civic.test", "tap Send");
+            s.Do("tap btn_ForgotPwd", "type \"Enter E-Mail ID\" contractor@civic.test", "tap Send");
             string code;
             lock (s.Store) code = s.Store.Otps["contractor@civic.test"].Code;
-            Do(s, "type \"- - - -\" " + (code == "0000" ? "1111" : "0000"), "tap Next");
+            s.Do("type \"- - - -\" " + (code == "0000" ? "1111" : "0000"), "tap Next");
             Assert.Equal("Invalid OTP. Try again.", s.Phone.Alerts.Single().Message);
-            Do(s, "alert OK", "type \"- - - -\" " + code, "tap Next", "type \"Enter New Password\" new1", "type \"Confirm Password\" new1", "tap \"Reset Password\"");
+            s.Do("alert OK", "type \"- - - -\" " + code, "tap Next", "type \"Enter New Password\" new1", "type \"Confirm Password\" new1", "tap \"Reset Password\"");
             Assert.IsType<Contractor_Home>(Shown(s));
             Assert.Equal("new1", Password(s, "contractor@civic.test"));
             s.Phone.Execute("tap Logout");
