@@ -164,10 +164,8 @@ namespace Civic.Contractor
             pkr_AssetCat.SelectedIndexChanged += async (e, s) => {
                 try
                 {
+                    pkr_AssetSub.Items.Clear();
                     loader.IsVisible = true;
-                    // Each category change appends to pkr_AssetSub without clearing it, so items
-                    // from an earlier category remain and their indexes no longer line up with
-                    // subCat.
                     subCat = await appAPI.GetAssetEquipSubCat(this, x.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex].Key);
                     loader.IsVisible = false;
                     if (subCat.payload[0].AssetEquip != null)
@@ -189,9 +187,8 @@ namespace Civic.Contractor
             pkr_AssetSub.SelectedIndexChanged += async (e, s) => {
                 try
                 {
+                    pkr_AssetSubType.Items.Clear();
                     loader.IsVisible = true;
-                    // Like the category handler, this appends to pkr_AssetSubType without clearing
-                    // it first.
                     subType = await appAPI.GetAssetCatByEqupSubCat(this, subCat.payload[0].AssetEquip[pkr_AssetSub.SelectedIndex].Key);
                     loader.IsVisible = false;
                     if (subType.payload[0].AssetEquip != null)
