@@ -44,7 +44,9 @@ public static class Contractor
             Property = prop == null ? null : NameOf(prop), PropertyID = Id(prop?.Id), RoomFacility = s.Name(t.G("roomspace")),
             Assest = s.Name(t.G("related_asset")), PropertyFeature = s.Name(t.G("property_feature")),
             RequestedStartDate = Fmt(t.D("requested_start_date")), RequestedCompletionDate = Fmt(t.D("requested_completion_by_date_and_time")),
-            ReqStartTime = Fmt(t.D("requested_start_date")), ReqEndTime = Fmt(t.D("requested_completion_by_date_and_time")),
+            // The times of the page's estimated scheduled start/end row: the scheduled ones once accepted, else the requested ones.
+            ReqStartTime = Fmt(t.D("rsa_whs_scheduledstartdateandtime") ?? t.D("requested_start_date")),
+            ReqEndTime = Fmt(t.D("rsa_whs_scheduledcompletiondateandtime") ?? t.D("requested_completion_by_date_and_time")),
             StartDate = Fmt(t.D("rsa_whs_scheduledstartdateandtime")), EndDate = Fmt(t.D("rsa_whs_scheduledcompletiondateandtime")),
             TimeFlexibility = t.I("timing_flexibility"), WorkTaskStatus = t.I("work_task_status"),
             MobileNumber = manager?.S("mobilephone"), SiteManagerName = manager == null ? null : NameOf(manager), SiteAccess = prop?.S("siteaccess"),
