@@ -19,7 +19,7 @@ namespace Civic.Tests
             Wt2 = Guid.Parse("70000000-0000-0000-0000-000000000002"),
             Quote = Guid.Parse("62000000-0000-0000-0000-000000000001");
 
-        /// <summary>Carries out each command in turn (Session.Do runs only the last one: LINQ's LastOrDefault skips the others).</summary>
+        /// <summary>Carries out each command in turn.</summary>
         static void Run(Session s, params string[] commands) { foreach (var c in commands) s.Phone.Execute(c); }
 
         static Session Start() => Session.Start("contractor@civic.test", "contractor123");
