@@ -20,7 +20,6 @@ namespace Civic.Tests
             Quote = Guid.Parse("62000000-0000-0000-0000-000000000001");
 
         /// <summary>Carries out each command in turn.</summary>
-        static void Run(Session s, params string[] commands) { foreach (var c in commands) s.Phone.Execute(c); }
 
         static Session Start() => Session.Start("contractor@civic.test", "contractor123");
 
@@ -31,7 +30,7 @@ namespace Civic.Tests
         static ContreactorPayload[] Rows(Session s) => ((System.Collections.Generic.IEnumerable<ContreactorPayload>)s.Phone.Find<ListView>("worktasklist").ItemsSource).ToArray();
 
         /// <summary>From the home list, opens the task with this title.</summary>
-        static void Open(Session s, string title) => Run(s, "row " + Array.FindIndex(Rows(s), r => r.worktitle == title));
+        static void Open(Session s, string title) => s.Do("row " + Array.FindIndex(Rows(s), r => r.worktitle == title));
 
         static bool Shown(Session s, string name) => s.Phone.Find<VisualElement>(name).IsVisible;
         static string[] Items(Session s, string picker) => s.Phone.Find<Picker>(picker).Items.ToArray();
@@ -50,7 +49,7 @@ namespace Civic.Tests
 
         /// <summary>Taps the page's upload button, picks a picture from the gallery, submits it and goes back.</summary>
         static void Upload(Session s, string button) => Picking("photo.png", Png, () =>
-            Run(s, "tap " + button, "tap btn_PickImg", "sheet Photo Library", "tap btn_Submit", "alert OK", "tap btn_back"));
+            s.Do("tap " + button, "tap btn_PickImg", "sheet Photo Library", "tap btn_Submit", "alert OK", "tap btn_back"));
 
         [Fact]
         public void C1_Home_ListsOwnTasksByStatus_TapOpensTask()
@@ -59,7 +58,7 @@ namespace Civic.Tests
             Assert.IsType<Contractor_Home>(s.Phone.CurrentPage);
             Assert.Equal(new[] { "Replace kitchen tap washer: Contractor Notified", "Fix bathroom light: Contractor Assigned" },
                 Rows(s).Select(r => r.worktitle + ": " + r.ServiceStatusName));
-            Run(s, "row 1");
+            s.Do("row 1");
             Assert.Equal("WT-1002", Assert.IsType<Contractor_WorkTask>(s.Phone.CurrentPage).Title);
         }
 
@@ -68,7 +67,7 @@ namespace Civic.Tests
         {
             using var s = Start();
             Open(s, "Replace kitchen tap washer");
-            Run(s, "tap ib_dp1", "date dp_EstimatedStart 2026-12-17", "tap ib_dt1", "time tp_EstimatedStart 08:30",
+            s.Do("tap ib_dp1", "date dp_EstimatedStart 2026-12-17", "tap ib_dt1", "time tp_EstimatedStart 08:30",
                  "tap ib_dp2", "date dp_EstimatedEnd 2026-12-18", "tap ib_tp2", "time tp_EstimatedEnd 12:15", "tap btn_Accept");
             var t = Task(s, Wt1);
             Assert.Equal(810120009, t.I("work_task_status"));
@@ -76,20 +75,20 @@ namespace Civic.Tests
             Assert.Equal(new DateTime(2026, 12, 17, 8, 30, 0).ToUniversalTime(), t.D("rsa_whs_scheduledstartdateandtime"));
             Assert.Equal(new DateTime(2026, 12, 18, 12, 15, 0).ToUniversalTime(), t.D("rsa_whs_scheduledcompletiondateandtime"));
 
-            Run(s, "back");
+            s.Do("back");
             Assert.Equal("Contractor Assigned", Rows(s).Single(r => r.WorkID == Wt1.ToString()).ServiceStatusName);
             Open(s, "Replace kitchen tap washer");
             Assert.False(Shown(s, "stk_TaskAcceptance"));
             Assert.Equal("17 Dec, 2026 08:30 AM", s.Phone.Find<Entry>("txt_EstimatedStart").Text + " " + s.Phone.Find<Entry>("txt_EstimatedStartTime").Text);
             Assert.Equal("Start Job", s.Phone.Find<Button>("btn_WorkStatus").Text);
 
-            Run(s, "tap btn_WorkStatus", "back");
+            s.Do("tap btn_WorkStatus", "back");
             Assert.Equal(810120011, Task(s, Wt1).I("work_task_status"));
             Assert.NotNull(Task(s, Wt1).D("rsa_whs_actualstartdateandtime"));
             Open(s, "Replace kitchen tap washer");
             Assert.Equal("Job Completed", s.Phone.Find<Button>("btn_WorkStatus").Text);
 
-            Run(s, "tap btn_WorkStatus", "back");
+            s.Do("tap btn_WorkStatus", "back");
             Assert.Equal(810120004, Task(s, Wt1).I("work_task_status"));
             Assert.NotNull(Task(s, Wt1).D("rsa_whs_actualcompletiondateandtime"));
             Assert.Contains(Rows(s), r => r.WorkID == Wt1.ToString() && r.ServiceStatusName == "Completed - Pending Review");
@@ -103,11 +102,11 @@ namespace Civic.Tests
         {
             using var s = Start();
             Open(s, "Replace kitchen tap washer");
-            Run(s, "tap btn_Decline", "alert No");
+            s.Do("tap btn_Decline", "alert No");
             Assert.Equal(810120003, Task(s, Wt1).I("work_task_status"));
-            Run(s, "tap btn_Decline");
+            s.Do("tap btn_Decline");
             Assert.Equal("Are you sure to decline this work task?", s.Phone.Alerts.Single().Message);
-            Run(s, "alert Yes");
+            s.Do("alert Yes");
             Assert.Equal(810120010, Task(s, Wt1).I("work_task_status"));
             Assert.False(Shown(s, "stk_TaskAcceptance"));
             Assert.Equal("Work Task Declined", s.Phone.Toasts.Single());
@@ -118,7 +117,7 @@ namespace Civic.Tests
         {
             using var s = Start();
             Open(s, "Fix bathroom light");
-            Run(s, "type txt_completionNotes Fitting replaced", "tap btn_Save");
+            s.Do("type txt_completionNotes Fitting replaced", "tap btn_Save");
             Assert.Equal("Fitting replaced", Task(s, Wt2).S("rsa_whs_notesoncompletingtask"));
             Assert.False(Shown(s, "btn_Save"));
 
@@ -128,7 +127,7 @@ namespace Civic.Tests
             Assert.Equal("*AfterTaskImage*", note.S("notetext"));
             Assert.Equal(Convert.ToBase64String(Png), note.S("documentbody"));
             Assert.Equal(1, Images(s, "imglistAfter"));
-            Run(s, "row imglistAfter 0");
+            s.Do("row imglistAfter 0");
             Assert.IsType<ImageViewer>(s.Phone.Popup);
         }
 
@@ -137,10 +136,10 @@ namespace Civic.Tests
         {
             using var s = Start();
             Open(s, "Replace kitchen tap washer");
-            Run(s, "tap img_Add.png");
+            s.Do("tap img_Add.png");
             Assert.Equal(new[] { "<Blank>", "Bathroom light", "Kitchen sink and tap", "Oven" }, Items(s, "pkr_propfeature"));
             Assert.Equal(new[] { "Kitchen oven" }, Items(s, "pkr_Asset"));
-            Run(s, "type txt_Title New mixer tap", "type txt_desc The tap body is cracked", "pick pkr_timingflex 1", "pick pkr_propfeature 2",
+            s.Do("type txt_Title New mixer tap", "type txt_desc The tap body is cracked", "pick pkr_timingflex 1", "pick pkr_propfeature 2",
                  "pick pkr_Asset 0", "type txt_estCost 120", "tap btn_Submit");
             var t = Read(s, st => st.Of("rsa_whs_operationaltask").Single(r => r.S("rsa_whs_name") == "New mixer tap"));
             Assert.Equal((810120006, 810120001, "120"), (t.I("work_task_status"), t.I("timing_flexibility"), t.S("estimated_cost")));
@@ -150,7 +149,7 @@ namespace Civic.Tests
             Upload(s, "btn_Img");
             Assert.Equal("*BeforeTaskImage*", NotesOn(s, t.Id).Single().S("notetext"));
             Assert.Equal(1, Images(s, "imglist"));
-            Run(s, "tap btn_Done");
+            s.Do("tap btn_Done");
             Assert.Contains(Rows(s), r => r.worktitle == "New mixer tap" && r.ServiceStatusName == "Suggested by Contractor");
         }
 
@@ -159,13 +158,13 @@ namespace Civic.Tests
         {
             using var s = Start();
             Open(s, "Fix bathroom light");
-            Run(s, "tap btn_AddEquip", "pick pkr_AssetCat 0", "pick pkr_AssetSub 0");
+            s.Do("tap btn_AddEquip", "pick pkr_AssetCat 0", "pick pkr_AssetSub 0");
             Assert.Equal(new[] { "Cooking", "Cooling" }, Items(s, "pkr_AssetSub"));
             Assert.Equal(new[] { "Electric oven", "Gas cooktop" }, Items(s, "pkr_AssetSubType"));
-            Run(s, "pick pkr_AssetCat 1");   // another category: its subcategories only, no stale types
+            s.Do("pick pkr_AssetCat 1");   // another category: its subcategories only, no stale types
             Assert.Equal(new[] { "Hot water" }, Items(s, "pkr_AssetSub"));
             Assert.Empty(Items(s, "pkr_AssetSubType"));
-            Run(s, "pick pkr_AssetSub 0", "pick pkr_AssetSubType 0", "type txt_title Hot water unit", "type txt_desc Gas storage unit",
+            s.Do("pick pkr_AssetSub 0", "pick pkr_AssetSubType 0", "type txt_title Hot water unit", "type txt_desc Gas storage unit",
                  "type txt_model R1", "type txt_SerialNo S-9", "type txt_Cost 990", "tap img_DatePicker", "date dp_Expire 2028-01-31", "tap btn_Submit");
             var a = Read(s, st => st.Of("rsa_asset").Single(r => r.S("rsa_name") == "Hot water unit"));
             Assert.Equal(new Guid?[] { Guid.Parse("40000000-0000-0000-0000-000000000002"), Guid.Parse("41000000-0000-0000-0000-000000000003"),
@@ -176,7 +175,7 @@ namespace Civic.Tests
             Upload(s, "btn_PickImg");
             Assert.Single(NotesOn(s, a.Id));
             Assert.Equal(1, Images(s, "imglist"));
-            Run(s, "tap btn_done");
+            s.Do("tap btn_done");
             Assert.IsType<Contractor_WorkTask>(s.Phone.CurrentPage);
         }
 
@@ -187,9 +186,9 @@ namespace Civic.Tests
             s.Phone.Do(() => s.Phone.CurrentPage.Navigation.PushAsync(new Contractor_SerReqQuote(new ServiceRequestQuoteDetail
                 { ServiceID = Quote, DescriptionWork = "Leaking kitchen tap", Property = "Harbour House", TimeFlexibility = 810120001 })));
             var pdf = Encoding.ASCII.GetBytes("%PDF-1.4 quote");
-            Picking("quote.pdf", pdf, () => Run(s, "tap btn_doc"));
+            Picking("quote.pdf", pdf, () => s.Do("tap btn_doc"));
             Assert.Equal("quote.pdf", s.Phone.Find<Label>("lbl_filename").Text);
-            Run(s, "type txt_Quantity 3", "type txt_Rate 50", "type txt_totalEx 150", "type txt_Totalinc 165", "date dp_Completion 2026-12-20",
+            s.Do("type txt_Quantity 3", "type txt_Rate 50", "type txt_totalEx 150", "type txt_Totalinc 165", "date dp_Completion 2026-12-20",
                  "type txt_Comments Can start Monday", "tap btn_Submit");
             var q = Task(s, Quote);
             Assert.Equal(new[] { "Can start Monday", "3", "50", "150", "165" },
@@ -210,7 +209,7 @@ namespace Civic.Tests
                 s.Phone.Do(() => s.Phone.CurrentPage.Navigation.PushAsync(new Contractor_WorkTask(new ContreactorPayload { WorkID = Wt1.ToString(), WorkTaskStatus = status })));
                 Assert.Equal(shows, (Shown(s, "stk_TaskAcceptance") ? "Accept/Decline" : "") + (Shown(s, "btn_WorkStatus") ? s.Phone.Find<Button>("btn_WorkStatus").Text : "")
                     + (Shown(s, "stk_NotesAndEquip") ? "+notes" : ""));
-                Run(s, "back");
+                s.Do("back");
             }
         }
 
@@ -220,7 +219,7 @@ namespace Civic.Tests
             using var s = Start();
             int before = Read(s, st => st.Records.Count);
             Open(s, "Fix bathroom light");
-            Run(s, "tap img_Add.png", "type txt_Title X", "pick pkr_timingflex 0", "tap btn_Submit", "back",
+            s.Do("tap img_Add.png", "type txt_Title X", "pick pkr_timingflex 0", "tap btn_Submit", "back",
                  "tap btn_AddEquip", "type txt_title Y", "type txt_desc Z", "tap btn_Submit");
             Assert.Equal(before, Read(s, st => st.Records.Count));
             Assert.Equal(new[] { "Please fill all mandatory data", "Please fill all mandatory fields" }, s.Phone.Toasts);
