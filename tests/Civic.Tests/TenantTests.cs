@@ -22,21 +22,13 @@ namespace Civic.Tests
 
         static Session Tenant() => Session.Start("tenant@civic.test", "tenant123");
 
-        /// <summary>Runs each command in turn; returns the last screen.</summary>
-        static string Do(Session s, params string[] commands)
-        {
-            string screen = null;
-            foreach (var c in commands) screen = s.Phone.Execute(c);
-            return screen;
-        }
-
         /// <summary>Runs the commands while the phone's gallery and camera hand back a tiny PNG.</summary>
         static string WithPicture(Session s, params string[] commands)
         {
             string file = Path.GetTempFileName();
             File.WriteAllBytes(file, Png);
             Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", file);
-            try { return Do(s, commands); }
+            try { return s.Do(commands); }
             finally { Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", null); File.Delete(file); }
         }
 
@@ -60,27 +52,27 @@ namespace Civic.Tests
         public void Home_ListsPendingAndCompletedNewestFirst_RefreshesAndOpensRequest()
         {
             using var s = Tenant();
-            string screen = Do(s, "show");
+            string screen = s.Do("show");
             Assert.Contains("[0] Bathroom light flickers | 05 Dec, 2026 | Started\n      [1] Leaking kitchen tap | 01 Dec, 2026 | Pending", screen);
-            Assert.Contains("[0] Oven not heating | Oct 20, 2026 | Completed\n      [1] Garden tap replaced | Sep 02, 2026 | Completed", Do(s, "tap Completed"));
+            Assert.Contains("[0] Oven not heating | Oct 20, 2026 | Completed\n      [1] Garden tap replaced | Sep 02, 2026 | Completed", s.Do("tap Completed"));
             AddRequest(s, "Door sticks", 810120001);
-            Assert.Contains("[0] Door sticks | 10 Dec, 2026 | Quotes Requested", Do(s, "tap Pending", "refresh PendingList"));
-            Assert.Contains("== Leaking kitchen tap (Tenant_EditServiceRequest) > Service Detail", Do(s, "row PendingList 2"));
+            Assert.Contains("[0] Door sticks | 10 Dec, 2026 | Quotes Requested", s.Do("tap Pending", "refresh PendingList"));
+            Assert.Contains("== Leaking kitchen tap (Tenant_EditServiceRequest) > Service Detail", s.Do("row PendingList 2"));
         }
 
         [Fact]
         public void NewService_LoadsProperty_ChecksFields_CreatesListedRequest_UploadAndDone()
         {
             using var s = Tenant();
-            string screen = Do(s, "tap img_Add.png");
+            string screen = s.Do("tap img_Add.png");
             Assert.Contains("lbl_prop: Label \"Harbour House\"", screen);
             Assert.Contains("(4 items 0:<Blank> 1:Bathroom light 2:Kitchen sink and tap 3:Oven)", screen);
             int before = Locked(s, st => st.Of("building_service_request").Count());
-            Do(s, "tap btn_Submit", "type txt_ReqTitle Broken window", "tap btn_Submit", "pick pkr_flex 2", "tap btn_Submit");
+            s.Do("tap btn_Submit", "type txt_ReqTitle Broken window", "tap btn_Submit", "pick pkr_flex 2", "tap btn_Submit");
             Assert.Equal(new[] { "Please enter title", "Please select Service Flexibility", "Please fill service description" }, s.Phone.Toasts);
             Assert.Equal(before, Locked(s, st => st.Of("building_service_request").Count()));
 
-            Do(s, "pick pkr_propfeature 3", "type txt_desc The lounge window is cracked.", "tap btn_Submit");
+            s.Do("pick pkr_propfeature 3", "type txt_desc The lounge window is cracked.", "tap btn_Submit");
             Assert.Equal("New service request created", s.Phone.Toasts.Last());
             var (r, saved) = Locked(s, st =>
             {
@@ -89,27 +81,27 @@ namespace Civic.Tests
             });
             Assert.Equal(new object[] { 810120002, "The lounge window is cracked.", TenantId, "Harbour House", "Oven" }, saved);
 
-            Do(s, "tap btn_Upload");
+            s.Do("tap btn_Upload");
             Assert.IsType<Tenant_UploadImage>(s.Phone.CurrentPage);
             WithPicture(s, "tap btn_PickImg", "sheet Photo Library", "tap btn_Submit", "alert OK");
             Assert.Equal(Png, Convert.FromBase64String(Locked(s, st => st.Notes(r.Id, files: true).Single().S("documentbody"))));
-            Assert.Contains("imglist: FlowListView 1 items", Do(s, "tap btn_back"));
-            Assert.Contains($"[0] Broken window | {DateTime.Now:dd MMM, yyyy} | Pending", Do(s, "tap btn_Done"));
+            Assert.Contains("imglist: FlowListView 1 items", s.Do("tap btn_back"));
+            Assert.Contains($"[0] Broken window | {DateTime.Now:dd MMM, yyyy} | Pending", s.Do("tap btn_Done"));
         }
 
         [Fact]
         public void UploadImage_PickedAndTakenPhotosShowInGrid_ViewerOpensAndCloses()
         {
             using var s = Tenant();
-            Do(s, "row PendingList 1", "tap btn_img");
+            s.Do("row PendingList 1", "tap btn_img");
             WithPicture(s, "tap btn_PickImg", "sheet Photo Library", "tap btn_Submit");
             Assert.Equal("Image Uploaded Successfully", s.Phone.Alerts.Single().Message);
             WithPicture(s, "alert OK", "tap btn_back", "tap btn_img", "tap btn_PickImg", "sheet Take Photo", "tap btn_Submit", "alert OK");
             Assert.Equal(2, Locked(s, st => st.Notes(TapRequest, files: true).Count(n => n.S("documentbody") == Convert.ToBase64String(Png))));
-            Assert.Contains("imglist: FlowListView 2 items", Do(s, "tap btn_back"));
-            Do(s, "row imglist 0");
+            Assert.Contains("imglist: FlowListView 2 items", s.Do("tap btn_back"));
+            s.Do("row imglist 0");
             Assert.IsType<ImageViewer>(s.Phone.Popup);
-            Do(s, "tap (picture)");
+            s.Do("tap (picture)");
             Assert.Null(s.Phone.Popup);
         }
 
@@ -117,22 +109,22 @@ namespace Civic.Tests
         public void EditRequest_ShowsDetails_SavedFlexibilityShowsOnReopen_Comments_CompletedShowsRating()
         {
             using var s = Tenant();
-            string screen = Do(s, "row PendingList 1");
+            string screen = s.Do("row PendingList 1");
             var requested = TimeZoneInfo.ConvertTimeFromUtc(new DateTime(2026, 12, 1, 9, 30, 0, DateTimeKind.Utc), TimeZoneInfo.Local);
             foreach (var shown in new[] { "Label \"Pending\"", "= \"ASAP, next few days\"", "Label \"Harbour House\"", "Label \"Kitchen sink and tap\"",
                 "Label \"The kitchen tap drips all the time.\"", $"Label \"{requested:dd MMM yyyy HH:mm}\"", "btn_img: Button \"Add More\"" })
                 Assert.Contains(shown, screen);
             Assert.DoesNotContain("Rating", screen);
 
-            Do(s, "pick pkr_flex 0", "tap btn_Save");
+            s.Do("pick pkr_flex 0", "tap btn_Save");
             Assert.Equal("Timing flexibility updated", s.Phone.Toasts.Last());
             Assert.Equal(810120000, Locked(s, st => st.Get(TapRequest).I("timing_flexibility")));
-            screen = Do(s, "back", "row PendingList 1");
+            screen = s.Do("back", "row PendingList 1");
             Assert.Contains("pkr_flex: Picker \"Select Flexibility\" = \"Emergency\"", screen);
             Assert.DoesNotContain("btn_Save", screen);
-            Assert.Contains("[0] Plumber booked | 02 Dec 2026 | A plumber will come on Tuesday morning.", Do(s, "tap Comments"));
+            Assert.Contains("[0] Plumber booked | 02 Dec 2026 | A plumber will come on Tuesday morning.", s.Do("tap Comments"));
 
-            screen = Do(s, "back", "tap Completed", "row CompletedList 0");
+            screen = s.Do("back", "tap Completed", "row CompletedList 0");
             Assert.Contains("Tenant Contractor Rating", screen);
             Assert.Equal(4f, s.Phone.Find<CustomRatingBar>("customRatingBar").Rating);
             Assert.False(s.Phone.Find<Picker>("pkr_flex").IsEnabled);
@@ -142,18 +134,18 @@ namespace Civic.Tests
         public void UpdateRequest_CommentsWithAndWithoutImageListed_TapShowsDetailsWithImages()
         {
             using var s = Tenant();
-            Do(s, "row PendingList 1", "tap ic_comments", "type txt_title Still dripping", "type txt_desc Worse today.");
+            s.Do("row PendingList 1", "tap ic_comments", "type txt_title Still dripping", "type txt_desc Worse today.");
             WithPicture(s, "tap btn_img", "sheet Photo Library");
-            Do(s, "tap btn_Submit");
+            s.Do("tap btn_Submit");
             Assert.Equal(new[] { "Service request updated", "Image Uploaded Successfully" }, s.Phone.Toasts.TakeLast(2));
-            Do(s, "tap btn_Submit", "tap ic_comments", "type txt_title No image", "type txt_desc Plain comment.", "tap btn_Submit");
-            string screen = Do(s, "tap btn_Submit", "tap Comments");
+            s.Do("tap btn_Submit", "tap ic_comments", "type txt_title No image", "type txt_desc Plain comment.", "tap btn_Submit");
+            string screen = s.Do("tap btn_Submit", "tap Comments");
             Assert.Contains("[0] No image | " + DateTime.Now.ToString("dd MMM yyyy") + " | Plain comment.\n      [1] Still dripping", screen);
             var images = Locked(s, st => st.Children("update_building_service_request", "building_service_request", TapRequest)
                 .ToDictionary(c => c.S("name"), c => st.Notes(c.Id, files: true).Count()));
             Assert.Equal(new[] { 0, 1, 0 }, new[] { "Plumber booked", "Still dripping", "No image" }.Select(n => images[n]));
 
-            screen = Do(s, "row UpdatedListView 1");
+            screen = s.Do("row UpdatedListView 1");
             Assert.Contains("== Update Detail (Tenant_UpdateDetails) ==", screen);
             Assert.Contains("Label \"Worse today.\"", screen);
             Assert.Contains("imglist: FlowListView 1 items", screen);
@@ -164,7 +156,7 @@ namespace Civic.Tests
         {
             using var s = Tenant();
             for (int code = 810120000; code <= 810120007; code++) AddRequest(s, "S" + code, code);
-            Do(s, "refresh PendingList");
+            s.Do("refresh PendingList");
             Assert.Equal(new[] { "S810120000", "S810120001", "S810120002", "S810120003" }, Titles(s, "PendingList").Where(t => t.StartsWith("S8")).OrderBy(t => t));
             Assert.Equal(new[] { "S810120004", "S810120005", "S810120006", "S810120007" }, Titles(s, "CompletedList").Where(t => t.StartsWith("S8")).OrderBy(t => t));
         }
