@@ -231,13 +231,12 @@ namespace Civic.CivicAPIs
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             DateTime parsed;
-            // A string that fails to parse leaves parsed at DateTime.MinValue. Its time of day is
-            // midnight, so it takes the default(DateTime) branch below and DateTime.Parse is never
-            // reached with it.
+            // A string that fails to parse leaves parsed at DateTime.MinValue, so it takes the
+            // default(DateTime) branch below and DateTime.Parse is never reached with it.
             DateTime.TryParse(reader.Value.ToString(), out parsed);
-            // Any value whose time of day is exactly 00:00:00 is treated as "no date". For
-            // example, "2020-05-01T00:00:00" becomes default(DateTime), not May 1.
-            if (parsed.TimeOfDay == TimeSpan.Parse("00:00:00"))
+            // Only DateTime.MinValue ("0001-01-01T00:00:00" or unparsable) is "no date"; a date at
+            // midnight, such as one picked with a date picker, stays that date.
+            if (parsed == DateTime.MinValue)
                 return default(DateTime);
             var utc = DateTime.Parse(reader.Value.ToString());
             return TimeZoneInfo.ConvertTimeFromUtc(utc, pacificZone);
