@@ -195,6 +195,7 @@ namespace Civic.Phone
             targets.Clear();
             var sb = new StringBuilder();
             var chain = Chain();
+            var drawer = new List<Target>();   // the drawer is hidden behind the page: its entries come last
             var page = chain.LastOrDefault();
             if (page == null) return "(nothing on screen)\n";
             sb.AppendLine("== " + string.Join(" > ", chain.Where(p => !(p is NavigationPage || p is FlyoutPage)).Select(Heading)) + " ==");
@@ -205,7 +206,7 @@ namespace Civic.Phone
                     var list = Descendants(flyout.Flyout).OfType<ListView>().FirstOrDefault();
                     var rows = Rows(list);
                     sb.AppendLine("drawer: " + string.Join(" | ", rows));
-                    for (int i = 0; i < rows.Count; i++) { int row = i; targets.Add(new Target { Text = rows[i], Tap = () => list.NotifyRowTapped(row, null) }); }
+                    for (int i = 0; i < rows.Count; i++) { int row = i; drawer.Add(new Target { Text = rows[i], Tap = () => list.NotifyRowTapped(row, null) }); }
                 }
                 if (p is TabbedPage tabs)
                 {
@@ -219,6 +220,7 @@ namespace Civic.Phone
             foreach (var item in tools)
                 targets.Add(new Target { Name = NameOf(item), Text = ToolText(item), Element = item, Tap = () => ((IMenuItemController)item).Activate() });
             Render(page, sb);
+            targets.AddRange(drawer);
             foreach (var v in AllPages().SelectMany(Descendants).OfType<VisualElement>().Where(hooked.Add).ToList())
                 v.FocusChangeRequested += OnFocusRequest;
             var popup = Popup;
