@@ -99,7 +99,7 @@ namespace Civic.StaffUI
                     if (pkr_Maintenance.SelectedIndex >= 0){ saveObj.fields.Add("ixnonex_maintenance", new CRMField(optionSet.Key[pkr_Maintenance.SelectedIndex], "OptionSet"));  }
                     // An empty note is left out of the update rather than sent as an empty string.
                     if (!string.IsNullOrEmpty(txt_Notes.Text)) { saveObj.fields.Add("ixnonex_inspection_comment", new CRMField(txt_Notes.Text, "String")); }
-                    // The target date is always sent, even if the user never touched the picker.
+                    // The target date is always sent: the item's stored date unless the user picked another.
                     saveObj.fields.Add("ixnonex_target_date", new CRMField(dp_TargetDate.Date, "DateTime"));
 
                     saveObj.EntityLogicalName = "ixnonex_inspection_item";
@@ -228,6 +228,9 @@ namespace Civic.StaffUI
                 }
             }
             
+            // An item with no target date shows today, the picker's own default.
+            dp_TargetDate.Date = info[CurrentIndex].TargetDate == default(DateTime) ? DateTime.Today : info[CurrentIndex].TargetDate;
+
             await GetUploadedImgData(info[CurrentIndex].InspectionID);
 
         }
