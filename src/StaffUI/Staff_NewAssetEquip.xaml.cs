@@ -28,6 +28,7 @@ namespace Civic.StaffUI
         ManufactureObj ManufactureList = new ManufactureObj();
         SubmitResponse info = new SubmitResponse();
         SupplierInfo supplierList = new SupplierInfo();
+        TenantListInfo ownerList = new TenantListInfo();
         public Staff_NewAssetEquip(string propID)
         {
             InitializeComponent();
@@ -149,10 +150,8 @@ namespace Civic.StaffUI
                     if (pkr_AssetOwner.SelectedIndex > 0)
                     {
                         // Positions in this picker come from the tenant list filled by
-                        // GetAssetOwnerList, but the Key is read from subType, the third-level
-                        // category payload, so the two lists must line up for the chosen index to
-                        // resolve.
-                        _fields6.id = System.Guid.Parse(subType.payload[0].AssetEquip[pkr_AssetOwner.SelectedIndex - 1].Key);
+                        // GetAssetOwnerList.
+                        _fields6.id = System.Guid.Parse(ownerList.payload[0].Tenantlist[pkr_AssetOwner.SelectedIndex - 1].Key);
                         _fields6.RelatedEntityName = "contact";
                         _entities.fields.Add("rsabuild_owner_contact", new CRMField(null, "Guid", _fields6));
                     }
@@ -339,21 +338,21 @@ namespace Civic.StaffUI
 
 
         /// <summary>
-        /// The local x shadows the category field x. Only the tenant list is read from it.
+        /// Keeps the tenant list in ownerList, where Submit reads the chosen owner's key.
         /// </summary>
         private async Task GetAssetOwnerList()
         {
             try
             {
                 loader.IsVisible = true;
-                var x = await appAPI.GetTenantList(this);
+                ownerList = await appAPI.GetTenantList(this);
                 loader.IsVisible = false;
                 // This assumes payload has at least one element. An empty or null payload throws,
                 // and the catch swallows it.
-                if (x.payload[0].Tenantlist != null)
+                if (ownerList.payload[0].Tenantlist != null)
                 {
                     pkr_AssetOwner.Items.Add("<Blank>");
-                    foreach (var item in x.payload[0].Tenantlist)
+                    foreach (var item in ownerList.payload[0].Tenantlist)
                     {
 
                         pkr_AssetOwner.Items.Add(item.Value);
