@@ -226,7 +226,7 @@ namespace Civic.StaffUI
                     // unset warranty is not overwritten.
                     if (!string.IsNullOrEmpty(lbl_DateExpire.Text))
                     {
-                        crmEntities.fields.Add("rsabuild_warrantyexpires", new CRMField((DateTime.Parse(lbl_DateExpire.Text)), "DateTime", null));
+                        crmEntities.fields.Add("rsabuild_warrantyexpires", new CRMField((DateTime.ParseExact(lbl_DateExpire.Text, "dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture)), "DateTime", null));
                     }
                     crmEntities.fields.Add("ownerid", new CRMField(null, "Guid", OwnerDetail));
                     crmEntities.fields.Add("rsabuild_clean", new CRMField(selectedIsClean, "OptionSet", null));

@@ -183,13 +183,11 @@ namespace Civic.StaffUI
                     _entities.fields.Add("rsandis_model", new CRMField(txt_Model.Text, "String", null));
                     _entities.fields.Add("rsandis_asset_serial_number", new CRMField(txt_SerialNo.Text, "String", null));
 
-                    // The warranty date is sent only when the entry has text. DateTime.Parse reads
-                    // it with the device culture, so the "dd-MM-yyyy" text written by the picker
-                    // handler, such as 05-11-2024, may parse as day-first or month-first, or
-                    // throw, depending on the locale.
+                    // The warranty date is sent only when the entry has text, read back in the
+                    // "dd-MM-yyyy" form the picker handler writes it in.
                     if (!string.IsNullOrEmpty(lbl_DateExpire.Text))
                     {
-                        _entities.fields.Add("rsabuild_warrantyexpires", new CRMField(DateTime.Parse(lbl_DateExpire.Text), "DateTime", null));
+                        _entities.fields.Add("rsabuild_warrantyexpires", new CRMField(DateTime.ParseExact(lbl_DateExpire.Text, "dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture), "DateTime", null));
                     }
                     _entities.fields.Add("ownerid", new CRMField(null, "Guid", _fields8));
                     _entities.fields.Add("rsabuild_owned_by_a_tenant", new CRMField(isOwned, "OptionSet", null));
