@@ -97,6 +97,7 @@ namespace Civic.StaffUI
                     CRMReference PropertyName = new CRMReference();
                     CRMReference Property = new CRMReference();
                     CRMReference Manu = new CRMReference();
+                    CRMReference MainRes = new CRMReference();
                     CRMReference AssetOwner = new CRMReference();
                     CRMReference Supplier = new CRMReference();
                     CRMReference OwnerDetail = new CRMReference();
@@ -179,6 +180,13 @@ namespace Civic.StaffUI
                     else
                     {
                         crmEntities.fields.Add("rsandis_manufacturer", new CRMField(null, "null", null));
+                    }
+
+                    if (pkr_MainResponse.SelectedIndex > 0)
+                    {
+                        MainRes.id = ManufactureList.payload[pkr_MainResponse.SelectedIndex - 1].AccountID;
+                        MainRes.RelatedEntityName = "account";
+                        crmEntities.fields.Add("rsabuild_maintenance_responsibility", new CRMField(null, "Guid", MainRes));
                     }
 
                     if (pkr_AssetOwner.SelectedIndex > 0)
