@@ -76,28 +76,27 @@ namespace Civic.Phone
         }
     }
 
-    /// <summary>Counts the HTTP requests in flight (System.Net.Http's diagnostic events), so Settle waits for them.</summary>
-    sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    /// <summary>
+    /// Counts the HTTP requests in flight, from HttpClient's start until it has read the whole reply
+    /// (System.Net.Http's RequestStart / RequestStop events), so Settle waits for them.
+    /// </summary>
+    sealed class HttpWatch : System.Diagnostics.Tracing.EventListener
     {
         static int inFlight;
-        static readonly Lazy<IDisposable> subscription = new Lazy<IDisposable>(() => DiagnosticListener.AllListeners.Subscribe(new HttpWatch()));
+        static readonly Lazy<HttpWatch> listener = new Lazy<HttpWatch>(() => new HttpWatch());
 
-        public static int InFlight { get { _ = subscription.Value; return Volatile.Read(ref inFlight); } }
+        public static int InFlight { get { _ = listener.Value; return Volatile.Read(ref inFlight); } }
 
-        public void OnNext(DiagnosticListener listener)
+        protected override void OnEventSourceCreated(System.Diagnostics.Tracing.EventSource source)
         {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-                listener.Subscribe(this, (name, a, b) => name == "System.Net.Http.Request" || name == "System.Net.Http.Response");
+            if (source.Name == "System.Net.Http") EnableEvents(source, System.Diagnostics.Tracing.EventLevel.Informational);
         }
 
-        public void OnNext(KeyValuePair<string, object> e)
+        protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
         {
-            if (e.Key == "System.Net.Http.Request") Interlocked.Increment(ref inFlight);
-            else if (e.Key == "System.Net.Http.Response") Interlocked.Decrement(ref inFlight);
+            if (e.EventName == "RequestStart") Interlocked.Increment(ref inFlight);
+            else if (e.EventName == "RequestStop") Interlocked.Decrement(ref inFlight);
         }
-
-        public void OnCompleted() { }
-        public void OnError(Exception error) { }
     }
 
     /// <summary>Xamarin.Forms' platform services, with no screen: work goes to the main loop.</summary>
