@@ -97,6 +97,7 @@ namespace Civic.StaffUI
                     CRMReference PropertyName = new CRMReference();
                     CRMReference Property = new CRMReference();
                     CRMReference Manu = new CRMReference();
+                    CRMReference MainRes = new CRMReference();
                     CRMReference AssetOwner = new CRMReference();
                     CRMReference Supplier = new CRMReference();
                     CRMReference OwnerDetail = new CRMReference();
@@ -181,6 +182,13 @@ namespace Civic.StaffUI
                         crmEntities.fields.Add("rsandis_manufacturer", new CRMField(null, "null", null));
                     }
 
+                    if (pkr_MainResponse.SelectedIndex > 0)
+                    {
+                        MainRes.id = ManufactureList.payload[pkr_MainResponse.SelectedIndex - 1].AccountID;
+                        MainRes.RelatedEntityName = "account";
+                        crmEntities.fields.Add("rsabuild_maintenance_responsibility", new CRMField(null, "Guid", MainRes));
+                    }
+
                     if (pkr_AssetOwner.SelectedIndex > 0)
                     {
                         AssetOwner.id = Guid.Parse(subType.payload[0].AssetEquip[pkr_AssetOwner.SelectedIndex - 1].Key);
@@ -226,7 +234,7 @@ namespace Civic.StaffUI
                     // unset warranty is not overwritten.
                     if (!string.IsNullOrEmpty(lbl_DateExpire.Text))
                     {
-                        crmEntities.fields.Add("rsabuild_warrantyexpires", new CRMField((DateTime.Parse(lbl_DateExpire.Text)), "DateTime", null));
+                        crmEntities.fields.Add("rsabuild_warrantyexpires", new CRMField((DateTime.ParseExact(lbl_DateExpire.Text, "dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture)), "DateTime", null));
                     }
                     crmEntities.fields.Add("ownerid", new CRMField(null, "Guid", OwnerDetail));
                     crmEntities.fields.Add("rsabuild_clean", new CRMField(selectedIsClean, "OptionSet", null));
