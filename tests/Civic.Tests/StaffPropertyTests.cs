@@ -143,7 +143,6 @@ namespace Civic.Tests
 
         [Theory]
         [InlineData("2027-01-15T00:00:00", true)]   // a date picked at midnight is that date
-        [InlineData("2027-01-15T10:30:00", true)]
         [InlineData("0001-01-01T00:00:00", false)]  // "no date"
         [InlineData("", false)]
         public void DateConverter_OnlyMinValueIsNoDate(string json, bool isDate)

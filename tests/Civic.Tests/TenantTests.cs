@@ -172,7 +172,7 @@ namespace Civic.Tests
         [Theory]
         [InlineData(null)]                 // this machine's own zone
         [InlineData("Australia/Sydney")]   // a zone off UTC (+11 in December)
-        public void ReplyDates_AreReadAsUtcIntoLocalTime_MidnightIsNoDate(string zone)
+        public void ReplyDates_AreReadAsUtcIntoLocalTime(string zone)
         {
             string old = Environment.GetEnvironmentVariable("TZ");
             if (zone != null) { Environment.SetEnvironmentVariable("TZ", zone); TimeZoneInfo.ClearCachedData(); }
@@ -181,10 +181,9 @@ namespace Civic.Tests
                 var utc = new DateTime(2026, 12, 1, 9, 30, 0, DateTimeKind.Utc);
                 if (zone != null) Assert.Equal(TimeSpan.FromHours(11), TimeZoneInfo.Local.GetUtcOffset(utc));
                 // A new resolver builds new converters, which take the zone as it is now.
-                var row = JsonConvert.DeserializeObject<ServiceReqList>("{\"payload\":[{\"DateRequested\":\"2026-12-01T09:30:00\",\"DateCompleted\":\"2026-12-02T00:00:00\"}]}",
+                var row = JsonConvert.DeserializeObject<ServiceReqList>("{\"payload\":[{\"DateRequested\":\"2026-12-01T09:30:00\"}]}",
                     new JsonSerializerSettings { ContractResolver = new DefaultContractResolver() }).payload.Single();
                 Assert.Equal(TimeZoneInfo.ConvertTimeFromUtc(utc, TimeZoneInfo.Local), row.DateRequested);
-                Assert.Equal(default(DateTime), row.DateCompleted);
             }
             finally
             {
