@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -76,28 +77,28 @@ namespace Civic.Phone
         }
     }
 
-    /// <summary>Counts the HTTP requests in flight (System.Net.Http's diagnostic events), so Settle waits for them.</summary>
-    sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    /// <summary>
+    /// Counts the HTTP requests in flight, so Settle waits for them: from HttpClient's start of a request until its
+    /// response has been read (System.Net.Http's RequestStart / RequestStop events; the handler's Response event
+    /// comes before the body is read, which left a gap in which the app looked idle).
+    /// </summary>
+    sealed class HttpWatch : EventListener
     {
         static int inFlight;
-        static readonly Lazy<IDisposable> subscription = new Lazy<IDisposable>(() => DiagnosticListener.AllListeners.Subscribe(new HttpWatch()));
+        static readonly Lazy<HttpWatch> listener = new Lazy<HttpWatch>(() => new HttpWatch());
 
-        public static int InFlight { get { _ = subscription.Value; return Volatile.Read(ref inFlight); } }
+        public static int InFlight { get { _ = listener.Value; return Volatile.Read(ref inFlight); } }
 
-        public void OnNext(DiagnosticListener listener)
+        protected override void OnEventSourceCreated(EventSource source)
         {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-                listener.Subscribe(this, (name, a, b) => name == "System.Net.Http.Request" || name == "System.Net.Http.Response");
+            if (source.Name == "System.Net.Http") EnableEvents(source, EventLevel.Informational);
         }
 
-        public void OnNext(KeyValuePair<string, object> e)
+        protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            if (e.Key == "System.Net.Http.Request") Interlocked.Increment(ref inFlight);
-            else if (e.Key == "System.Net.Http.Response") Interlocked.Decrement(ref inFlight);
+            if (e.EventName == "RequestStart") Interlocked.Increment(ref inFlight);
+            else if (e.EventName == "RequestStop") Interlocked.Decrement(ref inFlight);
         }
-
-        public void OnCompleted() { }
-        public void OnError(Exception error) { }
     }
 
     /// <summary>Xamarin.Forms' platform services, with no screen: work goes to the main loop.</summary>
