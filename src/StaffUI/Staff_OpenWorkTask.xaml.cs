@@ -226,6 +226,8 @@ namespace Civic.StaffUI
                         cRM_Entities.fields.Add("rsa_whs_description", new CivicAPIs.CRMField(txt_description.Text, "String", null));
                         if (pkr_priority.SelectedIndex >= 0)
                             cRM_Entities.fields.Add("ixnonex_urgency", new CivicAPIs.CRMField(frequency.Urkey[pkr_priority.SelectedIndex], "OptionSet", null));
+                        if (pkr_Status.SelectedIndex >= 0)
+                            cRM_Entities.fields.Add("ixnonex_work_task_status", new CivicAPIs.CRMField(frequency.ServiceStatusKey[pkr_Status.SelectedIndex], "OptionSet", null));
 
                         // Index 0 of the quality list is never sent, so the first quality option
                         // acts as "no value".
