@@ -46,6 +46,7 @@ namespace Civic.StaffUI
                     // The image is copied into memory so its bytes can go into the form content.
                     // The Submit button only shows once an image has been previewed, so a stream
                     // has been set by then.
+                    stream.Position = 0;
                     stream.CopyTo(ms);
 
                     byte[] imagebyteArr = ms.ToArray();
