@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -77,22 +78,23 @@ namespace Civic.Phone
     }
 
     /// <summary>
-    /// Counts the HTTP requests in flight, from HttpClient's start until it has read the whole reply
-    /// (System.Net.Http's RequestStart / RequestStop events), so Settle waits for them.
+    /// Counts the HTTP requests in flight, so Settle waits for them: from HttpClient's start of a request until its
+    /// response has been read (System.Net.Http's RequestStart / RequestStop events; the handler's Response event
+    /// comes before the body is read, which left a gap in which the app looked idle).
     /// </summary>
-    sealed class HttpWatch : System.Diagnostics.Tracing.EventListener
+    sealed class HttpWatch : EventListener
     {
         static int inFlight;
         static readonly Lazy<HttpWatch> listener = new Lazy<HttpWatch>(() => new HttpWatch());
 
         public static int InFlight { get { _ = listener.Value; return Volatile.Read(ref inFlight); } }
 
-        protected override void OnEventSourceCreated(System.Diagnostics.Tracing.EventSource source)
+        protected override void OnEventSourceCreated(EventSource source)
         {
-            if (source.Name == "System.Net.Http") EnableEvents(source, System.Diagnostics.Tracing.EventLevel.Informational);
+            if (source.Name == "System.Net.Http") EnableEvents(source, EventLevel.Informational);
         }
 
-        protected override void OnEventWritten(System.Diagnostics.Tracing.EventWrittenEventArgs e)
+        protected override void OnEventWritten(EventWrittenEventArgs e)
         {
             if (e.EventName == "RequestStart") Interlocked.Increment(ref inFlight);
             else if (e.EventName == "RequestStop") Interlocked.Decrement(ref inFlight);
