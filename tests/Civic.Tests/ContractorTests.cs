@@ -36,20 +36,7 @@ namespace Civic.Tests
         static string[] Items(Session s, string picker) => s.Phone.Find<Picker>(picker).Items.ToArray();
         static int Images(Session s, string list) => s.Phone.Find<FlowListView>(list).FlowItemsSource?.Count ?? 0;
 
-        /// <summary>Runs the commands with the phone's pickers handing back a new file of these bytes.</summary>
-        static void Picking(string name, byte[] bytes, Action run)
-        {
-            var path = Path.Combine(Directory.CreateTempSubdirectory("civic-pick-").FullName, name);
-            File.WriteAllBytes(path, bytes);
-            Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", path);
-            try { run(); } finally { Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", null); }
-        }
 
-        static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
-
-        /// <summary>Taps the page's upload button, picks a picture from the gallery, submits it and goes back.</summary>
-        static void Upload(Session s, string button) => Picking("photo.png", Png, () =>
-            s.Do("tap " + button, "tap btn_PickImg", "sheet Photo Library", "tap btn_Submit", "alert OK", "tap btn_back"));
 
         [Fact]
         public void C1_Home_ListsOwnTasksByStatus_TapOpensTask()
@@ -121,11 +108,11 @@ namespace Civic.Tests
             Assert.Equal("Fitting replaced", Task(s, Wt2).S("rsa_whs_notesoncompletingtask"));
             Assert.False(Shown(s, "btn_Save"));
 
-            Upload(s, "btn_PickImg");
+            s.Upload("btn_PickImg");
             Assert.IsType<Contractor_WorkTask>(s.Phone.CurrentPage);
             var note = NotesOn(s, Wt2).Single();
             Assert.Equal("*AfterTaskImage*", note.S("notetext"));
-            Assert.Equal(Convert.ToBase64String(Png), note.S("documentbody"));
+            Assert.Equal(Convert.ToBase64String(Session.Png), note.S("documentbody"));
             Assert.Equal(1, Images(s, "imglistAfter"));
             s.Do("row imglistAfter 0");
             Assert.IsType<ImageViewer>(s.Phone.Popup);
@@ -146,7 +133,7 @@ namespace Civic.Tests
             Assert.Equal(new Guid?[] { Wt1, Me, Guid.Parse("22000000-0000-0000-0000-000000000001"), Guid.Parse("80000000-0000-0000-0000-000000000001") },
                 new[] { "rsa_whs_parentoperationstask", "createdby", "property_feature", "related_asset" }.Select(t.G));
 
-            Upload(s, "btn_Img");
+            s.Upload("btn_Img");
             Assert.Equal("*BeforeTaskImage*", NotesOn(s, t.Id).Single().S("notetext"));
             Assert.Equal(1, Images(s, "imglist"));
             s.Do("tap btn_Done");
@@ -172,7 +159,7 @@ namespace Civic.Tests
                 new[] { "asset_category", "asset_subcategory", "asset_subcategory_type", "building" }.Select(a.G));
             Assert.Equal(("R1", "S-9", new DateTime(2028, 1, 31)), (a.S("rsandis_model"), a.S("rsandis_asset_serial_number"), a.D("warrantyexpires")));
 
-            Upload(s, "btn_PickImg");
+            s.Upload("btn_PickImg");
             Assert.Single(NotesOn(s, a.Id));
             Assert.Equal(1, Images(s, "imglist"));
             s.Do("tap btn_done");
@@ -186,7 +173,7 @@ namespace Civic.Tests
             s.Phone.Do(() => s.Phone.CurrentPage.Navigation.PushAsync(new Contractor_SerReqQuote(new ServiceRequestQuoteDetail
                 { ServiceID = Quote, DescriptionWork = "Leaking kitchen tap", Property = "Harbour House", TimeFlexibility = 810120001 })));
             var pdf = Encoding.ASCII.GetBytes("%PDF-1.4 quote");
-            Picking("quote.pdf", pdf, () => s.Do("tap btn_doc"));
+            s.WithFile("quote.pdf", pdf, "tap btn_doc");
             Assert.Equal("quote.pdf", s.Phone.Find<Label>("lbl_filename").Text);
             s.Do("type txt_Quantity 3", "type txt_Rate 50", "type txt_totalEx 150", "type txt_Totalinc 165", "date dp_Completion 2026-12-20",
                  "type txt_Comments Can start Monday", "tap btn_Submit");

@@ -40,6 +40,24 @@ namespace Civic.Tests
             return Phone.Execute("tap btn_login");
         }
 
+        public static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+
+        /// <summary>Runs the commands while the phone's gallery, camera and file pickers hand back a file of these bytes.</summary>
+        public string WithFile(string name, byte[] bytes, params string[] commands)
+        {
+            string file = Path.Combine(Directory.CreateTempSubdirectory("civic-pick-").FullName, name);
+            File.WriteAllBytes(file, bytes);
+            Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", file);
+            try { return Do(commands); }
+            finally { Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", null); }
+        }
+
+        public string WithPicture(params string[] commands) => WithFile("tiny.png", Png, commands);
+
+        /// <summary>Taps the page's upload button, picks a picture, submits it and goes back.</summary>
+        public string Upload(string button, string source = "Photo Library") =>
+            WithPicture("tap " + button, "tap btn_PickImg", "sheet " + source, "tap btn_Submit", "alert OK", "tap btn_back");
+
         public string Do(params string[] commands) => commands.Select(Phone.Execute).ToList().LastOrDefault();
 
         public void Dispose()

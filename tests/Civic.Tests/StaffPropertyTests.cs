@@ -21,15 +21,6 @@ namespace Civic.Tests
         static int Images(Session s, Guid? id) => Get(s, () => s.Store.Notes(id, files: true).Count());
         static string Picked(Session s, string picker) => (string)s.Phone.Find<Picker>(picker).SelectedItem;
 
-        /// <summary>Opens the upload page with button, picks a gallery photo, submits it and goes back.</summary>
-        static void Upload(Session s, string button)
-        {
-            string file = Path.Combine(Directory.CreateTempSubdirectory("civic-pic-").FullName, "pic.png");
-            File.WriteAllBytes(file, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
-            Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", file);
-            try { s.Do("tap " + button, "tap btn_PickImg", "sheet Photo Library", "tap btn_Submit", "alert OK", "tap btn_back"); }
-            finally { Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", null); }
-        }
 
         [Fact]
         public void F4_PropertyList_DetailsCall_WorkTasks_AssetOpensForEditing()
@@ -60,12 +51,12 @@ namespace Civic.Tests
             var r = Only(s, "building_service_request", "Broken window");
             Assert.Equal((810120001, G("20000000-0000-0000-0000-000000000001"), G("22000000-0000-0000-0000-000000000001"), "Lounge window cracked"),
                 Get(s, () => (r.I("timing_flexibility"), r.G("building"), r.G("property_feature"), r.S("requestdetails"))));
-            Upload(s, "btn_Upload");
+            s.Upload("btn_Upload");
             Assert.Equal(1, Images(s, r.Id));
             Assert.Contains("[0] Broken window | ", s.Do("tap btn_Done"));
 
             s.Do("row 0", "type txt_ReqTitle Broken lounge window", "pick pkr_flex 3", "pick pkr_propfeature 1");
-            Upload(s, "btn_Upload");
+            s.Upload("btn_Upload");
             s.Do("tap btn_Submit");
             Assert.Contains("Property Service Request Updated", s.Phone.Toasts);
             Assert.Equal(("Broken lounge window", 810120003, G("22000000-0000-0000-0000-000000000002")),
@@ -90,7 +81,7 @@ namespace Civic.Tests
             Assert.Equal((G("30000000-0000-0000-0000-000000000005"), G("30000000-0000-0000-0000-000000000002"), G("30000000-0000-0000-0000-000000000003"), new DateTime(2028, 3, 15)),
                 Get(s, () => (a.G("assetequipsupplier"), a.G("rsandis_manufacturer"), a.G("maintenance_responsibility"), a.D("warrantyexpires"))));
             Assert.Equal("Bought in 2026", Get(s, () => s.Store.Notes(a.Id, files: false).Single().S("notetext")));
-            Upload(s, "btn_PickImg");
+            s.Upload("btn_PickImg");
             Assert.Equal(1, Images(s, a.Id));
             Assert.Contains("[0] Hallway heater | ", s.Do("tap btn_done"));
 
@@ -128,7 +119,7 @@ namespace Civic.Tests
                 var r = s.Store.Get(item);
                 return (r.I("area_for_property_condition_report"), r.I("clean"), r.I("undamaged"), r.S("inspection_comment"), r.D("target_date"));
             }));
-            Upload(s, "btn_UploadImg");
+            s.Upload("btn_UploadImg");
             Assert.Equal(1, Images(s, item));
             s.Do("tap btn_Prev");
             Assert.Equal("Front garden", s.Phone.Find<Entry>("txt_title").Text);

@@ -14,10 +14,7 @@ namespace Civic.Tests
 {
     public class StaffWorkTests
     {
-        static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
 
-        /// <summary>Each command in turn (Session.Do runs only the last one of several).</summary>
-        static void Do(Session s, params string[] commands) { foreach (var c in commands) s.Phone.Execute(c); }
         static Session Staff() => Session.Start("staff@civic.test", "staff123");
         static string Sel(Session s, string picker) { var p = s.Phone.Find<Picker>(picker); return p.SelectedIndex < 0 ? null : p.Items[p.SelectedIndex]; }
         static List<string> Items(Session s, string picker) => s.Phone.Find<Picker>(picker).Items.ToList();
@@ -29,22 +26,10 @@ namespace Civic.Tests
 
         static void OpenTask(Session s, string title)
         {
-            Do(s, "tap \"Work Task\"");
-            Do(s, "row WorkTaskListView " + Rows<StaffUserTask>(s, "WorkTaskListView", t => t.worktitle).IndexOf(title));
+            s.Do("tap \"Work Task\"");
+            s.Do("row WorkTaskListView " + Rows<StaffUserTask>(s, "WorkTaskListView", t => t.worktitle).IndexOf(title));
         }
 
-        /// <summary>Runs the commands while the gallery and camera hand back a tiny PNG.</summary>
-        static void WithPng(Session s, params string[] commands)
-        {
-            string file = Path.Combine(Directory.CreateTempSubdirectory("civic-png-").FullName, "tiny.png");
-            File.WriteAllBytes(file, Png);
-            Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", file);
-            try { Do(s, commands); }
-            finally { Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", null); }
-        }
-
-        static void Upload(Session s, string button, string source = "Photo Library") =>
-            WithPng(s, "tap " + button, "tap btn_PickImg", "sheet " + source, "tap btn_Submit", "alert OK", "tap btn_back");
 
         [Fact]
         public void F1_HomeTabsListNewestFirst_TapOpens_NewOffersBothPages()
@@ -53,21 +38,21 @@ namespace Civic.Tests
             Assert.IsType<Staff_HomePropServiceReq>(s.Phone.CurrentPage);
             Assert.Equal(new[] { "Air conditioner noisy", "Bathroom light flickers", "Leaking kitchen tap", "Oven not heating", "Garden tap replaced" },
                 Rows<ReqList>(s, "PropSerListView", r => r.propertyservicerequesttitle));
-            Do(s, "row PropSerListView 1");
+            s.Do("row PropSerListView 1");
             Assert.IsType<Staff_PropertyWorkTaskDetails>(s.Phone.CurrentPage);
             Assert.Equal("SR-1002", s.Phone.CurrentPage.Title);
 
-            Do(s, "back", "tap \"Work Task\"");
+            s.Do("back", "tap \"Work Task\"");
             Assert.Equal(new[] { "Move-in inspection - Parkside Units", "Quarterly inspection - Harbour House", "Replace kitchen tap washer", "Fix bathroom light" },
                 Rows<StaffUserTask>(s, "WorkTaskListView", t => t.worktitle));
-            Do(s, "row WorkTaskListView 3");
+            s.Do("row WorkTaskListView 3");
             Assert.Equal("WT-1002", Assert.IsType<Staff_OpenWorkTask>(s.Phone.CurrentPage).Title);
 
-            Do(s, "back", "tap New");
+            s.Do("back", "tap New");
             Assert.Equal(new[] { "New Work Task", "New Property Service Request", "Cancel" }, s.Phone.Alerts.Single().Buttons);
-            Do(s, "sheet New Work Task");
+            s.Do("sheet New Work Task");
             Assert.IsType<Staff_NewWorkTask>(s.Phone.CurrentPage);
-            Do(s, "back", "tap New", "sheet New Property Service Request");
+            s.Do("back", "tap New", "sheet New Property Service Request");
             Assert.IsType<Staff_PropertyServiceReq>(s.Phone.CurrentPage);
         }
 
@@ -75,14 +60,14 @@ namespace Civic.Tests
         public void F2_NewWorkTask_CascadesCreatesListsNotesAndImages()
         {
             using var s = Staff();
-            Do(s, "tap New", "sheet New Work Task", "pick pkr_category 1");
+            s.Do("tap New", "sheet New Work Task", "pick pkr_category 1");
             Assert.Equal(new[] { "Inspection", "Maintenance" }, Items(s, "pkr_category"));
             Assert.Equal(new[] { "Electrical repair", "Plumbing repair" }, Items(s, "pkr_Subcategory"));
             Assert.Equal(new[] { "Nina New", "Tara Tenant", "Tina Tenant", "Tom Tenant" }, Items(s, "pkr_reqContact"));
-            Do(s, "pick pkr_Prop 0");
+            s.Do("pick pkr_Prop 0");
             Assert.Equal(new[] { "<Blank>", "Bathroom light", "Kitchen sink and tap", "Oven" }, Items(s, "pkr_RFS"));
             Assert.Equal(new[] { "Kitchen oven" }, Items(s, "pkr_RelAsset"));
-            Do(s, "pick pkr_Subcategory 1", "type txt_Title Gutter clean", "type txt_desc Clear the gutters", "pick pkr_priority 2",
+            s.Do("pick pkr_Subcategory 1", "type txt_Title Gutter clean", "type txt_desc Clear the gutters", "pick pkr_priority 2",
                 "pick pkr_RFS 3", "pick pkr_reqContact 2", "pick pkr_RelAsset 0", "type txt_Notes Bring a ladder", "tap btn_CreateNew");
             Assert.Contains("Work task created", s.Phone.Toasts);
             Assert.True(s.Phone.Find<Button>("btn_Upload").IsVisible);
@@ -92,13 +77,13 @@ namespace Civic.Tests
                 new[] { "rsa_whs_taskcategory", "rsa_whs_tasksubcategory", "building", "property_feature", "requesting_contact", "related_asset", "rsa_person_responsible", "maintenanceresponsibility" }.Select(f => Ref(s, t, f)));
             Assert.Equal(("Clear the gutters", 810120002, 810120002, "Bring a ladder"), (t.S("rsa_whs_description"), t.I("urgency"), t.I("timing_flexibility"), t.S("personal_notes")));
 
-            Upload(s, "btn_Upload");
+            s.Upload("btn_Upload");
             Assert.IsType<Staff_NewWorkTask>(s.Phone.CurrentPage);
             Assert.Equal(1, Count(s, "imglist"));
             var note = Images(s, t).Single();
-            Assert.Equal(("*BeforeTaskImage*", Convert.ToBase64String(Png)), (note.S("notetext"), note.S("documentbody")));
+            Assert.Equal(("*BeforeTaskImage*", Convert.ToBase64String(Session.Png)), (note.S("notetext"), note.S("documentbody")));
 
-            Do(s, "tap btn_Done", "tap \"Work Task\"");
+            s.Do("tap btn_Done", "tap \"Work Task\"");
             Assert.Contains("Gutter clean", Rows<StaffUserTask>(s, "WorkTaskListView", x => x.worktitle));
         }
 
@@ -112,7 +97,7 @@ namespace Civic.Tests
             Assert.Equal("Tenant works from home.", s.Phone.Find<Editor>("txt_personalNotes").Text);
             Assert.Equal(1, Count(s, "imgBefore"));
 
-            Do(s, "pick pkr_Status 6", "pick pkr_priority 0", "pick pkr_propfeature 3", "pick pkr_reqContact 3", "pick pkr_relAsset 0",
+            s.Do("pick pkr_Status 6", "pick pkr_priority 0", "pick pkr_propfeature 3", "pick pkr_reqContact 3", "pick pkr_relAsset 0",
                 "type txt_title Replace tap washer", "type txt_personalNotes Ring first", "tap btn_Save");
             Assert.Contains("Work task Updated", s.Phone.Toasts);
             var t = Task(s, "Replace tap washer");
@@ -124,8 +109,8 @@ namespace Civic.Tests
                 new[] { "pkr_Status", "pkr_priority", "pkr_propfeature", "pkr_reqContact", "pkr_relAsset" }.Select(p => Sel(s, p)));
             Assert.Equal("Ring first", s.Phone.Find<Editor>("txt_personalNotes").Text);
 
-            Upload(s, "btn_BeforeImages");
-            Upload(s, "btn_AfterTaskImages");
+            s.Upload("btn_BeforeImages");
+            s.Upload("btn_AfterTaskImages");
             Assert.Equal((2, 1), (Count(s, "imgBefore"), Count(s, "imgAfter")));
             Assert.Equal(new[] { "*BeforeTaskImage*", "*BeforeTaskImage*", "*AfterTaskImage*" }, Images(s, t).Select(n => n.S("notetext")));
         }
@@ -135,18 +120,18 @@ namespace Civic.Tests
         {
             using var s = Staff();
             OpenTask(s, "Fix bathroom light");
-            Do(s, "tap btn_AfterTaskImages", "tap btn_PickImg", "sheet Photo Library");
+            s.Do("tap btn_AfterTaskImages", "tap btn_PickImg", "sheet Photo Library");
             Assert.IsType<Staff_UploadImage>(s.Phone.CurrentPage);
             Assert.False(s.Phone.Find<Image>("img_Pick").IsVisible);
             Assert.False(s.Phone.Find<StackLayout>("stackImage").IsVisible);
             Assert.Empty(s.Phone.Alerts);
 
-            Do(s, "back");
-            Upload(s, "btn_AfterTaskImages", "Take Photo");
+            s.Do("back");
+            s.Upload("btn_AfterTaskImages", "Take Photo");
             Assert.IsType<Staff_OpenWorkTask>(s.Phone.CurrentPage);
             Assert.Equal((0, 1), (Count(s, "imgBefore"), Count(s, "imgAfter")));
             var note = Images(s, Task(s, "Fix bathroom light")).Single();
-            Assert.Equal(("*AfterTaskImage*", "rsa_whs_operationaltask", "image/png", Convert.ToBase64String(Png)),
+            Assert.Equal(("*AfterTaskImage*", "rsa_whs_operationaltask", "image/png", Convert.ToBase64String(Session.Png)),
                 (note.S("notetext"), note.S("objecttypecode"), note.S("mimetype"), note.S("documentbody")));
         }
 
@@ -157,13 +142,13 @@ namespace Civic.Tests
             OpenTask(s, "Fix bathroom light");
             var t = Task(s, "Fix bathroom light");
             lock (s.Store) s.Store.Records.Remove(t.Id);            // the server refuses the first upload
-            WithPng(s, "tap btn_BeforeImages", "tap btn_PickImg", "sheet Photo Library", "tap btn_Submit");
+            s.WithPicture("tap btn_BeforeImages", "tap btn_PickImg", "sheet Photo Library", "tap btn_Submit");
             Assert.Equal("Try again", s.Phone.Alerts.Single().Message);
 
             lock (s.Store) s.Store.Records[t.Id] = t;
-            Do(s, "alert OK", "tap btn_Submit");
+            s.Do("alert OK", "tap btn_Submit");
             Assert.Equal("Image Uploaded Successfully", s.Phone.Alerts.Single().Message);
-            Assert.Equal(Convert.ToBase64String(Png), Images(s, t).Single().S("documentbody"));
+            Assert.Equal(Convert.ToBase64String(Session.Png), Images(s, t).Single().S("documentbody"));
         }
 
         [Fact]
@@ -172,13 +157,13 @@ namespace Civic.Tests
             using var s = Staff();
             int Tasks() { lock (s.Store) return s.Store.Of("rsa_whs_operationaltask").Count(); }
             int before = Tasks();
-            Do(s, "tap New", "sheet New Work Task", "pick pkr_category 1", "type txt_Title Roof check", "type txt_desc Look at the roof", "pick pkr_priority 3", "pick pkr_Prop 1", "tap btn_CreateNew");
+            s.Do("tap New", "sheet New Work Task", "pick pkr_category 1", "type txt_Title Roof check", "type txt_desc Look at the roof", "pick pkr_priority 3", "pick pkr_Prop 1", "tap btn_CreateNew");
             Assert.Equal("Please fill all mandatory fields", s.Phone.Toasts.Last());   // the shown subcategory is required
             Assert.Equal(before, Tasks());
 
-            Do(s, "pick pkr_category 0");
+            s.Do("pick pkr_category 0");
             Assert.False(s.Phone.Find<Picker>("pkr_Subcategory").IsVisible);
-            Do(s, "tap btn_CreateNew");
+            s.Do("tap btn_CreateNew");
             var t = Task(s, "Roof check");
             Assert.Equal(("Inspection", null, "Parkside Units", 810120003, 810120003),
                 (Ref(s, t, "rsa_whs_taskcategory"), Ref(s, t, "rsa_whs_tasksubcategory"), Ref(s, t, "building"), t.I("urgency"), t.I("timing_flexibility")));
@@ -189,12 +174,12 @@ namespace Civic.Tests
         {
             using var s = Staff();
             OpenTask(s, "Fix bathroom light");
-            Do(s, "type txt_title ", "tap btn_Save");
+            s.Do("type txt_title ", "tap btn_Save");
             Assert.Equal("Fill all required informations", s.Phone.Toasts.Last());
             var t = Task(s, "Fix bathroom light");
             Assert.Equal("Bathroom light", Ref(s, t, "property_feature"));
 
-            Do(s, "type txt_title Fix bathroom light", "pick pkr_propfeature 0", "tap btn_Save");
+            s.Do("type txt_title Fix bathroom light", "pick pkr_propfeature 0", "tap btn_Save");
             Assert.Equal("Work task Updated", s.Phone.Toasts.Last());
             Assert.Null(t["property_feature"]);
         }

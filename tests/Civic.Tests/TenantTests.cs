@@ -18,19 +18,8 @@ namespace Civic.Tests
     public class TenantTests
     {
         static readonly Guid TenantId = Guid.Parse("10000000-0000-0000-0000-000000000001"), TapRequest = Guid.Parse("60000000-0000-0000-0000-000000000001");
-        static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
 
         static Session Tenant() => Session.Start("tenant@civic.test", "tenant123");
-
-        /// <summary>Runs the commands while the phone's gallery and camera hand back a tiny PNG.</summary>
-        static string WithPicture(Session s, params string[] commands)
-        {
-            string file = Path.GetTempFileName();
-            File.WriteAllBytes(file, Png);
-            Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", file);
-            try { return s.Do(commands); }
-            finally { Environment.SetEnvironmentVariable("CIVIC_PICK_FILE", null); File.Delete(file); }
-        }
 
         static T Locked<T>(Session s, Func<Store, T> read) { lock (s.Store) return read(s.Store); }
 
@@ -83,8 +72,8 @@ namespace Civic.Tests
 
             s.Do("tap btn_Upload");
             Assert.IsType<Tenant_UploadImage>(s.Phone.CurrentPage);
-            WithPicture(s, "tap btn_PickImg", "sheet Photo Library", "tap btn_Submit", "alert OK");
-            Assert.Equal(Png, Convert.FromBase64String(Locked(s, st => st.Notes(r.Id, files: true).Single().S("documentbody"))));
+            s.WithPicture("tap btn_PickImg", "sheet Photo Library", "tap btn_Submit", "alert OK");
+            Assert.Equal(Session.Png, Convert.FromBase64String(Locked(s, st => st.Notes(r.Id, files: true).Single().S("documentbody"))));
             Assert.Contains("imglist: FlowListView 1 items", s.Do("tap btn_back"));
             Assert.Contains($"[0] Broken window | {DateTime.Now:dd MMM, yyyy} | Pending", s.Do("tap btn_Done"));
         }
@@ -94,10 +83,10 @@ namespace Civic.Tests
         {
             using var s = Tenant();
             s.Do("row PendingList 1", "tap btn_img");
-            WithPicture(s, "tap btn_PickImg", "sheet Photo Library", "tap btn_Submit");
+            s.WithPicture("tap btn_PickImg", "sheet Photo Library", "tap btn_Submit");
             Assert.Equal("Image Uploaded Successfully", s.Phone.Alerts.Single().Message);
-            WithPicture(s, "alert OK", "tap btn_back", "tap btn_img", "tap btn_PickImg", "sheet Take Photo", "tap btn_Submit", "alert OK");
-            Assert.Equal(2, Locked(s, st => st.Notes(TapRequest, files: true).Count(n => n.S("documentbody") == Convert.ToBase64String(Png))));
+            s.WithPicture("alert OK", "tap btn_back", "tap btn_img", "tap btn_PickImg", "sheet Take Photo", "tap btn_Submit", "alert OK");
+            Assert.Equal(2, Locked(s, st => st.Notes(TapRequest, files: true).Count(n => n.S("documentbody") == Convert.ToBase64String(Session.Png))));
             Assert.Contains("imglist: FlowListView 2 items", s.Do("tap btn_back"));
             s.Do("row imglist 0");
             Assert.IsType<ImageViewer>(s.Phone.Popup);
@@ -135,7 +124,7 @@ namespace Civic.Tests
         {
             using var s = Tenant();
             s.Do("row PendingList 1", "tap ic_comments", "type txt_title Still dripping", "type txt_desc Worse today.");
-            WithPicture(s, "tap btn_img", "sheet Photo Library");
+            s.WithPicture("tap btn_img", "sheet Photo Library");
             s.Do("tap btn_Submit");
             Assert.Equal(new[] { "Service request updated", "Image Uploaded Successfully" }, s.Phone.Toasts.TakeLast(2));
             s.Do("tap btn_Submit", "tap ic_comments", "type txt_title No image", "type txt_desc Plain comment.", "tap btn_Submit");
