@@ -179,12 +179,7 @@ public static class Options
 {
     static Dictionary<int, string> Set(int first, params string[] texts) => texts.Select((t, i) => (t, i)).ToDictionary(x => first + x.i, x => x.t);
     public static readonly Dictionary<int, string> Flexibility = Set(810120000, "Emergency", "ASAP, next few days", "Next few weeks", "Flexible");
-    public static readonly Dictionary<int, string> Urgency = Set(810120000, "Emergency-Critical(Extreme Risk)", "Urgent Repair-Non-critical(High Risk)", "General Maintenance(Medium Risk)", "Routine Maintenance(Low Risk)");
-    public static readonly Dictionary<int, string> Status = Set(810120000, "Pending", "Quotes Requested", "Third Party Notified", "Contractor Assigned", "Completed - Pending Review",
-        "Under Review by Property Team", "Suggested by Contractor", "Completed - Work Acceptable", "Completed - Work Unsatisfactory");
-    public static readonly Dictionary<int, string> Quality = new() { [810120000] = "Acceptable", [810120001] = "Unsatisfactory" };
     public static readonly Dictionary<int, string> Area = Set(810120000, "Front Gardens", "Rear Gardens", "Garage", "Entry/Exterior", "Kitchen", "Dining", "Lounge",
         "Bedroom 1", "Bedroom 2", "Bedroom 3", "Main Bathroom", "Ensuite Bathroom", "Laundry", "Carport", "Other");
-    public static readonly Dictionary<int, string> Frequency = Set(100000000, "Non repeating", "Daily", "Weekly", "Monthly", "Quarterly", "Six months", "Annual", "2 years", "3 years");
     public static string? Text(Dictionary<int, string> set, int code) => set.TryGetValue(code, out var t) ? t : null;
 }

@@ -42,7 +42,7 @@ public static class Tenant
         return (object)new
         {
             propertyservicerequesttitle = r.S("name"), ID = Id(r.Id), PropertyID = Id(r.G("building")),
-            ServiceStatus = status, ServiceStatusName2 = Options.Text(Options.Status, status),
+            ServiceStatus = status,
             urgency = r.I("request_urgency"), TimeFlexibility = r.I("timing_flexibility"),
             property = s.Name(r.G("building")), roomspace = s.Name(r.G("roomspace")), roomspaceid = Id(r.G("roomspace")),
             description = r.S("requestdetails"), RequestDetail = r.S("requestdetails"),
@@ -52,14 +52,5 @@ public static class Tenant
     }).ToList();
 
     /// <summary>GenericGet's option texts. request_urgency holds flexibility codes: Tenant_NewService fills its flexibility picker from it.</summary>
-    static IEnumerable<string> OptionSet(string attribute) => attribute switch
-    {
-        "request_urgency" or "timing_flexibility" => Options.Flexibility.Values,
-        "urgency" => Options.Urgency.Values,
-        "request_status" or "work_task_status" => Options.Status.Values,
-        "quality_of_work" => Options.Quality.Values,
-        "area_for_property_condition_report" => Options.Area.Values,
-        "frequency" => Options.Frequency.Values,
-        _ => Enumerable.Empty<string>(),
-    };
+    static IEnumerable<string> OptionSet(string attribute) => attribute == "request_urgency" ? Options.Flexibility.Values : Enumerable.Empty<string>();
 }
