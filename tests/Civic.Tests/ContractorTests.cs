@@ -19,13 +19,10 @@ namespace Civic.Tests
             Wt2 = Guid.Parse("70000000-0000-0000-0000-000000000002"),
             Quote = Guid.Parse("62000000-0000-0000-0000-000000000001");
 
-        /// <summary>Carries out each command in turn.</summary>
-
         static Session Start() => Session.Start("contractor@civic.test", "contractor123");
 
-        static T Read<T>(Session s, Func<Store, T> read) { lock (s.Store) return read(s.Store); }
-        static Rec Task(Session s, Guid id) => Read(s, st => st.Get(id));
-        static Rec[] NotesOn(Session s, Guid id) => Read(s, st => st.Notes(id, files: true).ToArray());
+        static Rec Task(Session s, Guid id) => s.Read(st => st.Get(id));
+        static Rec[] NotesOn(Session s, Guid id) => s.Read(st => st.Notes(id, files: true).ToArray());
 
         static ContreactorPayload[] Rows(Session s) => ((System.Collections.Generic.IEnumerable<ContreactorPayload>)s.Phone.Find<ListView>("worktasklist").ItemsSource).ToArray();
 
@@ -33,8 +30,6 @@ namespace Civic.Tests
         static void Open(Session s, string title) => s.Do("row " + Array.FindIndex(Rows(s), r => r.worktitle == title));
 
         static bool Shown(Session s, string name) => s.Phone.Find<VisualElement>(name).IsVisible;
-        static string[] Items(Session s, string picker) => s.Phone.Find<Picker>(picker).Items.ToArray();
-        static int Images(Session s, string list) => s.Phone.Find<FlowListView>(list).FlowItemsSource?.Count ?? 0;
 
 
 
@@ -113,7 +108,7 @@ namespace Civic.Tests
             var note = NotesOn(s, Wt2).Single();
             Assert.Equal("*AfterTaskImage*", note.S("notetext"));
             Assert.Equal(Convert.ToBase64String(Session.Png), note.S("documentbody"));
-            Assert.Equal(1, Images(s, "imglistAfter"));
+            Assert.Equal(1, s.ImageCount("imglistAfter"));
             s.Do("row imglistAfter 0");
             Assert.IsType<ImageViewer>(s.Phone.Popup);
         }
@@ -124,18 +119,18 @@ namespace Civic.Tests
             using var s = Start();
             Open(s, "Replace kitchen tap washer");
             s.Do("tap img_Add.png");
-            Assert.Equal(new[] { "<Blank>", "Bathroom light", "Kitchen sink and tap", "Oven" }, Items(s, "pkr_propfeature"));
-            Assert.Equal(new[] { "Kitchen oven" }, Items(s, "pkr_Asset"));
+            Assert.Equal(new[] { "<Blank>", "Bathroom light", "Kitchen sink and tap", "Oven" }, s.Items("pkr_propfeature"));
+            Assert.Equal(new[] { "Kitchen oven" }, s.Items("pkr_Asset"));
             s.Do("type txt_Title New mixer tap", "type txt_desc The tap body is cracked", "pick pkr_timingflex 1", "pick pkr_propfeature 2",
                  "pick pkr_Asset 0", "type txt_estCost 120", "tap btn_Submit");
-            var t = Read(s, st => st.Of("rsa_whs_operationaltask").Single(r => r.S("rsa_whs_name") == "New mixer tap"));
+            var t = s.Read(st => st.Of("rsa_whs_operationaltask").Single(r => r.S("rsa_whs_name") == "New mixer tap"));
             Assert.Equal((810120006, 810120001, "120"), (t.I("work_task_status"), t.I("timing_flexibility"), t.S("estimated_cost")));
             Assert.Equal(new Guid?[] { Wt1, Me, Guid.Parse("22000000-0000-0000-0000-000000000001"), Guid.Parse("80000000-0000-0000-0000-000000000001") },
                 new[] { "rsa_whs_parentoperationstask", "createdby", "property_feature", "related_asset" }.Select(t.G));
 
             s.Upload("btn_Img");
             Assert.Equal("*BeforeTaskImage*", NotesOn(s, t.Id).Single().S("notetext"));
-            Assert.Equal(1, Images(s, "imglist"));
+            Assert.Equal(1, s.ImageCount("imglist"));
             s.Do("tap btn_Done");
             Assert.Contains(Rows(s), r => r.worktitle == "New mixer tap" && r.ServiceStatusName == "Suggested by Contractor");
         }
@@ -146,14 +141,14 @@ namespace Civic.Tests
             using var s = Start();
             Open(s, "Fix bathroom light");
             s.Do("tap btn_AddEquip", "pick pkr_AssetCat 0", "pick pkr_AssetSub 0");
-            Assert.Equal(new[] { "Cooking", "Cooling" }, Items(s, "pkr_AssetSub"));
-            Assert.Equal(new[] { "Electric oven", "Gas cooktop" }, Items(s, "pkr_AssetSubType"));
+            Assert.Equal(new[] { "Cooking", "Cooling" }, s.Items("pkr_AssetSub"));
+            Assert.Equal(new[] { "Electric oven", "Gas cooktop" }, s.Items("pkr_AssetSubType"));
             s.Do("pick pkr_AssetCat 1");   // another category: its subcategories only, no stale types
-            Assert.Equal(new[] { "Hot water" }, Items(s, "pkr_AssetSub"));
-            Assert.Empty(Items(s, "pkr_AssetSubType"));
+            Assert.Equal(new[] { "Hot water" }, s.Items("pkr_AssetSub"));
+            Assert.Empty(s.Items("pkr_AssetSubType"));
             s.Do("pick pkr_AssetSub 0", "pick pkr_AssetSubType 0", "type txt_title Hot water unit", "type txt_desc Gas storage unit",
                  "type txt_model R1", "type txt_SerialNo S-9", "type txt_Cost 990", "tap img_DatePicker", "date dp_Expire 2028-01-31", "tap btn_Submit");
-            var a = Read(s, st => st.Of("rsa_asset").Single(r => r.S("rsa_name") == "Hot water unit"));
+            var a = s.Read(st => st.Of("rsa_asset").Single(r => r.S("rsa_name") == "Hot water unit"));
             Assert.Equal(new Guid?[] { Guid.Parse("40000000-0000-0000-0000-000000000002"), Guid.Parse("41000000-0000-0000-0000-000000000003"),
                 Guid.Parse("42000000-0000-0000-0000-000000000004"), Guid.Parse("20000000-0000-0000-0000-000000000001") },
                 new[] { "asset_category", "asset_subcategory", "asset_subcategory_type", "building" }.Select(a.G));
@@ -161,7 +156,7 @@ namespace Civic.Tests
 
             s.Upload("btn_PickImg");
             Assert.Single(NotesOn(s, a.Id));
-            Assert.Equal(1, Images(s, "imglist"));
+            Assert.Equal(1, s.ImageCount("imglist"));
             s.Do("tap btn_done");
             Assert.IsType<Contractor_WorkTask>(s.Phone.CurrentPage);
         }
@@ -204,11 +199,11 @@ namespace Civic.Tests
         public void Submit_WithARequiredFieldEmpty_SendsNothing()
         {
             using var s = Start();
-            int before = Read(s, st => st.Records.Count);
+            int before = s.Read(st => st.Records.Count);
             Open(s, "Fix bathroom light");
             s.Do("tap img_Add.png", "type txt_Title X", "pick pkr_timingflex 0", "tap btn_Submit", "back",
                  "tap btn_AddEquip", "type txt_title Y", "type txt_desc Z", "tap btn_Submit");
-            Assert.Equal(before, Read(s, st => st.Records.Count));
+            Assert.Equal(before, s.Read(st => st.Records.Count));
             Assert.Equal(new[] { "Please fill all mandatory data", "Please fill all mandatory fields" }, s.Phone.Toasts);
         }
     }

@@ -1,12 +1,15 @@
 // Shared start of the job tests: the server stand-in on a free loopback port and the phone stand-in against it.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
 using Civic.Server;
+using DLToolkit.Forms.Controls;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Xamarin.Forms;
 
 namespace Civic.Tests
 {
@@ -57,6 +60,14 @@ namespace Civic.Tests
         /// <summary>Taps the page's upload button, picks a picture, submits it and goes back.</summary>
         public string Upload(string button, string source = "Photo Library") =>
             WithPicture("tap " + button, "tap btn_PickImg", "sheet " + source, "tap btn_Submit", "alert OK", "tap btn_back");
+
+        /// <summary>Reads what the server holds, under its lock.</summary>
+        public T Read<T>(Func<Store, T> read) { lock (Store) return read(Store); }
+
+        /// <summary>The selected item and the items of a picker on screen; the pictures an image list shows.</summary>
+        public string Picked(string picker) => (string)Phone.Find<Picker>(picker).SelectedItem;
+        public List<string> Items(string picker) => Phone.Find<Picker>(picker).Items.ToList();
+        public int ImageCount(string list) => Phone.Find<FlowListView>(list).FlowItemsSource?.Count ?? 0;
 
         public string Do(params string[] commands) => commands.Select(Phone.Execute).ToList().LastOrDefault();
 

@@ -17,9 +17,7 @@ namespace Civic.Tests
 
         /// <summary>The one stored record of entity with this name.</summary>
         static Rec Only(Session s, string entity, string name) { lock (s.Store) return s.Store.Of(entity).Single(r => Store.NameOf(r) == name); }
-        static T Get<T>(Session s, Func<T> read) { lock (s.Store) return read(); }
-        static int Images(Session s, Guid? id) => Get(s, () => s.Store.Notes(id, files: true).Count());
-        static string Picked(Session s, string picker) => (string)s.Phone.Find<Picker>(picker).SelectedItem;
+        static int Images(Session s, Guid? id) => s.Read(_ => s.Store.Notes(id, files: true).Count());
 
 
         [Fact]
@@ -36,9 +34,9 @@ namespace Civic.Tests
             Assert.Contains("[0] Kitchen oven | 01 Mar, 2026 | HBF113BR0A", s.Do("tap Asset"));
             Assert.Contains("== AS-1001 (Staff_EditAssetEquip) ==", s.Do("row 0"));
             Assert.Equal("Kitchen oven", s.Phone.Find<Entry>("txt_title").Text);
-            Assert.Equal("Oven", Picked(s, "dp_propFeature"));
+            Assert.Equal("Oven", s.Picked("dp_propFeature"));
             s.Do("back", "tap New");
-            Assert.Equal("Harbour House", Picked(s, "pkr_prop"));
+            Assert.Equal("Harbour House", s.Picked("pkr_prop"));
         }
 
         [Fact]
@@ -50,7 +48,7 @@ namespace Civic.Tests
             Assert.Contains("New Property Service Request created", s.Phone.Toasts);
             var r = Only(s, "building_service_request", "Broken window");
             Assert.Equal((810120001, G("20000000-0000-0000-0000-000000000001"), G("22000000-0000-0000-0000-000000000001"), "Lounge window cracked"),
-                Get(s, () => (r.I("timing_flexibility"), r.G("building"), r.G("property_feature"), r.S("requestdetails"))));
+                s.Read(_ => (r.I("timing_flexibility"), r.G("building"), r.G("property_feature"), r.S("requestdetails"))));
             s.Upload("btn_Upload");
             Assert.Equal(1, Images(s, r.Id));
             Assert.Contains("[0] Broken window | ", s.Do("tap btn_Done"));
@@ -60,11 +58,11 @@ namespace Civic.Tests
             s.Do("tap btn_Submit");
             Assert.Contains("Property Service Request Updated", s.Phone.Toasts);
             Assert.Equal(("Broken lounge window", 810120003, G("22000000-0000-0000-0000-000000000002")),
-                Get(s, () => (r.S("name"), r.I("timing_flexibility"), r.G("property_feature"))));
+                s.Read(_ => (r.S("name"), r.I("timing_flexibility"), r.G("property_feature"))));
             Assert.Equal(2, Images(s, r.Id));
             Assert.Contains("imglist: FlowListView 2 items", s.Do("row 0"));
             Assert.Equal("Broken lounge window", s.Phone.Find<Entry>("txt_ReqTitle").Text);
-            Assert.Equal(("Flexible", "Bathroom light"), (Picked(s, "pkr_flex"), Picked(s, "pkr_propfeature")));
+            Assert.Equal(("Flexible", "Bathroom light"), (s.Picked("pkr_flex"), s.Picked("pkr_propfeature")));
         }
 
         [Fact]
@@ -77,24 +75,24 @@ namespace Civic.Tests
             Assert.Contains("New Asset Added", s.Phone.Toasts);
             var a = Only(s, "rsa_asset", "Hallway heater");
             Assert.Equal((G("42000000-0000-0000-0000-000000000003"), G("10000000-0000-0000-0000-000000000006"), 866760000, G("22000000-0000-0000-0000-000000000004")),
-                Get(s, () => (a.G("asset_subcategory_type"), a.G("owner_contact"), a.I("owned_by_a_tenant"), a.G("property_feature"))));
+                s.Read(_ => (a.G("asset_subcategory_type"), a.G("owner_contact"), a.I("owned_by_a_tenant"), a.G("property_feature"))));
             Assert.Equal((G("30000000-0000-0000-0000-000000000005"), G("30000000-0000-0000-0000-000000000002"), G("30000000-0000-0000-0000-000000000003"), new DateTime(2028, 3, 15)),
-                Get(s, () => (a.G("assetequipsupplier"), a.G("rsandis_manufacturer"), a.G("maintenance_responsibility"), a.D("warrantyexpires"))));
-            Assert.Equal("Bought in 2026", Get(s, () => s.Store.Notes(a.Id, files: false).Single().S("notetext")));
+                s.Read(_ => (a.G("assetequipsupplier"), a.G("rsandis_manufacturer"), a.G("maintenance_responsibility"), a.D("warrantyexpires"))));
+            Assert.Equal("Bought in 2026", s.Read(_ => s.Store.Notes(a.Id, files: false).Single().S("notetext")));
             s.Upload("btn_PickImg");
             Assert.Equal(1, Images(s, a.Id));
             Assert.Contains("[0] Hallway heater | ", s.Do("tap btn_done"));
 
             Assert.Contains("imglist: FlowListView 1 items", s.Do("row 0"));
             Assert.Equal(("Cooling", "Split system", "Metro Electrical Wholesale", "Rinnai", "Civic Disability Services", "Air conditioner"),
-                (Picked(s, "pkr_AssetSub"), Picked(s, "pkr_AssetType"), Picked(s, "pkr_Supplier"), Picked(s, "pkr_Manufacture"), Picked(s, "pkr_MainResponse"), Picked(s, "dp_propFeature")));
+                (s.Picked("pkr_AssetSub"), s.Picked("pkr_AssetType"), s.Picked("pkr_Supplier"), s.Picked("pkr_Manufacture"), s.Picked("pkr_MainResponse"), s.Picked("dp_propFeature")));
             Assert.Equal(("15-03-2028", "Bought in 2026"), (s.Phone.Find<Entry>("lbl_DateExpire").Text, s.Phone.Find<Editor>("txt_Notes").Text));
             s.Do("pick pkr_Supplier 2", "pick pkr_MainResponse 1", "type txt_Model X2", "tap btn_Submit");
             Assert.Contains("Asset Record Updated", s.Phone.Toasts);
             Assert.Equal((G("30000000-0000-0000-0000-000000000004"), G("30000000-0000-0000-0000-000000000001"), "X2", new DateTime(2028, 3, 15)),
-                Get(s, () => (a.G("assetequipsupplier"), a.G("maintenance_responsibility"), a.S("rsandis_model"), a.D("warrantyexpires"))));
+                s.Read(_ => (a.G("assetequipsupplier"), a.G("maintenance_responsibility"), a.S("rsandis_model"), a.D("warrantyexpires"))));
             s.Do("back", "row 0");
-            Assert.Equal(("Sydney Plumbing Supplies", "Bosch Australia", "X2"), (Picked(s, "pkr_Supplier"), Picked(s, "pkr_MainResponse"), s.Phone.Find<Entry>("txt_Model").Text));
+            Assert.Equal(("Sydney Plumbing Supplies", "Bosch Australia", "X2"), (s.Picked("pkr_Supplier"), s.Picked("pkr_MainResponse"), s.Phone.Find<Entry>("txt_Model").Text));
         }
 
         [Fact]
@@ -104,7 +102,7 @@ namespace Civic.Tests
             var task = G("70000000-0000-0000-0000-000000000003");
             s.Do("tap Inspection", "row 0", "type txt_personalNotes Bring a ladder", "tap btn_Save");
             Assert.Contains("Work task Updated", s.Phone.Toasts);
-            Assert.Equal("Bring a ladder", Get(s, () => s.Store.Get(task).S("personal_notes")));
+            Assert.Equal("Bring a ladder", s.Read(_ => s.Store.Get(task).S("personal_notes")));
             var items = s.Do("row 0", "tap Inspection");
             Assert.Contains("[0] Front garden | 17 Dec, 2026 | Front Gardens", items);
             Assert.Contains("[1] Kitchen | 17 Dec, 2026 | Kitchen", items);
@@ -114,7 +112,7 @@ namespace Civic.Tests
             s.Do("pick pkr_Area 5", "pick pkr_Clean 1", "type txt_Notes Tiles cracked", "date dp_TargetDate 2027-01-15", "tap btn_Save");
             Assert.Contains("Inspection Updated", s.Phone.Toasts);
             var item = G("71000000-0000-0000-0000-000000000002");
-            Assert.Equal((810120005, 810120001, 810120000, "Tiles cracked", new DateTime(2027, 1, 15)), Get(s, () =>
+            Assert.Equal((810120005, 810120001, 810120000, "Tiles cracked", new DateTime(2027, 1, 15)), s.Read(_ =>
             {
                 var r = s.Store.Get(item);
                 return (r.I("area_for_property_condition_report"), r.I("clean"), r.I("undamaged"), r.S("inspection_comment"), r.D("target_date"));
@@ -127,7 +125,7 @@ namespace Civic.Tests
 
             Assert.Contains("imglist: FlowListView 1 items", s.Do("row 1"));
             Assert.Equal(("Dining", "No", "Tiles cracked", new DateTime(2027, 1, 15)),
-                (Picked(s, "pkr_Area"), Picked(s, "pkr_Clean"), s.Phone.Find<Editor>("txt_Notes").Text, s.Phone.Find<DatePicker>("dp_TargetDate").Date));
+                (s.Picked("pkr_Area"), s.Picked("pkr_Clean"), s.Phone.Find<Editor>("txt_Notes").Text, s.Phone.Find<DatePicker>("dp_TargetDate").Date));
         }
 
         // ---- rules ----
@@ -146,14 +144,14 @@ namespace Civic.Tests
         public void PropertyServiceRequest_MissingRequiredField_ToastsAndSendsNothing()
         {
             using var s = Staff();
-            int Count() => Get(s, () => s.Store.Of("building_service_request").Count());
+            int Count() => s.Read(_ => s.Store.Of("building_service_request").Count());
             s.Do("tap New", "sheet New Property Service Request", "tap btn_Submit", "type txt_ReqTitle Window", "tap btn_Submit", "pick pkr_flex 0", "tap btn_Submit");
             Assert.Equal(new[] { "Please enter title", "Please select Service Flexibility", "Please fill service description" }, s.Phone.Toasts);
             Assert.Equal(5, Count());
             s.Do("back", "row 0", "type txt_ReqTitle  ", "tap btn_Submit");
             Assert.Equal("Please enter title", s.Phone.Toasts.Last());
             Assert.IsType<Civic.StaffUI.Staff_PropertyWorkTaskDetails>(s.Phone.CurrentPage);
-            Assert.Equal("Air conditioner noisy", Get(s, () => s.Store.Get(G("60000000-0000-0000-0000-000000000005")).S("name")));
+            Assert.Equal("Air conditioner noisy", s.Read(_ => s.Store.Get(G("60000000-0000-0000-0000-000000000005")).S("name")));
         }
 
         [Fact]
@@ -163,7 +161,7 @@ namespace Civic.Tests
             s.Do("tap Asset List", "row 0", "pick pkr_Supplier 0", "switch sw_IsClean off", "tap btn_Submit");
             var a = G("80000000-0000-0000-0000-000000000001");
             Assert.Equal(((Guid?)null, 866760001, 866760000, new DateTime(2027, 6, 30)),
-                Get(s, () => (s.Store.Get(a).G("assetequipsupplier"), s.Store.Get(a).I("clean"), s.Store.Get(a).I("working"), s.Store.Get(a).D("warrantyexpires"))));
+                s.Read(_ => (s.Store.Get(a).G("assetequipsupplier"), s.Store.Get(a).I("clean"), s.Store.Get(a).I("working"), s.Store.Get(a).D("warrantyexpires"))));
         }
 
         [Fact]
@@ -173,7 +171,7 @@ namespace Civic.Tests
             s.Do("tap Inspection", "row 0", "tap Inspection", "row 0", "tap btn_Prev");
             Assert.Equal("Front garden", s.Phone.Find<Entry>("txt_title").Text);
             s.Do("tap btn_Next", "tap btn_Next", "tap btn_Next");
-            Assert.Equal(("Main bathroom", "Main Bathroom", "Yes"), (s.Phone.Find<Entry>("txt_title").Text, Picked(s, "pkr_Area"), Picked(s, "pkr_Clean")));
+            Assert.Equal(("Main bathroom", "Main Bathroom", "Yes"), (s.Phone.Find<Entry>("txt_title").Text, s.Picked("pkr_Area"), s.Picked("pkr_Clean")));
         }
     }
 }

@@ -16,9 +16,6 @@ namespace Civic.Tests
     {
 
         static Session Staff() => Session.Start("staff@civic.test", "staff123");
-        static string Sel(Session s, string picker) { var p = s.Phone.Find<Picker>(picker); return p.SelectedIndex < 0 ? null : p.Items[p.SelectedIndex]; }
-        static List<string> Items(Session s, string picker) => s.Phone.Find<Picker>(picker).Items.ToList();
-        static int Count(Session s, string images) => s.Phone.Find<FlowListView>(images).FlowItemsSource?.Count ?? 0;
         static List<string> Rows<T>(Session s, string list, Func<T, string> text) => s.Phone.Find<ListView>(list).ItemsSource.Cast<T>().Select(text).ToList();
         static Rec Task(Session s, string title) { lock (s.Store) return s.Store.Of("rsa_whs_operationaltask").Single(t => t.S("rsa_whs_name") == title); }
         static string Ref(Session s, Rec r, string field) { lock (s.Store) return s.Store.Name(r.G(field)); }
@@ -61,12 +58,12 @@ namespace Civic.Tests
         {
             using var s = Staff();
             s.Do("tap New", "sheet New Work Task", "pick pkr_category 1");
-            Assert.Equal(new[] { "Inspection", "Maintenance" }, Items(s, "pkr_category"));
-            Assert.Equal(new[] { "Electrical repair", "Plumbing repair" }, Items(s, "pkr_Subcategory"));
-            Assert.Equal(new[] { "Nina New", "Tara Tenant", "Tina Tenant", "Tom Tenant" }, Items(s, "pkr_reqContact"));
+            Assert.Equal(new[] { "Inspection", "Maintenance" }, s.Items("pkr_category"));
+            Assert.Equal(new[] { "Electrical repair", "Plumbing repair" }, s.Items("pkr_Subcategory"));
+            Assert.Equal(new[] { "Nina New", "Tara Tenant", "Tina Tenant", "Tom Tenant" }, s.Items("pkr_reqContact"));
             s.Do("pick pkr_Prop 0");
-            Assert.Equal(new[] { "<Blank>", "Bathroom light", "Kitchen sink and tap", "Oven" }, Items(s, "pkr_RFS"));
-            Assert.Equal(new[] { "Kitchen oven" }, Items(s, "pkr_RelAsset"));
+            Assert.Equal(new[] { "<Blank>", "Bathroom light", "Kitchen sink and tap", "Oven" }, s.Items("pkr_RFS"));
+            Assert.Equal(new[] { "Kitchen oven" }, s.Items("pkr_RelAsset"));
             s.Do("pick pkr_Subcategory 1", "type txt_Title Gutter clean", "type txt_desc Clear the gutters", "pick pkr_priority 2",
                 "pick pkr_RFS 3", "pick pkr_reqContact 2", "pick pkr_RelAsset 0", "type txt_Notes Bring a ladder", "tap btn_CreateNew");
             Assert.Contains("Work task created", s.Phone.Toasts);
@@ -79,7 +76,7 @@ namespace Civic.Tests
 
             s.Upload("btn_Upload");
             Assert.IsType<Staff_NewWorkTask>(s.Phone.CurrentPage);
-            Assert.Equal(1, Count(s, "imglist"));
+            Assert.Equal(1, s.ImageCount("imglist"));
             var note = Images(s, t).Single();
             Assert.Equal(("*BeforeTaskImage*", Convert.ToBase64String(Session.Png)), (note.S("notetext"), note.S("documentbody")));
 
@@ -93,9 +90,9 @@ namespace Civic.Tests
             using var s = Staff();
             OpenTask(s, "Replace kitchen tap washer");
             Assert.Equal(new[] { "Contractor Assigned", "Maintenance", "Plumbing repair", "Urgent Repair-Non-critical(High Risk)", "Harbour House", "Kitchen sink and tap", "Tina Tenant", null },
-                new[] { "pkr_Status", "pkr_taskCat", "pkr_taskSubCat", "pkr_priority", "pkr_property", "pkr_propfeature", "pkr_reqContact", "pkr_relAsset" }.Select(p => Sel(s, p)));
+                new[] { "pkr_Status", "pkr_taskCat", "pkr_taskSubCat", "pkr_priority", "pkr_property", "pkr_propfeature", "pkr_reqContact", "pkr_relAsset" }.Select(p => s.Picked(p)));
             Assert.Equal("Tenant works from home.", s.Phone.Find<Editor>("txt_personalNotes").Text);
-            Assert.Equal(1, Count(s, "imgBefore"));
+            Assert.Equal(1, s.ImageCount("imgBefore"));
 
             s.Do("pick pkr_Status 6", "pick pkr_priority 0", "pick pkr_propfeature 3", "pick pkr_reqContact 3", "pick pkr_relAsset 0",
                 "type txt_title Replace tap washer", "type txt_personalNotes Ring first", "tap btn_Save");
@@ -106,12 +103,12 @@ namespace Civic.Tests
 
             OpenTask(s, "Replace tap washer");
             Assert.Equal(new[] { "Completed - Work Acceptable", "Emergency-Critical(Extreme Risk)", "Oven", "Tom Tenant", "Kitchen oven" },
-                new[] { "pkr_Status", "pkr_priority", "pkr_propfeature", "pkr_reqContact", "pkr_relAsset" }.Select(p => Sel(s, p)));
+                new[] { "pkr_Status", "pkr_priority", "pkr_propfeature", "pkr_reqContact", "pkr_relAsset" }.Select(p => s.Picked(p)));
             Assert.Equal("Ring first", s.Phone.Find<Editor>("txt_personalNotes").Text);
 
             s.Upload("btn_BeforeImages");
             s.Upload("btn_AfterTaskImages");
-            Assert.Equal((2, 1), (Count(s, "imgBefore"), Count(s, "imgAfter")));
+            Assert.Equal((2, 1), (s.ImageCount("imgBefore"), s.ImageCount("imgAfter")));
             Assert.Equal(new[] { "*BeforeTaskImage*", "*BeforeTaskImage*", "*AfterTaskImage*" }, Images(s, t).Select(n => n.S("notetext")));
         }
 
@@ -129,7 +126,7 @@ namespace Civic.Tests
             s.Do("back");
             s.Upload("btn_AfterTaskImages", "Take Photo");
             Assert.IsType<Staff_OpenWorkTask>(s.Phone.CurrentPage);
-            Assert.Equal((0, 1), (Count(s, "imgBefore"), Count(s, "imgAfter")));
+            Assert.Equal((0, 1), (s.ImageCount("imgBefore"), s.ImageCount("imgAfter")));
             var note = Images(s, Task(s, "Fix bathroom light")).Single();
             Assert.Equal(("*AfterTaskImage*", "rsa_whs_operationaltask", "image/png", Convert.ToBase64String(Session.Png)),
                 (note.S("notetext"), note.S("objecttypecode"), note.S("mimetype"), note.S("documentbody")));

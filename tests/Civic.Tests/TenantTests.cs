@@ -21,8 +21,6 @@ namespace Civic.Tests
 
         static Session Tenant() => Session.Start("tenant@civic.test", "tenant123");
 
-        static T Locked<T>(Session s, Func<Store, T> read) { lock (s.Store) return read(s.Store); }
-
         /// <summary>A request of the seed tenant that the server gains after the page loaded.</summary>
         static void AddRequest(Session s, string name, int status)
         {
@@ -56,14 +54,14 @@ namespace Civic.Tests
             string screen = s.Do("tap img_Add.png");
             Assert.Contains("lbl_prop: Label \"Harbour House\"", screen);
             Assert.Contains("(4 items 0:<Blank> 1:Bathroom light 2:Kitchen sink and tap 3:Oven)", screen);
-            int before = Locked(s, st => st.Of("building_service_request").Count());
+            int before = s.Read(st => st.Of("building_service_request").Count());
             s.Do("tap btn_Submit", "type txt_ReqTitle Broken window", "tap btn_Submit", "pick pkr_flex 2", "tap btn_Submit");
             Assert.Equal(new[] { "Please enter title", "Please select Service Flexibility", "Please fill service description" }, s.Phone.Toasts);
-            Assert.Equal(before, Locked(s, st => st.Of("building_service_request").Count()));
+            Assert.Equal(before, s.Read(st => st.Of("building_service_request").Count()));
 
             s.Do("pick pkr_propfeature 3", "type txt_desc The lounge window is cracked.", "tap btn_Submit");
             Assert.Equal("New service request created", s.Phone.Toasts.Last());
-            var (r, saved) = Locked(s, st =>
+            var (r, saved) = s.Read(st =>
             {
                 var x = st.Of("building_service_request").Single(q => q.S("name") == "Broken window");
                 return (x, new object[] { x.I("timing_flexibility"), x.S("requestdetails"), x.G("requesting_contact"), st.Name(x.G("building")), st.Name(x.G("property_feature")) });
@@ -73,7 +71,7 @@ namespace Civic.Tests
             s.Do("tap btn_Upload");
             Assert.IsType<Tenant_UploadImage>(s.Phone.CurrentPage);
             s.WithPicture("tap btn_PickImg", "sheet Photo Library", "tap btn_Submit", "alert OK");
-            Assert.Equal(Session.Png, Convert.FromBase64String(Locked(s, st => st.Notes(r.Id, files: true).Single().S("documentbody"))));
+            Assert.Equal(Session.Png, Convert.FromBase64String(s.Read(st => st.Notes(r.Id, files: true).Single().S("documentbody"))));
             Assert.Contains("imglist: FlowListView 1 items", s.Do("tap btn_back"));
             Assert.Contains($"[0] Broken window | {DateTime.Now:dd MMM, yyyy} | Pending", s.Do("tap btn_Done"));
         }
@@ -86,7 +84,7 @@ namespace Civic.Tests
             s.WithPicture("tap btn_PickImg", "sheet Photo Library", "tap btn_Submit");
             Assert.Equal("Image Uploaded Successfully", s.Phone.Alerts.Single().Message);
             s.WithPicture("alert OK", "tap btn_back", "tap btn_img", "tap btn_PickImg", "sheet Take Photo", "tap btn_Submit", "alert OK");
-            Assert.Equal(2, Locked(s, st => st.Notes(TapRequest, files: true).Count(n => n.S("documentbody") == Convert.ToBase64String(Session.Png))));
+            Assert.Equal(2, s.Read(st => st.Notes(TapRequest, files: true).Count(n => n.S("documentbody") == Convert.ToBase64String(Session.Png))));
             Assert.Contains("imglist: FlowListView 2 items", s.Do("tap btn_back"));
             s.Do("row imglist 0");
             Assert.IsType<ImageViewer>(s.Phone.Popup);
@@ -107,7 +105,7 @@ namespace Civic.Tests
 
             s.Do("pick pkr_flex 0", "tap btn_Save");
             Assert.Equal("Timing flexibility updated", s.Phone.Toasts.Last());
-            Assert.Equal(810120000, Locked(s, st => st.Get(TapRequest).I("timing_flexibility")));
+            Assert.Equal(810120000, s.Read(st => st.Get(TapRequest).I("timing_flexibility")));
             screen = s.Do("back", "row PendingList 1");
             Assert.Contains("pkr_flex: Picker \"Select Flexibility\" = \"Emergency\"", screen);
             Assert.DoesNotContain("btn_Save", screen);
@@ -130,7 +128,7 @@ namespace Civic.Tests
             s.Do("tap btn_Submit", "tap ic_comments", "type txt_title No image", "type txt_desc Plain comment.", "tap btn_Submit");
             string screen = s.Do("tap btn_Submit", "tap Comments");
             Assert.Contains("[0] No image | " + DateTime.Now.ToString("dd MMM yyyy") + " | Plain comment.\n      [1] Still dripping", screen);
-            var images = Locked(s, st => st.Children("update_building_service_request", "building_service_request", TapRequest)
+            var images = s.Read(st => st.Children("update_building_service_request", "building_service_request", TapRequest)
                 .ToDictionary(c => c.S("name"), c => st.Notes(c.Id, files: true).Count()));
             Assert.Equal(new[] { 0, 1, 0 }, new[] { "Plumber booked", "Still dripping", "No image" }.Select(n => images[n]));
 
