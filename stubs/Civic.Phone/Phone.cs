@@ -439,8 +439,7 @@ namespace Civic.Phone
                 Print($"[phone] an {(dialogs[0].IsSheet ? "action sheet" : "alert")} is open: answer it first");
                 return;
             }
-            Names();
-            Screen();   // the targets of the screen as it is now
+            Screen();   // the names and targets of the screen as it is now
             int end = rest.StartsWith("\"") ? rest.IndexOf('"', 1) : rest.IndexOf(' ');
             string name = end < 0 ? rest.Trim('"') : rest.Substring(rest.StartsWith("\"") ? 1 : 0, end - (rest.StartsWith("\"") ? 1 : 0));
             string arg = end < 0 ? "" : rest.Substring(end + 1).Trim();

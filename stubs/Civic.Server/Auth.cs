@@ -55,9 +55,7 @@ public static class Auth
     {
         var u = User(s, name);
         if (u == null || !u.B("isdisabled") || password.Length == 0) return Refused();
-        u.F["password"] = password;
-        u.F["isdisabled"] = false;
-        return SignedIn(u);
+        return NewPassword(u, password);
     }
 
     /// <summary>ForgotPwdAPI: a code for a known e-mail, "sent" by writing it to the console.</summary>
@@ -86,6 +84,12 @@ public static class Auth
         var u = User(s, email);
         if (u == null || password.Length == 0 || !s.Otps.TryGetValue(email, out var o) || !o.Valid) return Refused();
         s.Otps.Remove(email);
+        return NewPassword(u, password);
+    }
+
+    /// <summary>Sets the user's password, unlocks the account and signs the user in.</summary>
+    static object NewPassword(Rec u, string password)
+    {
         u.F["password"] = password;
         u.F["isdisabled"] = false;
         return SignedIn(u);

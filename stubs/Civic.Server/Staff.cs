@@ -9,14 +9,14 @@ namespace Civic.Server;
 /// </summary>
 public static class Staff
 {
-    public static HashSet<Guid> Properties(Store s, Guid? user) => s.Of("building").Where(b => user != null && b.G("sitemanager") == user).Select(b => b.Id).ToHashSet();
-    public static bool Mine(Rec r, HashSet<Guid> props, Guid? user) => (r.G("building") is Guid b && props.Contains(b)) || (user != null && r.G("createdby") == user);
+    static HashSet<Guid> Properties(Store s, Guid? user) => s.Of("building").Where(b => user != null && b.G("sitemanager") == user).Select(b => b.Id).ToHashSet();
 
-    static IEnumerable<Rec> MyRecords(Store s, string entity, string? userId)
+    /// <summary>The records of entity on the user's properties, and those the user created.</summary>
+    public static IEnumerable<Rec> MyRecords(Store s, string entity, string? userId)
     {
         var user = ToGuid(userId);
         var props = Properties(s, user);
-        return s.Of(entity).Where(r => Mine(r, props, user));
+        return s.Of(entity).Where(r => (r.G("building") is Guid b && props.Contains(b)) || (user != null && r.G("createdby") == user));
     }
 
     static IEnumerable<Rec> Tenants(Store s) => s.Of("contact").Where(c => c.S("usertype") == "Tenant");

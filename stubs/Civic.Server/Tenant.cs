@@ -14,12 +14,7 @@ public static class Tenant
     public static void Map(WebApplication app, Store s)
     {
         app.Get(s, "ServiceRequestList", q => Env(Requests(s, s.Of("building_service_request").Where(r => r.G("requesting_contact") is Guid c && c == ToGuid(q["userId"])))));
-        app.Get(s, "GetPropSerReq", q =>
-        {
-            var user = ToGuid(q["userId"]);
-            var props = Staff.Properties(s, user);
-            return Env(Requests(s, s.Of("building_service_request").Where(r => Staff.Mine(r, props, user))));
-        });
+        app.Get(s, "GetPropSerReq", q => Env(Requests(s, Staff.MyRecords(s, "building_service_request", q["userId"]))));
         app.Get(s, "GetPropSerReqList", q => Env(s.Children("update_building_service_request", "building_service_request", ToGuid(q["serviceRequestId"]))
             .OrderByDescending(c => c.D("datetimeofupdate") ?? c.D("createdon"))
             .Select(c => new { UpdateTitle = c.S("name"), Description = c.S("description"), UpdateDateTime = Fmt(c.D("datetimeofupdate") ?? c.D("createdon")), UpdateRequestID = Id(c.Id) })));
