@@ -9,6 +9,8 @@ public sealed class Rec
 {
     public string Entity = "";
     public Guid Id;
+    /// <summary>Order of arrival in the store: breaks ties between records made within the same second.</summary>
+    public long Seq;
     public readonly Dictionary<string, object> F = new();
 
     public object? this[string field] => F.TryGetValue(Store.Norm(field), out var v) ? v : null;
@@ -25,6 +27,7 @@ public sealed class Rec
 public sealed class Store
 {
     public readonly Dictionary<Guid, Rec> Records = new();
+    long added;
     /// <summary>One-time codes by e-mail, and whether the code was validated.</summary>
     public readonly Dictionary<string, (string Code, bool Valid)> Otps = new(StringComparer.OrdinalIgnoreCase);
 
@@ -46,7 +49,7 @@ public sealed class Store
 
     public Rec Add(string entity, Guid? id = null)
     {
-        var r = new Rec { Entity = Norm(entity), Id = id ?? Guid.NewGuid() };
+        var r = new Rec { Entity = Norm(entity), Id = id ?? Guid.NewGuid(), Seq = ++added };
         Records[r.Id] = r;
         return r;
     }
@@ -136,7 +139,7 @@ public sealed class Store
 
     /// <summary>The notes of a record, oldest first: with a file (files) or text only.</summary>
     public IEnumerable<Rec> Notes(Guid? id, bool files) =>
-        Children("annotation", "objectid", id).Where(n => (n.S("documentbody") != null) == files).OrderBy(n => n.D("createdon")).ThenBy(n => n.Id);
+        Children("annotation", "objectid", id).Where(n => (n.S("documentbody") != null) == files).OrderBy(n => n.D("createdon")).ThenBy(n => n.Seq);
 
     // ---- reply helpers ----
     /// <summary>The envelope most replies share.</summary>
