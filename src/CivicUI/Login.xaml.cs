@@ -67,6 +67,7 @@ namespace Civic.CivicUI
             }
             catch (Exception ex)
             {
+                loader.IsVisible = false;
                 btn_login.IsEnabled = true;
                 await DisplayAlert("Someting went wrong", "Please try again", "OK");
             }

@@ -109,7 +109,7 @@ namespace Civic.ForgotPwd
             {
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Padding = 20,
-                Children = { txt_Password, txt_ConfirmPassword, btnResetPassword, loader3 }
+                Children = { table, txt_Password, txt_ConfirmPassword, btnResetPassword, loader3 }
             };
             // The page opens on the e-mail step.
             Content = stkForgotPassword;
