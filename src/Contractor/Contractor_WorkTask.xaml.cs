@@ -104,7 +104,7 @@ namespace Civic.Contractor
             // string.
             toolbarItem.Clicked+= async (e, s) => { 
                 string parentID = string.Empty;
-                if (obj.WorkID != Guid.Empty.ToString())
+                if (!string.IsNullOrEmpty(obj.WorkID) && obj.WorkID != Guid.Empty.ToString())
                 { parentID = obj.WorkID; }
                 else if (obj.ParentID != Guid.Empty)
                 { parentID = obj.ParentID.ToString(); };
@@ -156,41 +156,47 @@ namespace Civic.Contractor
 
             btn_Save.Clicked += async (e, s) =>
              {
-                 // Whitespace-only notes are ignored, so Save can stay visible without sending
-                 // anything.
-                 if (!string.IsNullOrWhiteSpace(txt_completionNotes.Text))
+                 try
                  {
-                     CRM_Entities updateObj = new CRM_Entities();
-                     CRMReference modBy = new CRMReference(), modon = new CRMReference();
-                     modBy.id = BaseAPIs._UserID;
-                     modBy.RelatedEntityName = "user";
-                     modon.id = BaseAPIs._UserID;
-                     modon.RelatedEntityName = "contact";
-
-                     // Guid.Parse throws if WorkID is null or malformed; this handler has no
-                     // try/catch around it.
-                     updateObj.RecordId = Guid.Parse(obj.WorkID);
-                     updateObj.EntityLogicalName = "rsa_whs_operationaltask";
-                     updateObj.createdby = BaseAPIs._UserID;
-                     updateObj.UserType = "contact";
-                     updateObj.fields = new Dictionary<string, CRMField>
-                        {
-                            {"rsa_whs_notesoncompletingtask", new CRMField(txt_completionNotes.Text,BaseAPIs.LookUpdataType.String.ToString()) },
-                            {"modifiedby", new CRMField(null,BaseAPIs.LookUpdataType.Guid.ToString(),modBy) },
-                            {"modifiedon", new CRMField(DateTime.Now,BaseAPIs.LookUpdataType.DateTime.ToString()) }
-                        };
-
-                     loader.IsVisible = true;
-                     SubmitResponse subController = await appAPI.UpdateServiceReq(this, updateObj);
-                     loader.IsVisible = false;
-
-                     // A StatusCode of 0 is treated as success; on any other code Save stays
-                     // visible and no message is shown.
-                     if (subController.StatusCode == 0)
+                     // Whitespace-only notes are ignored, so Save can stay visible without sending
+                     // anything.
+                     if (!string.IsNullOrWhiteSpace(txt_completionNotes.Text))
                      {
-                         btn_Save.IsVisible = false;
-                         DependencyService.Get<IToast>().Msg("Task Updated");
+                         CRM_Entities updateObj = new CRM_Entities();
+                         CRMReference modBy = new CRMReference(), modon = new CRMReference();
+                         modBy.id = BaseAPIs._UserID;
+                         modBy.RelatedEntityName = "user";
+                         modon.id = BaseAPIs._UserID;
+                         modon.RelatedEntityName = "contact";
+
+                         // Guid.Parse throws if WorkID is null or malformed; the catch below takes it.
+                         updateObj.RecordId = Guid.Parse(obj.WorkID);
+                         updateObj.EntityLogicalName = "rsa_whs_operationaltask";
+                         updateObj.createdby = BaseAPIs._UserID;
+                         updateObj.UserType = "contact";
+                         updateObj.fields = new Dictionary<string, CRMField>
+                            {
+                                {"rsa_whs_notesoncompletingtask", new CRMField(txt_completionNotes.Text,BaseAPIs.LookUpdataType.String.ToString()) },
+                                {"modifiedby", new CRMField(null,BaseAPIs.LookUpdataType.Guid.ToString(),modBy) },
+                                {"modifiedon", new CRMField(DateTime.Now,BaseAPIs.LookUpdataType.DateTime.ToString()) }
+                            };
+
+                         loader.IsVisible = true;
+                         SubmitResponse subController = await appAPI.UpdateServiceReq(this, updateObj);
+                         loader.IsVisible = false;
+
+                         // A StatusCode of 0 is treated as success; on any other code Save stays
+                         // visible and no message is shown.
+                         if (subController.StatusCode == 0)
+                         {
+                             btn_Save.IsVisible = false;
+                             DependencyService.Get<IToast>().Msg("Task Updated");
+                         }
                      }
+                 }
+                 catch (Exception)
+                 {
+                     loader.IsVisible = false;
                  }
              };
 
@@ -317,6 +323,7 @@ namespace Civic.Contractor
             }
             catch (Exception)
             {
+                loader.IsVisible = false;
             }
         }
 
@@ -372,7 +379,7 @@ namespace Civic.Contractor
             }
             catch (Exception)
             {
-
+                AnimationLoader.IsVisible = false;
             }
         }
 
@@ -451,7 +458,7 @@ namespace Civic.Contractor
                     await DisplayAlert("Error", "Please try again", "OK");
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { loader2.IsVisible = false; }
         }
         /// <summary>
         /// Decline asks for confirmation first; only the status is changed, and on success the
@@ -493,7 +500,7 @@ namespace Civic.Contractor
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { loader.IsVisible = false; }
         }
 
         /// <summary>
@@ -544,7 +551,7 @@ namespace Civic.Contractor
                     await DisplayAlert("Error", "Please try again", "OK");
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { loader.IsVisible = false; }
         }
 
         /// <summary>
