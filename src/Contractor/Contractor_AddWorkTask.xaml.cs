@@ -139,6 +139,7 @@ namespace Civic.Contractor
                 }
                 catch (Exception ex)
                 {
+                    loader.IsVisible = false;
                 }
 
             };
@@ -213,7 +214,7 @@ namespace Civic.Contractor
             }
             catch (Exception ex)
             {
-
+                loader.IsVisible = false;
             }
 
         }

@@ -35,8 +35,6 @@ namespace Civic.Contractor
             {
                 loader.IsVisible = true;
                 ContractorObj Jason = await appAPI.GetContractorWorkList(this, BaseAPIs._UserID);
-                // The indicator is hidden only on success; if the call throws, the catch leaves it
-                // showing.
                 loader.IsVisible = false;
                 if (Jason.payload != null)
                 {
@@ -45,7 +43,7 @@ namespace Civic.Contractor
                     worktasklist.ItemsSource = Jason.payload.OrderBy(s => s.WorkTaskStatus).ThenBy(s => s.ListAssignDate);
                 }
             }
-            catch (Exception exc) { }
+            catch (Exception exc) { loader.IsVisible = false; }
 
         }
 
