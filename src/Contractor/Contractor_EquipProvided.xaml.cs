@@ -128,16 +128,28 @@ namespace Civic.Contractor
                         DateTime expires;
                         // lbl_DateExpire is an editable Entry, so its text may not be in the
                         // "dd-MM-yyyy" form the date picker writes; that case falls back to a
-                        // culture-dependent parse, which throws if the text is not a date.
-                        if (!DateTime.TryParseExact(lbl_DateExpire.Text, "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out expires))
-                            expires = DateTime.Parse(lbl_DateExpire.Text);
+                        // culture-dependent parse, and text that is not a date stops the submit.
+                        if (!DateTime.TryParseExact(lbl_DateExpire.Text, "dd-MM-yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out expires)
+                            && !DateTime.TryParse(lbl_DateExpire.Text, out expires))
+                        {
+                            DependencyService.Get<IToast>().Msg("Please enter a valid expiry date");
+                            return;
+                        }
                         x.fields.Add("rsabuild_warrantyexpires", new CRMField(expires, "DateTime", null));
                     }
                     x.fields.Add("rsandis_purchase_cost", new CRMField(txt_Cost.Text, "Money", null));
                     loader.IsVisible = true;
                     // res is kept in a field because the Add Image button and OnAppearing both use
                     // res.EntityId to attach and show photos for the created record.
-                    res = await appAPI.NewServiceReq(this, x);
+                    try
+                    {
+                        res = await appAPI.NewServiceReq(this, x);
+                    }
+                    catch (Exception)
+                    {
+                        loader.IsVisible = false;
+                        return;
+                    }
                     loader.IsVisible = false;
                     if (res.StatusCode == 0)
                     {
@@ -159,8 +171,8 @@ namespace Civic.Contractor
                 }
             };
                       
-            // Any exception here, including an index of -1 or a null payload, is swallowed,
-            // leaving the subcategory picker in its previous state.
+            // Any exception here, including an index of -1 or a null payload, hides the loader
+            // and leaves the subcategory picker empty.
             pkr_AssetCat.SelectedIndexChanged += async (e, s) => {
                 try
                 {
@@ -180,7 +192,7 @@ namespace Civic.Contractor
                 }
                 catch (Exception)
                 {
-
+                    loader.IsVisible = false;
                 }
 
             };
@@ -203,7 +215,7 @@ namespace Civic.Contractor
                 }
                 catch (Exception)
                 {
-
+                    loader.IsVisible = false;
                 }
 
             };
@@ -222,9 +234,8 @@ namespace Civic.Contractor
             AnimationLoader.IsVisible = false;
             if (imgLists.payload != null)
             {
-                // The list is sized as 100 per image with rows of 100 and three columns, so for 6
-                // images it asks for 600 while 2 rows would do.
-                stack_img.HeightRequest = imgLists.payload.Count * 100;
+                // The list is sized as 100 per row of three images, so 6 images ask for 200.
+                stack_img.HeightRequest = (imgLists.payload.Count + 2) / 3 * 100;
                 stack_img.IsVisible = true;
                 int i = 0;
                 foreach (var item in imgLists.payload)
@@ -260,7 +271,7 @@ namespace Civic.Contractor
             }
             catch (Exception)
             {
-
+                loader.IsVisible = false;
             }
         }
         /// <summary>
@@ -287,8 +298,17 @@ namespace Civic.Contractor
             // "<Blank>" must stay at index 0; the submit handler subtracts 1 from the selected
             // index to reach propfeatList.payload.
             pkr_propfeature.Items.Add("<Blank>");
-            // Throws if PropertyID is not a valid GUID, and no handler is in place to catch it.
-            propfeatList = await appAPI.GetPropfeaturebyPropID(this, Guid.Parse(iD));
+            // Throws if PropertyID is not a valid GUID or the request fails; the picker then holds
+            // only "<Blank>".
+            try
+            {
+                propfeatList = await appAPI.GetPropfeaturebyPropID(this, Guid.Parse(iD));
+            }
+            catch (Exception)
+            {
+                loader.IsVisible = false;
+                return;
+            }
             loader.IsVisible = false;
             if(propfeatList.payload != null)
             {
