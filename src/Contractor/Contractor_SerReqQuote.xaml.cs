@@ -56,37 +56,44 @@ namespace Civic.Contractor
             };
             btn_Submit.Clicked += async (s, e) => {
                 // dp_Start.Date is not sent; only the completion date goes into the record.
-                var formValues = new CRM_Entities
+                try
                 {
-                    RecordId = obj.ServiceID,
-                    EntityLogicalName = "ixnonex_service_request_quote",
-                    createdby = BaseAPIs._UserID,
-                    UserType = "contact",
-                    fields = new Dictionary<string, CRMField>()
+                    var formValues = new CRM_Entities
                     {
-                        {"ixnonex_comments_from_contractor", new CRMField(txt_Comments.Text,"String") },
-                        {"ixnonex_quantity_units_daily_hourly", new CRMField(txt_Quantity.Text,"decimal") },
-                        {"ixnonex_rate_daily_hourly", new CRMField(txt_Rate.Text,"Money") },
-                        {"ixnonex_ex_gst_cost", new CRMField(txt_totalEx.Text,"Money") },
-                        {"ixnonex_inc_gst_cost", new CRMField(txt_Totalinc.Text,"Money") },
-                        {"ixnonex_contractor_can_complete_by_date_and_time", new CRMField(dp_Completion.Date,"DateTime") },
+                        RecordId = obj.ServiceID,
+                        EntityLogicalName = "ixnonex_service_request_quote",
+                        createdby = BaseAPIs._UserID,
+                        UserType = "contact",
+                        fields = new Dictionary<string, CRMField>()
+                        {
+                            {"ixnonex_comments_from_contractor", new CRMField(txt_Comments.Text,"String") },
+                            {"ixnonex_quantity_units_daily_hourly", new CRMField(txt_Quantity.Text,"decimal") },
+                            {"ixnonex_rate_daily_hourly", new CRMField(txt_Rate.Text,"Money") },
+                            {"ixnonex_ex_gst_cost", new CRMField(txt_totalEx.Text,"Money") },
+                            {"ixnonex_inc_gst_cost", new CRMField(txt_Totalinc.Text,"Money") },
+                            {"ixnonex_contractor_can_complete_by_date_and_time", new CRMField(dp_Completion.Date,"DateTime") },
 
+                        }
+                    }; 
+                    loader.IsVisible = true;
+                    SubmitResponse job = await appAPI.UpdateServiceReq(this, formValues);
+                    // A non-zero StatusCode means the update failed; the loader stays visible in that
+                    // case and no PDF is uploaded.
+                    if (job.StatusCode != 0)
+                    {
+                        btn_Submit.IsEnabled = true;
                     }
-                }; 
-                loader.IsVisible = true;
-                SubmitResponse job = await appAPI.UpdateServiceReq(this, formValues);
-                // A non-zero StatusCode means the update failed; the loader stays visible in that
-                // case and no PDF is uploaded.
-                if (job.StatusCode != 0)
-                {
-                    btn_Submit.IsEnabled = true;
+                    else
+                    {
+                        DependencyService.Get<IToast>().Msg("Service request quotes updated");
+                        // The upload needs the EntityId returned by the update, so it can only run
+                        // after a successful submit.
+                        await UploadPdfQuotes(job.EntityId);
+                        loader.IsVisible = false;
+                    }
                 }
-                else
+                catch (Exception)
                 {
-                    DependencyService.Get<IToast>().Msg("Service request quotes updated");
-                    // The upload needs the EntityId returned by the update, so it can only run
-                    // after a successful submit.
-                    await UploadPdfQuotes(job.EntityId);
                     loader.IsVisible = false;
                 }
             };
@@ -98,25 +105,31 @@ namespace Civic.Contractor
         /// </summary>
         async void GetUploadedImgData(string id)
         {
-            List<PictureData> pictures = new List<PictureData>();
-            AnimationLoader.IsVisible = true;
-            NodeImageList job = await appAPI.GetNodeImage(this, id);
-            // pictures is still empty here, so the height is always set to 0 before any image is
-            // added.
-            stack_image.HeightRequest = (pictures.Count * 100);
-            AnimationLoader.IsVisible = false;
-            if (job.payload != null)
+            try
             {
-                int count = 0;
-                foreach (var obj in job.payload)
+                List<PictureData> pictures = new List<PictureData>();
+                AnimationLoader.IsVisible = true;
+                NodeImageList job = await appAPI.GetNodeImage(this, id);
+                // Sized from the fetched images, 100 per row of three.
+                stack_image.HeightRequest = ((job.payload?.Count ?? 0) + 2) / 3 * 100;
+                AnimationLoader.IsVisible = false;
+                if (job.payload != null)
                 {
-                    // Each payload entry's filename is read as Base64 image data; text that is not
-                    // valid Base64 throws here.
-                    byte[] _imagebytes = Convert.FromBase64String(obj.filename);
-                    // Names run 0, 1, 2, … in payload order.
-                    pictures.Add(new PictureData() { Name = (count++).ToString(), ImageBytes = _imagebytes });
+                    int count = 0;
+                    foreach (var obj in job.payload)
+                    {
+                        // Each payload entry's filename is read as Base64 image data; text that is not
+                        // valid Base64 throws here.
+                        byte[] _imagebytes = Convert.FromBase64String(obj.filename);
+                        // Names run 0, 1, 2, … in payload order.
+                        pictures.Add(new PictureData() { Name = (count++).ToString(), ImageBytes = _imagebytes });
+                    }
+                    imglist.FlowItemsSource = pictures;
                 }
-                imglist.FlowItemsSource = pictures;
+            }
+            catch (Exception)
+            {
+                AnimationLoader.IsVisible = false;
             }
         }
 
