@@ -31,6 +31,10 @@ namespace Civic.Tests
 
         static bool Shown(Session s, string name) => s.Phone.Find<VisualElement>(name).IsVisible;
 
+        static void OpenQuote(Session s) => s.Phone.Do(() => s.Phone.CurrentPage.Navigation.PushAsync(new Contractor_SerReqQuote(new ServiceRequestQuoteDetail
+            { ServiceID = Quote, DescriptionWork = "Leaking kitchen tap", Property = "Harbour House", TimeFlexibility = 810120001 })));
+        static void StopServer(Session s) => System.Threading.Tasks.Task.Run(() => s.Server.StopAsync()).GetAwaiter().GetResult();
+
 
 
         [Fact]
@@ -42,6 +46,17 @@ namespace Civic.Tests
                 Rows(s).Select(r => r.worktitle + ": " + r.ServiceStatusName));
             s.Do("row 1");
             Assert.Equal("WT-1002", Assert.IsType<Contractor_WorkTask>(s.Phone.CurrentPage).Title);
+        }
+
+        [Fact]
+        public void C1_Home_FailedListLoad_HidesTheLoader()
+        {
+            using var s = Start();
+            s.Do("row 0");
+            StopServer(s);
+            s.Do("back", "alert OK");
+            Assert.IsType<Contractor_Home>(s.Phone.CurrentPage);
+            Assert.False(Shown(s, "loader"));
         }
 
         [Fact]
@@ -114,6 +129,18 @@ namespace Civic.Tests
         }
 
         [Fact]
+        public void C2_CompletionNotes_WhenTheCallFails_DoNotCrash_AndHideTheLoader()
+        {
+            using var s = Start();
+            Open(s, "Fix bathroom light");
+            StopServer(s);
+            s.Do("type txt_completionNotes Fitting replaced", "tap btn_Save", "alert OK");
+            Assert.Empty(s.Phone.Errors);
+            Assert.False(Shown(s, "loader"));
+            Assert.True(Shown(s, "btn_Save"));
+        }
+
+        [Fact]
         public void C3_SuggestedTask_FromATask_IsCreatedWithImage_AndListed()
         {
             using var s = Start();
@@ -133,6 +160,18 @@ namespace Civic.Tests
             Assert.Equal(1, s.ImageCount("imglist"));
             s.Do("tap btn_Done");
             Assert.Contains(Rows(s), r => r.worktitle == "New mixer tap" && r.ServiceStatusName == "Suggested by Contractor");
+        }
+
+        [Fact]
+        public void C3_SuggestedTask_WhenTheCallFails_HidesTheLoader()
+        {
+            using var s = Start();
+            Open(s, "Replace kitchen tap washer");
+            s.Do("tap img_Add.png", "type txt_Title New mixer tap", "type txt_desc Cracked", "pick pkr_timingflex 1");
+            StopServer(s);
+            s.Do("tap btn_Submit", "alert OK");
+            Assert.False(Shown(s, "loader"));
+            Assert.True(Shown(s, "btn_Submit"));
         }
 
         [Fact]
@@ -162,11 +201,39 @@ namespace Civic.Tests
         }
 
         [Fact]
+        public void C4_EquipProvided_FailedLoad_HidesTheLoader()
+        {
+            using var s = Start();
+            Open(s, "Fix bathroom light");
+            StopServer(s);
+            s.Do("tap btn_AddEquip", "alert OK", "alert OK");
+            Assert.IsType<Contractor_EquipProvided>(s.Phone.CurrentPage);
+            Assert.False(Shown(s, "loader"));
+        }
+
+        [Fact]
+        public void C4_EquipSubmit_WithATypedNonDate_OrAFailedCall_DoesNotCrash()
+        {
+            using var s = Start();
+            int before = s.Read(st => st.Records.Count);
+            Open(s, "Fix bathroom light");
+            s.Do("tap btn_AddEquip", "pick pkr_AssetCat 0", "type txt_title Hot water unit", "type txt_desc Gas storage unit",
+                 "type lbl_DateExpire soon", "tap btn_Submit");
+            Assert.Equal("Please enter a valid expiry date", s.Phone.Toasts.Single());
+            Assert.Equal(before, s.Read(st => st.Records.Count));
+
+            StopServer(s);
+            s.Do("type lbl_DateExpire 31-01-2028", "tap btn_Submit", "alert OK");
+            Assert.Empty(s.Phone.Errors);
+            Assert.False(Shown(s, "loader"));
+            Assert.True(Shown(s, "btn_Submit"));
+        }
+
+        [Fact]
         public void C5_Quote_SaveStoresValues_AndAttachesThePickedFile()
         {
             using var s = Start();
-            s.Phone.Do(() => s.Phone.CurrentPage.Navigation.PushAsync(new Contractor_SerReqQuote(new ServiceRequestQuoteDetail
-                { ServiceID = Quote, DescriptionWork = "Leaking kitchen tap", Property = "Harbour House", TimeFlexibility = 810120001 })));
+            OpenQuote(s);
             var pdf = Encoding.ASCII.GetBytes("%PDF-1.4 quote");
             s.WithFile("quote.pdf", pdf, "tap btn_doc");
             Assert.Equal("quote.pdf", s.Phone.Find<Label>("lbl_filename").Text);
@@ -179,6 +246,27 @@ namespace Civic.Tests
             var note = NotesOn(s, Quote).Single();
             Assert.Equal(("quote.pdf", "application/pdf", Convert.ToBase64String(pdf)), (note.S("filename"), note.S("mimetype"), note.S("documentbody")));
             Assert.Equal(new[] { "Service request quotes updated", "Quotes Uploaded" }, s.Phone.Toasts);
+        }
+
+        [Fact]
+        public void C5_Quote_ShowsTheUploadedImages()
+        {
+            using var s = Start();
+            lock (s.Store) s.Store.AddNote(Quote, "ixnonex_service_request_quote", "PropertyServiceReqImage", null, "tap.png", "image/png", Session.Png);
+            OpenQuote(s);
+            Assert.Equal(1, s.ImageCount("imglist"));
+            Assert.True(s.Phone.Find<VisualElement>("stack_image").HeightRequest > 0);
+        }
+
+        [Fact]
+        public void C5_Quote_FailedCalls_DoNotCrash_AndHideTheLoader()
+        {
+            using var s = Start();
+            StopServer(s);
+            OpenQuote(s);
+            s.Do("alert OK", "type txt_Quantity 3", "tap btn_Submit", "alert OK");
+            Assert.Empty(s.Phone.Errors);
+            Assert.False(Shown(s, "loader"));
         }
 
         [Fact]
