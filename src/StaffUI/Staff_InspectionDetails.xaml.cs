@@ -105,8 +105,8 @@ namespace Civic.StaffUI
                     saveObj.EntityLogicalName = "ixnonex_inspection_item";
                     saveObj.createdby = BaseAPIs._UserID;
                     saveObj.UserType = "systemuser";
-                    // Throws on a malformed InspectionID; the catch below only re-enables the
-                    // buttons, with no message shown.
+                    // Throws on a malformed InspectionID; the catch below re-enables the buttons
+                    // and hides the loader, with no message shown.
                     saveObj.RecordId = Guid.Parse(info[CurrentIndex].InspectionID);
 
                     loader.IsVisible = true;
@@ -139,6 +139,7 @@ namespace Civic.StaffUI
                 }
                 catch (Exception)
                 {
+                    loader.IsVisible = false;
                     this.btn_Save.IsEnabled = true;
                     this.btn_Next.IsEnabled = true;
                     this.btn_Prev.IsEnabled = true;
@@ -189,8 +190,8 @@ namespace Civic.StaffUI
           
 
             pkr_Area.ItemsSource = list.AreaValue;
-            // The area picker keeps its previous selection when no key matches the item's Area,
-            // since SelectedIndex is only set on a match and never reset here.
+            // AreaValue is a new list on each read, so setting ItemsSource clears the previous
+            // selection: an item whose Area matches no key shows no area.
             for (int i = 0; i < list.AreaKey.Count; i++)
             {
                 if (list.AreaKey[i] == info[CurrentIndex].Area)
@@ -244,9 +245,8 @@ namespace Civic.StaffUI
             if (data.payload != null)
             {
                 stack_img.IsVisible = true;
-                // One 100-unit row per image, matching RowHeight; with 3 columns, 6 images give
-                // 600 although only 2 rows are used.
-                stack_img.HeightRequest = data.payload.Count * 100;
+                // One 100-unit row (RowHeight) per 3 images, the column count: 6 images give 200.
+                stack_img.HeightRequest = (data.payload.Count + 2) / 3 * 100;
                 int count = 0;
                 foreach (var item in data.payload)
                 {
@@ -255,9 +255,9 @@ namespace Civic.StaffUI
                     // Names are just running numbers: "0", "1", "2".
                     pictures.Add(new PictureData { Name = "" + count++, ImageBytes = logoImg });
                 }
-                // When the payload is null the previous item's images stay in the list.
-                imglist.FlowItemsSource = pictures;
             }
+            // Set even when the payload is null, so the previous item's images do not stay.
+            imglist.FlowItemsSource = pictures;
         }
 
 
