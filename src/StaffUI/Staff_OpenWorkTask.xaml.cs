@@ -108,7 +108,7 @@ namespace Civic.StaffUI
                 }
                 catch (Exception)
                 {
-
+                    loader.IsVisible = false;
                 }
 
             };
@@ -269,7 +269,7 @@ namespace Civic.StaffUI
                 }
                 catch (Exception)
                 {
-
+                    loader.IsVisible = false;
                 }
 
             };
@@ -312,10 +312,10 @@ namespace Civic.StaffUI
             // If no image list comes back, both galleries are still set to empty lists below.
             if (imgList != null)
             {
-                // Each image gets 100 units of height. With 3 images the container asks for 300,
-                // although the list puts 3 images in each 100-high row.
-                st_After.HeightRequest = (imgList.AfterImage.Count * 100);
-                st_Before.HeightRequest = (imgList.BeforeImage.Count * 100);
+                // Each row of 3 images gets 100 units of height, as the list puts 3 images in each
+                // 100-high row. With 3 images the container asks for 100.
+                st_After.HeightRequest = ((imgList.AfterImage.Count + 2) / 3 * 100);
+                st_Before.HeightRequest = ((imgList.BeforeImage.Count + 2) / 3 * 100);
                 st_After.IsVisible = true;
                 st_Before.IsVisible = true;
                 byte[] array;
@@ -368,9 +368,9 @@ namespace Civic.StaffUI
                     }
                     for (int i = 0; i < TaskList.payload[0].Task.Count; i++)
                     {
-                        // Category keys are compared as Guids, so the task's category string must
-                        // parse as a GUID, or the whole load chain stops here.
-                        if (TaskList.payload[0].Task[i].Key == Guid.Parse(_obj.TaskCategory))
+                        // Category keys are compared as Guids. A task with no category, or one that
+                        // is not a GUID, selects none, and the load chain goes on.
+                        if (Guid.TryParse(_obj.TaskCategory, out Guid taskCategory) && TaskList.payload[0].Task[i].Key == taskCategory)
                         {
                             pkr_taskCat.SelectedIndex = i;
                         }
@@ -382,7 +382,7 @@ namespace Civic.StaffUI
             }
             catch (Exception)
             {
-
+                loader.IsVisible = false;
             }
         }
 
@@ -415,7 +415,7 @@ namespace Civic.StaffUI
             }
             catch (Exception)
             {
-
+                loader.IsVisible = false;
             }
         }
 
@@ -454,6 +454,9 @@ namespace Civic.StaffUI
                 loader.IsVisible = true;
                 relatedAsset = await appAPI.GetAssetListbyPropID(this, propID);
                 loader.IsVisible = false;
+                // Cleared once the list arrives, so a second property selection replaces the assets
+                // instead of appending to them, and the items match relatedAsset.payload.
+                pkr_relAsset.Items.Clear();
                 if (relatedAsset.payload != null)
                 {
                     foreach (CivicAPIs.AssetEquipObj x in relatedAsset.payload)
