@@ -82,7 +82,7 @@ namespace Civic.StaffUI
                         Entity.fields = new Dictionary<string, CRMField>();
                         // ContactID is filled asynchronously by GetContactbyUserID. If that lookup
                         // failed or has not finished, it is still empty, Guid.Parse throws, and
-                        // the catch below only re-enables the button.
+                        // the catch below re-enables the button.
                         CRMRefContact.id = Guid.Parse(ContactID);
                         CRMRefContact.RelatedEntityName = "contact";
                         Entity.fields.Add("ixnonex_requesting_contact", new CRMField(null, "Guid", CRMRefContact));
@@ -146,19 +146,27 @@ namespace Civic.StaffUI
                 }
                 catch (Exception)
                 {
-                    // Any exception, such as a failed Guid parse or a network error, is swallowed
-                    // silently. Re-enabling is the only recovery step.
+                    // A network error has already been shown by appAPI. The loader is hidden and
+                    // the button re-enabled so the user can retry.
+                    loader.IsVisible = false;
                     btn_Submit.IsEnabled = true;
                 }
             };
 
             pkr_prop.SelectedIndexChanged += async (e, s) =>
             {
-                if (pkr_prop.SelectedIndex >= 0)
+                try
                 {
-                    // Each property change clears and reloads the feature picker, so a previously
-                    // chosen feature index never carries over to another property.
-                    await GetPropertyFeaturebyPropID(propList.payload[pkr_prop.SelectedIndex].propID);
+                    if (pkr_prop.SelectedIndex >= 0)
+                    {
+                        // Each property change clears and reloads the feature picker, so a previously
+                        // chosen feature index never carries over to another property.
+                        await GetPropertyFeaturebyPropID(propList.payload[pkr_prop.SelectedIndex].propID);
+                    }
+                }
+                catch (Exception)
+                {
+                    loader.IsVisible = false;
                 }
             };
         }
@@ -185,6 +193,7 @@ namespace Civic.StaffUI
             }
             catch (Exception)
             {
+                loader.IsVisible = false;
                 return;
             }
         }
@@ -197,12 +206,12 @@ namespace Civic.StaffUI
                 ContactbyUserIDInfo result = await appAPI.GetConatcIDbyUserID(this, BaseAPIs._UserID);
                 loader.IsVisible = false;
                 // This throws if the payload is null or empty, and the catch leaves ContactID
-                // empty. In that case the loader also stays visible, because the line that hides
-                // it is never reached.
+                // empty.
                 ContactID = result.payload[0].ContactID;
             }
             catch (Exception)
             {
+                loader.IsVisible = false;
                 return;
             }
         }
