@@ -154,6 +154,7 @@ namespace Civic.StaffUI
                 }
                 catch (Exception)
                 {
+                    loader.IsVisible = false;
                     btn_Submit.IsEnabled = true;
                 }
             };
@@ -171,7 +172,7 @@ namespace Civic.StaffUI
                 loader.IsVisible = false;
                 ContactID = contactid.payload[0].ContactID;
             }
-            catch (Exception) { }
+            catch (Exception) { loader.IsVisible = false; }
         }
         /// <summary>
         /// Each payload filename is decoded as base64 image bytes. Invalid base64 throws, and
@@ -185,9 +186,9 @@ namespace Civic.StaffUI
             AnimationLoader.IsVisible = false;
             if (result.payload != null)
             {
-                // This sizes the container at 100 per image, although the grid shows three per row
-                // of height 100. For example, 6 images reserve 600 while only 2 rows are drawn.
-                ack_img.HeightRequest = result.payload.Count * 100;
+                // This sizes the container at 100 per row of three images, as the grid shows three
+                // per row of height 100. For example, 6 images reserve 200 for their 2 rows.
+                ack_img.HeightRequest = (result.payload.Count + 2) / 3 * 100;
                 ack_img.IsVisible = true;
                 int i = 0;
                 foreach (ImgPayload item in result.payload)
