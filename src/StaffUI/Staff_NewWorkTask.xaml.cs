@@ -83,6 +83,7 @@ namespace Civic.StaffUI
                 }
                 catch (Exception)
                 {
+                    loader.IsVisible = false;
                 }
             };
             btn_Done.Clicked += async (e, s) =>
@@ -122,14 +123,15 @@ namespace Civic.StaffUI
                         //prepare field data
                         body.fields = new Dictionary<string, CRMField>();
                         // These ids come from the site manager lookup done when a property is
-                        // chosen. Each field is sent only when its id is present.
-                        if (!string.IsNullOrEmpty(MainResSitemgrInfo.payload[0].MaintenanceId))
+                        // chosen. Each field is sent only when the lookup has a row and its id is
+                        // present.
+                        if (MainResSitemgrInfo.payload?.Count > 0 && !string.IsNullOrEmpty(MainResSitemgrInfo.payload[0].MaintenanceId))
                         {
                             maintenanceResp.id = Guid.Parse(MainResSitemgrInfo.payload[0].MaintenanceId);
                             maintenanceResp.RelatedEntityName = "account";
                             body.fields.Add("rsabuild_maintenanceresponsibility", new CRMField(null, "Guid", maintenanceResp));
                         }
-                        if (!string.IsNullOrEmpty(MainResSitemgrInfo.payload[0].SiteManagerID))
+                        if (MainResSitemgrInfo.payload?.Count > 0 && !string.IsNullOrEmpty(MainResSitemgrInfo.payload[0].SiteManagerID))
                         {
                             primaryOnSite.id = Guid.Parse(MainResSitemgrInfo.payload[0].SiteManagerID);
                             primaryOnSite.RelatedEntityName = "contact";
@@ -219,7 +221,7 @@ namespace Civic.StaffUI
                     }
                     catch (Exception)
                     {
-
+                        loader.IsVisible = false;
                     }
                 }
                 else
@@ -230,12 +232,19 @@ namespace Civic.StaffUI
             };
             pkr_Prop.SelectedIndexChanged += async (e, s) =>
             {
-                if (pkr_Prop.SelectedIndex >= 0)
+                try
                 {
-                    // Run one after another. Each helper shows and then hides the shared loader.
-                    await GetPropertyFeaturebyPropID(info.payload[pkr_Prop.SelectedIndex].propID);
-                    await GetAssetListByPropID(info.payload[pkr_Prop.SelectedIndex].propID);
-                    await GetSiteMgrandMaintenance(info.payload[pkr_Prop.SelectedIndex].propID);
+                    if (pkr_Prop.SelectedIndex >= 0)
+                    {
+                        // Run one after another. Each helper shows and then hides the shared loader.
+                        await GetPropertyFeaturebyPropID(info.payload[pkr_Prop.SelectedIndex].propID);
+                        await GetAssetListByPropID(info.payload[pkr_Prop.SelectedIndex].propID);
+                        await GetSiteMgrandMaintenance(info.payload[pkr_Prop.SelectedIndex].propID);
+                    }
+                }
+                catch (Exception)
+                {
+                    loader.IsVisible = false;
                 }
             };
 
@@ -391,8 +400,8 @@ namespace Civic.StaffUI
 
             if (response != null)
             {
-                // Reserves 100 units per image. For example, 7 images gives a height of 700.
-                stack_img.HeightRequest = response.BeforeImage.Count * 100;
+                // Reserves 100 units per row of 3 images. For example, 7 images gives a height of 300.
+                stack_img.HeightRequest = (response.BeforeImage.Count + 2) / 3 * 100;
                 stack_img.IsVisible = true;
                 foreach (BeforeImage dt in response.BeforeImage)
                 {
