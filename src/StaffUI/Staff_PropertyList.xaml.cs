@@ -18,8 +18,8 @@ namespace Civic.StaffUI
         }
 
         /// <summary>
-        /// Async void, so callers cannot await it; any failure is swallowed by the empty catch and
-        /// the list stays empty.
+        /// Async void, so callers cannot await it; on a failure the catch hides the loader and the
+        /// list stays empty.
         /// </summary>
         private async void GetPropertyList()
         {
@@ -29,8 +29,6 @@ namespace Civic.StaffUI
                 loader.IsVisible = true;
                 PropertyListInfo rest = await _appAPI.GetPropertyListbyStaff(this, BaseAPIs._UserID);
 
-                // The loader is hidden only after a successful call; if the call throws, it stays
-                // visible.
                 loader.IsVisible = false;
                 // A null payload leaves the list unbound rather than clearing it.
                 if (rest.payload != null)
@@ -39,7 +37,7 @@ namespace Civic.StaffUI
                 }
             }
             catch (Exception)
-            { }
+            { loader.IsVisible = false; }
         }
 
         private void PropList_ItemTapped(object sender, ItemTappedEventArgs e)
