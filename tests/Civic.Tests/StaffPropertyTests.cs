@@ -173,5 +173,67 @@ namespace Civic.Tests
             s.Do("tap btn_Next", "tap btn_Next", "tap btn_Next");
             Assert.Equal(("Main bathroom", "Main Bathroom", "Yes"), (s.Phone.Find<Entry>("txt_title").Text, s.Picked("pkr_Area"), s.Picked("pkr_Clean")));
         }
+
+        [Fact]
+        public void PropertyList_ServerDown_ErrorShown_LoaderHidden()
+        {
+            using var s = Staff();
+            Stop(s);
+            s.Do("tap Property List");
+            Assert.Equal(new[] { "Error" }, Ok(s));
+            Assert.False(Loading(s));
+        }
+
+        [Fact]
+        public void PropertyServiceRequest_ServerDown_ErrorShown_LoaderHidden_NoCrash()
+        {
+            using var s = Staff();
+            s.Do("tap New", "sheet New Property Service Request", "type txt_ReqTitle Broken window", "pick pkr_flex 1", "type txt_desc Lounge window cracked");
+            Stop(s);
+            s.Do("pick pkr_prop 0");
+            Assert.Equal(new[] { "Error" }, Ok(s));
+            Assert.Equal((false, 0), (Loading(s), s.Phone.Errors.Count));
+            s.Do("tap btn_Submit");
+            Assert.Equal(new[] { "Error" }, Ok(s));
+            Assert.Equal((false, true), (Loading(s), s.Phone.Find<Button>("btn_Submit").IsEnabled));
+
+            s.Do("back");
+            Ok(s);
+            s.Do("tap New", "sheet New Property Service Request");
+            Assert.Equal("Error", Ok(s).First());
+            Assert.False(Loading(s));
+        }
+
+        [Fact]
+        public void PropertyServiceRequestEdit_ServerDown_ErrorShown_LoaderHidden()
+        {
+            using var s = Staff();
+            s.Do("row PropSerListView 0");
+            Stop(s);
+            s.Do("tap btn_Submit");
+            Assert.Equal(new[] { "Error" }, Ok(s));
+            Assert.Equal((false, true), (Loading(s), s.Phone.Find<Button>("btn_Submit").IsEnabled));
+        }
+
+        [Fact]
+        public void InspectionDetails_ServerDown_SaveShowsError_HidesLoader()
+        {
+            using var s = Staff();
+            s.Do("tap Inspection", "row 0", "tap Inspection", "row 0");
+            Stop(s);
+            s.Do("tap btn_Save");
+            Assert.Equal(new[] { "Error" }, Ok(s));
+            Assert.Equal((false, true), (Loading(s), s.Phone.Find<Button>("btn_Save").IsEnabled));
+        }
+
+        static void Stop(Session s) => System.Threading.Tasks.Task.Run(() => s.Server.StopAsync()).GetAwaiter().GetResult();
+        static bool Loading(Session s) => s.Phone.Find<VisualElement>("loader").IsVisible;
+        /// <summary>Answers each alert that opens with OK; returns their titles.</summary>
+        static string[] Ok(Session s)
+        {
+            var titles = new System.Collections.Generic.List<string>();
+            while (s.Phone.Alerts.Count > 0) { titles.Add(s.Phone.Alerts[0].Title); s.Phone.AnswerAlert("OK"); }
+            return titles.ToArray();
+        }
     }
 }

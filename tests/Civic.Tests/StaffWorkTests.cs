@@ -180,5 +180,64 @@ namespace Civic.Tests
             Assert.Equal("Work task Updated", s.Phone.Toasts.Last());
             Assert.Null(t["property_feature"]);
         }
+
+        [Fact]
+        public void NewWorkTask_ServerDown_ErrorShown_LoaderHidden_NoCrash()
+        {
+            using var s = Staff();
+            s.Do("tap New", "sheet New Work Task", "pick pkr_category 0", "type txt_Title Roof check", "type txt_desc Look at the roof", "pick pkr_priority 3", "pick pkr_Prop 1");
+            Stop(s);
+            s.Do("pick pkr_category 1");
+            Assert.Equal(new[] { "Error" }, Ok(s));
+            Assert.False(Loading(s));
+            s.Do("pick pkr_category 0", "pick pkr_Prop 0");
+            Assert.Equal(new[] { "Error" }, Ok(s));
+            Assert.Equal((false, 0), (Loading(s), s.Phone.Errors.Count));
+            s.Do("tap btn_CreateNew");
+            Assert.Equal(new[] { "Error" }, Ok(s));
+            Assert.False(Loading(s));
+        }
+
+        [Fact]
+        public void OpenWorkTask_NoCategory_ListsLoad_SecondPropertyMatchReplacesAssets()
+        {
+            using var s = Staff();
+            lock (s.Store) Task(s, "Fix bathroom light").F.Remove("rsa_whs_taskcategory");
+            OpenTask(s, "Fix bathroom light");
+            Assert.Equal((null, "Harbour House", "Tina Tenant"), (s.Picked("pkr_taskCat"), s.Picked("pkr_property"), s.Picked("pkr_reqContact")));
+
+            lock (s.Store)
+            {
+                var parkside = s.Store.Of("building").Single(b => Store.NameOf(b) == "Parkside Units");
+                parkside.F["name"] = "Harbour House";   // both properties match the task's, so two selections load assets
+                var heater = s.Store.Add("rsa_asset");
+                heater.F["rsa_name"] = "Lobby heater";
+                heater.F["building"] = parkside.Id;
+            }
+            s.Do("back");
+            OpenTask(s, "Replace kitchen tap washer");
+            Assert.Single(s.Items("pkr_relAsset"));
+        }
+
+        [Fact]
+        public void OpenWorkTask_ServerDown_ErrorShown_LoaderHidden()
+        {
+            using var s = Staff();
+            OpenTask(s, "Fix bathroom light");
+            Stop(s);
+            s.Do("tap btn_Save");
+            Assert.Equal(new[] { "Error" }, Ok(s));
+            Assert.False(Loading(s));
+        }
+
+        static void Stop(Session s) => System.Threading.Tasks.Task.Run(() => s.Server.StopAsync()).GetAwaiter().GetResult();
+        static bool Loading(Session s) => s.Phone.Find<VisualElement>("loader").IsVisible;
+        /// <summary>Answers each alert that opens with OK; returns their titles.</summary>
+        static string[] Ok(Session s)
+        {
+            var titles = new List<string>();
+            while (s.Phone.Alerts.Count > 0) { titles.Add(s.Phone.Alerts[0].Title); s.Phone.AnswerAlert("OK"); }
+            return titles.ToArray();
+        }
     }
 }
