@@ -32,8 +32,6 @@ namespace Civic.StaffUI
             {
                 AppAPIHandler Handler = new AppAPIHandler();
                 loader.IsVisible = true;
-                // The loader stays visible if this call throws, because the catch below does not
-                // hide it.
                 var assetList =  await Handler.GetAssetList(this, BaseAPIs._UserID);
                 loader.IsVisible = false;
                 // The list is replaced only when StatusCode is 0; otherwise the previous items
@@ -48,7 +46,7 @@ namespace Civic.StaffUI
             }
             catch (Exception)
             {
-
+                loader.IsVisible = false;
             }
         }
 

@@ -30,6 +30,7 @@ namespace Civic.StaffUI
         ManufactureObj ManufactureList = new ManufactureObj();
         SubmitResponse info = new SubmitResponse();
         SupplierInfo supplierList = new SupplierInfo();
+        TenantListInfo ownerList = new TenantListInfo();
         /// <summary>
         /// Builds the edit form for one asset record. The list loaders run without being awaited,
         /// so the constructor keeps going at their first await. That is why obj is assigned further
@@ -71,16 +72,19 @@ namespace Civic.StaffUI
                 
             };
 
-            // The owner picker is shown only while the asset is marked as tenant-owned.
-            sw_Owned.Toggled += (e, s) =>
+            // The owner picker is shown, filled with the tenants, only while the asset is marked as
+            // tenant-owned.
+            sw_Owned.Toggled += async (e, s) =>
             {
                 if(sw_Owned.IsToggled == true)
                 {
+                    await GetAssetOwnerList();
                     stack_AssetOwner.IsVisible = true;
                 }
                 else
                 {
                     stack_AssetOwner.IsVisible = false;
+                    pkr_AssetOwner.Items.Clear();
                 }
             };
 
@@ -191,11 +195,13 @@ namespace Civic.StaffUI
 
                     if (pkr_AssetOwner.SelectedIndex > 0)
                     {
-                        AssetOwner.id = Guid.Parse(subType.payload[0].AssetEquip[pkr_AssetOwner.SelectedIndex - 1].Key);
+                        AssetOwner.id = Guid.Parse(ownerList.payload[0].Tenantlist[pkr_AssetOwner.SelectedIndex - 1].Key);
                         AssetOwner.RelatedEntityName = "contact";
                         crmEntities.fields.Add("rsabuild_owner_contact", new CRMField(null, "Guid", AssetOwner));
                     }
-                    else
+                    // The stored owner is not shown on this page, so it is cleared only when the
+                    // owner picker is open with "<Blank>" or nothing picked.
+                    else if (sw_Owned.IsToggled)
                     {
                         crmEntities.fields.Add("rsabuild_owner_contact", new CRMField(null, "null", null));
                     }
@@ -271,7 +277,8 @@ namespace Civic.StaffUI
                 }
                 catch (Exception)
                 {
-
+                    loader.IsVisible = false;
+                    btn_Submit.IsEnabled = true;
                 }
             };
 
@@ -346,6 +353,7 @@ namespace Civic.StaffUI
                     try
                     {
                         pkr_AssetSub.Items.Clear();
+                        pkr_AssetType.Items.Clear();
                         loader.IsVisible = true;
                         subCat = await appAPI.GetAssetEquipSubCat(this, x.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
                         loader.IsVisible = false;
@@ -440,6 +448,31 @@ namespace Civic.StaffUI
             }
         }
         /// <summary>
+        /// Keeps the tenant list in ownerList, where Submit reads the chosen owner's key.
+        /// </summary>
+        private async Task GetAssetOwnerList()
+        {
+            try
+            {
+                pkr_AssetOwner.Items.Clear();
+                loader.IsVisible = true;
+                ownerList = await appAPI.GetTenantList(this);
+                loader.IsVisible = false;
+                if (ownerList.payload[0].Tenantlist != null)
+                {
+                    pkr_AssetOwner.Items.Add("<Blank>");
+                    foreach (var item in ownerList.payload[0].Tenantlist)
+                    {
+                        pkr_AssetOwner.Items.Add(item.Value);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                loader.IsVisible = false;
+            }
+        }
+        /// <summary>
         /// Opens the tapped photo in a popup viewer.
         /// </summary>
         private async void ImageList_ItemTapped(object sender, ItemTappedEventArgs e)
@@ -497,6 +530,11 @@ namespace Civic.StaffUI
             {
                 btn_Submit.IsVisible = false;
                 DependencyService.Get<IToast>().Msg("Asset Record Updated");
+            }
+            else
+            {
+                await DisplayAlert("Error", "Please try again", "OK");
+                btn_Submit.IsEnabled = true;
             }
 
         }

@@ -196,8 +196,8 @@ namespace Civic.StaffUI
                     _entities.fields.Add("rsabuild_undamaged", new CRMField(isUndamaged, "OptionSet", null));
 
                     // The button is disabled before the await so a second tap cannot create a
-                    // duplicate record. It is enabled again only on a non-zero status, so an
-                    // exception leaves it disabled.
+                    // duplicate record. It is enabled again on a non-zero status or an exception
+                    // before the record is created.
                     btn_Submit.IsEnabled = false;
                     loader.IsVisible = true;
 
@@ -206,8 +206,8 @@ namespace Civic.StaffUI
                     info = await appAPI.NewServiceReq(this, _entities);
 
                     loader.IsVisible = false;
-                    // When there are notes, the success UI is shown by SaveDescToNotes only after
-                    // the note call succeeds. Without notes it is shown right away.
+                    // When there are notes, the success UI is shown by SaveDescToNotes once the
+                    // note call answers. Without notes it is shown right away.
                     if (info.StatusCode == 0)
                     {
                         if (!string.IsNullOrEmpty(txt_Notes.Text))
@@ -230,7 +230,8 @@ namespace Civic.StaffUI
                 }
                 catch (Exception)
                 {
-
+                    loader.IsVisible = false;
+                    btn_Submit.IsEnabled = info.EntityId == null;
                 }
 
             };
@@ -277,9 +278,10 @@ namespace Civic.StaffUI
                 {
                     try
                     {
-                        // Changing the top level reloads the second level only. The third-level
-                        // picker keeps its old entries until a new second-level item is chosen.
+                        // Changing the top level reloads the second level and empties the third,
+                        // which fills again once a new second-level item is chosen.
                         pkr_AssetSub.Items.Clear();
+                        pkr_AssetType.Items.Clear();
                         loader.IsVisible = true;
                         subCat = await appAPI.GetAssetEquipSubCat(this,
                                   x.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
@@ -532,8 +534,8 @@ namespace Civic.StaffUI
 
         /// <summary>
         /// Sends txt_Notes as a note on the new entity through a GET query string. The note text is
-        /// escaped, but the id and entity name are passed as given. A non-success status gives no
-        /// message and leaves Submit visible but disabled.
+        /// escaped, but the id and entity name are passed as given. On a non-success status the
+        /// asset is still shown as added, with a message that the notes were not saved.
         /// </summary>
         public async Task SaveDescToNotes(string entityID, string entityName)
         {
@@ -549,6 +551,12 @@ namespace Civic.StaffUI
             {
                 btn_Submit.IsVisible = false;
                 DependencyService.Get<IToast>().Msg("New Asset Added");
+                stack_done.IsVisible = true;
+            }
+            else
+            {
+                await DisplayAlert("Error", "New Asset Added, but the notes were not saved", "OK");
+                btn_Submit.IsVisible = false;
                 stack_done.IsVisible = true;
             }
         }

@@ -32,8 +32,6 @@ namespace Civic.StaffUI
                 var api = new AppAPIHandler();
                 loader.IsVisible = true;
                 AssetListObj result = await api.GetAssetDetailListbyPropertyID(this, propID);
-                // Reached only when the call returns; if it throws, the empty catch leaves the
-                // busy indicator showing.
                 loader.IsVisible = false;
                 if (result.payload != null)
                 {
@@ -44,7 +42,7 @@ namespace Civic.StaffUI
             }
             catch (Exception)
             {
-
+                loader.IsVisible = false;
             }
         }
 

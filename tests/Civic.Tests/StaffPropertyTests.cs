@@ -164,6 +164,79 @@ namespace Civic.Tests
                 s.Read(_ => (s.Store.Get(a).G("assetequipsupplier"), s.Store.Get(a).I("clean"), s.Store.Get(a).I("working"), s.Store.Get(a).D("warrantyexpires"))));
         }
 
+        static void StopServer(Session s) => System.Threading.Tasks.Task.Run(() => s.Server.StopAsync()).GetAwaiter().GetResult();
+        static void AnswerAlerts(Session s) { while (s.Phone.Alerts.Count > 0) s.Phone.AnswerAlert("OK"); }
+        static readonly string LongNote = new string('n', 9000);   // too long for the notes query string: the notes call fails
+
+        [Fact]
+        public void EditAsset_OwnerFromTenantList_KeptUnlessPicked_NewCategoryClearsType()
+        {
+            using var s = Staff();
+            var a = G("80000000-0000-0000-0000-000000000001");
+            lock (s.Store) s.Store.Get(a).F["owner_contact"] = "10000000-0000-0000-0000-000000000005";
+            s.Do("tap Asset List", "row 0", "type txt_Model X3", "tap btn_Submit");
+            Assert.Equal(("X3", G("10000000-0000-0000-0000-000000000005")), s.Read(_ => (s.Store.Get(a).S("rsandis_model"), s.Store.Get(a).G("owner_contact"))));
+
+            s.Do("back", "row 0", "switch sw_Owned on", "pick pkr_AssetOwner 2", "pick pkr_AssetCat 2", "tap btn_Submit");
+            Assert.Equal((G("10000000-0000-0000-0000-000000000006"), G("40000000-0000-0000-0000-000000000002"), (Guid?)null),
+                s.Read(_ => (s.Store.Get(a).G("owner_contact"), s.Store.Get(a).G("asset_category"), s.Store.Get(a).G("asset_subcategory_type"))));
+        }
+
+        [Fact]
+        public void EditAsset_FailedNotesOrUpdate_AlertAndUpdateCanBeRetried()
+        {
+            using var s = Staff();
+            s.Do("tap Asset List", "row 0");
+            s.Phone.Do(() => s.Phone.Find<Editor>("txt_Notes").Text = LongNote);
+            s.Do("tap btn_Submit");
+            Assert.Equal("Please try again", s.Phone.Alerts.Single().Message);
+            s.Do("alert OK");
+            Assert.True(s.Phone.Find<Button>("btn_Submit").IsEnabled);
+
+            StopServer(s);
+            s.Do("tap btn_Submit");
+            Assert.Equal("Error", s.Phone.Alerts.Single().Title);
+            s.Do("alert OK");
+            Assert.Equal((true, false), (s.Phone.Find<Button>("btn_Submit").IsEnabled, s.Phone.Find<StackLayout>("loader").IsVisible));
+        }
+
+        [Fact]
+        public void NewAsset_NewCategoryClearsType_FailedNotesStillShowsAdded_FailedCreateCanBeRetried()
+        {
+            using var s = Staff();
+            s.Do("tap Asset List", "tap img_Add.png", "type txt_title Boiler", "pick pkr_AssetSub 2", "pick pkr_AssetType 1", "pick pkr_AssetCat 2");
+            s.Phone.Do(() => s.Phone.Find<Editor>("txt_Notes").Text = LongNote);
+            s.Do("tap btn_Submit");
+            Assert.Equal("New Asset Added, but the notes were not saved", s.Phone.Alerts.Single().Message);
+            s.Do("alert OK");
+            Assert.True(s.Phone.Find<StackLayout>("stack_done").IsVisible);
+            var b = Only(s, "rsa_asset", "Boiler");
+            Assert.Equal((G("40000000-0000-0000-0000-000000000002"), (Guid?)null), s.Read(_ => (b.G("asset_category"), b.G("asset_subcategory_type"))));
+
+            s.Do("tap btn_done", "tap img_Add.png");
+            StopServer(s);
+            s.Do("tap btn_Submit");
+            Assert.Equal("Error", s.Phone.Alerts.Single().Title);
+            s.Do("alert OK");
+            Assert.Equal((true, false), (s.Phone.Find<Button>("btn_Submit").IsEnabled, s.Phone.Find<StackLayout>("loader").IsVisible));
+        }
+
+        [Fact]
+        public void AssetLists_FailedLoad_HideTheLoader()
+        {
+            using var s = Staff();
+            s.Do("tap Property List");
+            StopServer(s);
+            s.Do("row 0");
+            AnswerAlerts(s);
+            s.Do("tap Asset");
+            Assert.False(s.Phone.Find<ActivityIndicator>("loader").IsVisible);
+            s.Do("tap Asset List");
+            AnswerAlerts(s);
+            Assert.IsType<Civic.StaffUI.Staff_AssetEquipList>(s.Phone.CurrentPage);
+            Assert.False(s.Phone.Find<ActivityIndicator>("loader").IsVisible);
+        }
+
         [Fact]
         public void InspectionDetails_PrevAndNext_StopAtTheEnds_UnsetRatingsShowYes()
         {
