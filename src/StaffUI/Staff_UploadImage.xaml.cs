@@ -71,8 +71,6 @@ namespace Civic.StaffUI
                     // clock, so it can differ from the attachment's name by a few milliseconds.
                     string getURI = @"CreateNote?subject=PropertyServiceReqUpdateImage&entityId=" + Uri.EscapeDataString(entityId ?? string.Empty) + "&filename=Image" + DateTime.Now.ToString("ddMMyyyyhhmmssfff") + ".png&EntityName=" + Uri.EscapeDataString(EntityName ?? string.Empty) + "&mimetype=image/png&notetext=" + Uri.EscapeDataString(NoteText ?? string.Empty);
                     var response = await client.PostAsync(getURI, multiContent);
-                    // The indicator is hidden again on a response. If an exception is thrown, it
-                    // stays visible.
                     loader.IsVisible = false;
                     if (response.IsSuccessStatusCode)
                     {
@@ -93,6 +91,7 @@ namespace Civic.StaffUI
                 }
                 catch (Exception ex)
                 {
+                    loader.IsVisible = false;
                     await DisplayAlert("Error", "Something went wrong", "OK");
                     btn_Submit.IsEnabled = true;
                 }
@@ -182,17 +181,19 @@ namespace Civic.StaffUI
                         DefaultCamera = CameraDevice.Rear,
                         CompressionQuality = 92,
                     });
-                    // The preview opens a new stream from the file each time it loads, separate
-                    // from the stream kept for upload.
+                    // The preview opens a new stream over the picked bytes each time it loads,
+                    // separate from the stream kept for upload.
                     _imageSource = ImageSource.FromStream(() => { return file.GetStream(); });
                     if (_imageSource != null)
                     {
+                        // The bytes are read before the file is disposed and kept in a field,
+                        // because Submit and the preview read them later and the picked file is
+                        // not kept anywhere else.
+                        var bytes = new System.IO.MemoryStream();
+                        file.GetStream().CopyTo(bytes);
                         img_Pick.Source =
-                     ImageSource.FromStream(() => { return file.GetStream(); });
-                        // The stream is taken before the file is disposed and kept in a field,
-                        // because Submit reads it later and the picked file is not kept anywhere
-                        // else.
-                        stream = file.GetStream();
+                     ImageSource.FromStream(() => { return new System.IO.MemoryStream(bytes.ToArray()); });
+                        stream = bytes;
 
                         file.Dispose();
                         img_Pick.IsVisible = true; stackImage.IsVisible = true;
@@ -243,9 +244,11 @@ namespace Civic.StaffUI
                     _imageSource = ImageSource.FromStream(() => { return photo.GetStream(); });
                     if (_imageSource != null)
                     {
+                        var bytes = new System.IO.MemoryStream();
+                        photo.GetStream().CopyTo(bytes);
                         img_Pick.Source =
-                    ImageSource.FromStream(() => { return photo.GetStream(); });
-                        stream = photo.GetStream();
+                    ImageSource.FromStream(() => { return new System.IO.MemoryStream(bytes.ToArray()); });
+                        stream = bytes;
                         photo.Dispose();
                         img_Pick.IsVisible = true;
                         stackImage.IsVisible = true;

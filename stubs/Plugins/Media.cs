@@ -74,8 +74,11 @@ namespace Plugin.Media.Abstractions
 
         public string Path { get; }
 
-        public Stream GetStream() => new MemoryStream(bytes, false);
+        bool disposed;
 
-        public void Dispose() { }
+        /// <summary>As on the phone, a disposed file gives no more streams (one taken before stays readable).</summary>
+        public Stream GetStream() => disposed ? throw new ObjectDisposedException(nameof(MediaFile)) : new MemoryStream(bytes, false);
+
+        public void Dispose() => disposed = true;
     }
 }

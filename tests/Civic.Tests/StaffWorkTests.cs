@@ -149,6 +149,22 @@ namespace Civic.Tests
         }
 
         [Fact]
+        public void UploadImage_PreviewShowsThePickedPicture_FromLibraryAndCamera()
+        {
+            using var s = Staff();
+            OpenTask(s, "Fix bathroom light");
+            foreach (var source in new[] { "Photo Library", "Take Photo" })
+            {
+                s.WithPicture("tap btn_BeforeImages", "tap btn_PickImg", "sheet " + source);
+                var preview = (StreamImageSource)s.Phone.Find<Image>("img_Pick").Source;   // loaded after the picked file was disposed
+                using var picture = new MemoryStream();
+                preview.Stream(System.Threading.CancellationToken.None).GetAwaiter().GetResult().CopyTo(picture);
+                Assert.Equal(Session.Png, picture.ToArray());
+                s.Do("tap btn_back");
+            }
+        }
+
+        [Fact]
         public void NewWorkTask_MissingRequiredSendsNothing_InspectionHasNoSubcategory_PriorityCodes()
         {
             using var s = Staff();
