@@ -69,7 +69,7 @@ namespace Civic.TenantUI
 
                     post.fields = new Dictionary<string, CRMField>();
                     // prop.ID comes from GetTenantPropertyName; Guid.Parse throws if it is not a
-                    // GUID, and the catch below only re-enables Submit.
+                    // GUID, and the catch below re-enables Submit.
                     Building.id = System.Guid.Parse(prop.ID);
                     Building.RelatedEntityName = "dynamicproperty";
                     // Index 0 ("<Blank>") or no selection (-1) sends the property feature as an
@@ -116,9 +116,9 @@ namespace Civic.TenantUI
                         DependencyService.Get<IToast>().Msg("New service request created");
 
                     loader.IsVisible = false;
-                    // The Done and Upload buttons appear whenever a response object comes back,
-                    // including a failed one; Upload then relies on res.EntityId.
-                    if (res != null)
+                    // The Done and Upload buttons replace Submit only once the request is created;
+                    // Upload then relies on res.EntityId.
+                    if (res.StatusCode == 0)
                     {
                         stack_Done.IsVisible = true;
                         btn_Submit.IsVisible = false;
@@ -126,6 +126,7 @@ namespace Civic.TenantUI
                 }
                 catch (Exception)
                 {
+                    loader.IsVisible = false;
                     btn_Submit.IsEnabled = true;
                 }
             };
