@@ -53,8 +53,8 @@ namespace Civic.TenantUI
                             CRMReference FloorRef = new CRMReference();
                             CRMReference createdbyRef = new CRMReference();
                             // Links the new update to the parent service request. Guid.Parse
-                            // throws when list.ID is not a GUID, and the catch below then restores
-                            // "Submit".
+                            // throws when list.ID is not a GUID, and the catch below then unlocks
+                            // the fields and restores "Submit".
                             createdbyRef.id = Guid.Parse(list.ID);
                             createdbyRef.RelatedEntityName = "ixnonex_building_service_request";
 
@@ -76,13 +76,15 @@ namespace Civic.TenantUI
                             // handler reads info.EntityId later. Only the update created here gets
                             // the image.
                             info = await appAPI.NewServiceReq(this, MainEntity);
-                            // A StatusCode of 0 is treated as success. Any other value unlocks the
-                            // fields and restores "Submit", so the tenant can edit and resend.
+                            // A StatusCode of 0 is treated as success. Any other value shows an error,
+                            // unlocks the fields and restores "Submit", so the tenant can edit and resend.
                             if (info.StatusCode != 0)
                             {
+                                await DisplayAlert("Error", "Try again", "OK");
                                 txt_desc.IsEnabled = true;
                                 txt_title.IsEnabled = true;
                                 btn_Submit.Text = "Submit";
+                                btn_Submit.IsEnabled = true;
                             }
                             else
                             {
@@ -106,7 +108,11 @@ namespace Civic.TenantUI
                         }
                         catch (Exception)
                         {
+                            loader.IsVisible = false;
+                            txt_desc.IsEnabled = true;
+                            txt_title.IsEnabled = true;
                             btn_Submit.Text = "Submit";
+                            btn_Submit.IsEnabled = true;
                         }
 
 
@@ -203,10 +209,10 @@ namespace Civic.TenantUI
 
 
         /// <summary>
-        /// The only reason for this method is to create the media picker once. Callers do not await
-        /// it, so _mediaPicker may still be null when they read it.
+        /// The only reason for this method is to create the media picker once. Callers await it
+        /// before they read _mediaPicker.
         /// </summary>
-        async void Setup()
+        async Task Setup()
         {
             if (_mediaPicker != null)
             {
@@ -224,7 +230,7 @@ namespace Civic.TenantUI
 
             try
             {
-                Setup();
+                await Setup();
                 _imageSource = null;
 
                 var cameraStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Camera);
@@ -244,19 +250,15 @@ namespace Civic.TenantUI
                 }
                 if (cameraStatus == PermissionStatus.Granted)
                 {
-                    // Initializing again here makes sure the plugin is ready even if the
-                    // un-awaited Setup call has not finished.
+                    // Setup has already initialized the plugin; this second call is harmless.
                     await CrossMedia.Current.Initialize();
                     var file = await _mediaPicker.TakePhotoAsync(new StoreCameraMediaOptions { Directory = "Civic", SaveToAlbum = true, DefaultCamera = CameraDevice.Rear, CompressionQuality = 92 });
                     _imageSource = ImageSource.FromStream(() => file.GetStream());
                     if (_imageSource != null)
                     {
-                        img_Pick.Source = ImageSource.FromStream(() =>
-                        {
-                            return file.GetStream();
-                        });
+                        img_Pick.Source = ImageSource.FromFile(file.Path);
                         // A separate stream is opened for upload before the file is disposed. The
-                        // preview lambda opens the file anew each time the image loads.
+                        // preview reads the photo's file on disk, which outlives the disposed MediaFile.
                         stream = file.GetStream();
                         file.Dispose();
                     }
@@ -272,7 +274,7 @@ namespace Civic.TenantUI
 
             try
             {
-                Setup();
+                await Setup();
                 _imageSource = null;
 
                 var cameraStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
@@ -296,10 +298,7 @@ namespace Civic.TenantUI
                     _imageSource = ImageSource.FromStream(() => file.GetStream());
                     if (_imageSource != null)
                     {
-                        img_Pick.Source = ImageSource.FromStream(() =>
-                        {
-                            return file.GetStream();
-                        });
+                        img_Pick.Source = ImageSource.FromFile(file.Path);
                         stream = file.GetStream();
                         file.Dispose();
                     }
