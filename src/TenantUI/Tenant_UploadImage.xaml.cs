@@ -82,6 +82,7 @@ namespace Civic.TenantUI
                 }
                 catch(Exception ex)
                 {
+                    loader.IsVisible = false;
                     await DisplayAlert("Error", "Something went wrong", "OK");
                     btn_Submit.IsEnabled = true;
                 }
@@ -108,11 +109,10 @@ namespace Civic.TenantUI
         }
 
         /// <summary>
-        /// Runs as async void, so callers do not wait for it; on the first call _mediaPicker can
-        /// still be null when TakePhotoAsync or PickPhotoAsync is reached, and that exception is
-        /// swallowed by the caller's catch.
+        /// Creates the media picker once; callers await it before TakePhotoAsync or PickPhotoAsync
+        /// reads _mediaPicker.
         /// </summary>
-        async void Setup()
+        async Task Setup()
         {
             if (_mediaPicker != null)
                 return;
@@ -124,7 +124,7 @@ namespace Civic.TenantUI
 
         async Task TakePicture()
         {
-            Setup();
+            await Setup();
             _imageSource = null;
             img_Pick.IsVisible = false;
 
@@ -161,12 +161,12 @@ namespace Civic.TenantUI
                         CompressionQuality = 92,
                     });
 
-                    // Both preview sources call file.GetStream lazily, so they must be able to
-                    // reopen the file after it is disposed below.
+                    // The preview reads the photo's file on disk, which outlives the MediaFile
+                    // disposed below; a cancelled capture (no file) keeps the earlier picture.
                     _imageSource = ImageSource.FromStream(() => file.GetStream());
-                    if (_imageSource != null)
+                    if (file != null)
                     {
-                        img_Pick.Source = ImageSource.FromStream(() => file.GetStream());
+                        img_Pick.Source = ImageSource.FromFile(file.Path);
                         // This stream is kept for Submit and outlives the disposed MediaFile; a
                         // new pick replaces it only when a photo is returned.
                         stream = file.GetStream();
@@ -174,6 +174,8 @@ namespace Civic.TenantUI
                         img_Pick.IsVisible = true;
                         stackImage.IsVisible = true;
                     }
+                    else
+                        img_Pick.IsVisible = stream != null;
                 }
             }
             catch (Exception ex)
@@ -182,7 +184,7 @@ namespace Civic.TenantUI
         }
         async Task SelectPicture()
         {
-            Setup();
+            await Setup();
             _imageSource = null;
             img_Pick.IsVisible = false;
 
@@ -209,21 +211,23 @@ namespace Civic.TenantUI
 
                 if (readImagePermission == PermissionStatus.Granted)
                 {
-                    // If the user cancels the picker, file is null and the lambda below fails when
-                    // the image loads; stream and the visible buttons keep their earlier state.
+                    // If the user cancels the picker, file is null: stream, the preview and the
+                    // visible buttons keep their earlier state.
                     var file = await _mediaPicker.PickPhotoAsync(new PickMediaOptions
                     {
                         CompressionQuality = 92,
                     });
                     _imageSource = ImageSource.FromStream(() => file.GetStream());
-                    if (_imageSource != null)
+                    if (file != null)
                     {
-                        img_Pick.Source = ImageSource.FromStream(() => file.GetStream());
+                        img_Pick.Source = ImageSource.FromFile(file.Path);
                         stream = file.GetStream();
                         file.Dispose();
                         img_Pick.IsVisible = true;
                         stackImage.IsVisible = true;
                     }
+                    else
+                        img_Pick.IsVisible = stream != null;
 
                 }
             }
