@@ -60,6 +60,7 @@ namespace Civic.TenantUI {
 			}
 			catch (Exception)
 			{
+				loader.IsVisible = false;
 			}
 		}
 

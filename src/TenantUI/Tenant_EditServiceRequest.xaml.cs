@@ -110,12 +110,11 @@ namespace Civic.TenantUI
                         DependencyService.Get<IToast>().Msg("Timing flexibility updated");
                         
                     }
-                    // Not reached when an exception is thrown, so the loader stays visible after a
-                    // failure.
                     loader.IsVisible = false;
                 }
                 catch (Exception) 
                 {
+                    loader.IsVisible = false;
                     btn_Save.IsEnabled = true;
                 }
             };

@@ -49,7 +49,7 @@ namespace Civic.TenantUI
             }
             catch(Exception ex)
             {
-
+                loader.IsVisible = false;
             }
         }
         private async void Handle_ItemTapped(object sender, ItemTappedEventArgs e)
