@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Civic.CivicAPIs;
 using Civic.CivicUI;
 using Civic.Control;
@@ -136,6 +137,48 @@ namespace Civic.Tests
             Assert.Contains("== Update Detail (Tenant_UpdateDetails) ==", screen);
             Assert.Contains("Label \"Worse today.\"", screen);
             Assert.Contains("imglist: FlowListView 1 items", screen);
+        }
+
+        /// <summary>Stops the server stand-in, as when the phone loses its connection.</summary>
+        static void StopServer(Session s) => Task.Run(() => s.Server.StopAsync()).GetAwaiter().GetResult();
+
+        static bool Busy(Session s) => s.Phone.CurrentPage.FindByName<VisualElement>("loader").IsVisible;
+
+        static bool Usable(Session s, string name) { var v = s.Phone.Find<VisualElement>(name); return v.IsVisible && v.IsEnabled; }
+
+        [Fact]
+        public void ServerDown_FailedCallsHideLoader_SubmitsCanBeRetried()
+        {
+            using (var s = Tenant())
+            {
+                s.Do("tap img_Add.png", "type txt_ReqTitle Broken window", "pick pkr_flex 2", "type txt_desc Cracked.");
+                StopServer(s);
+                s.Do("tap btn_Submit", "alert OK");
+                Assert.False(Busy(s));
+                Assert.True(Usable(s, "btn_Submit"));
+            }
+            using (var s = Tenant())
+            {
+                s.Do("row PendingList 1", "tap ic_comments", "type txt_title Still dripping", "type txt_desc Worse today.");
+                StopServer(s);
+                s.Do("tap btn_Submit", "alert OK");
+                Assert.False(Busy(s));
+                Assert.Equal("Submit", s.Phone.Find<Button>("btn_Submit").Text);
+                Assert.True(Usable(s, "btn_Submit") && Usable(s, "txt_title") && Usable(s, "txt_desc"));
+            }
+            using (var s = Tenant())
+            {
+                s.Do("row PendingList 1", "tap btn_img");
+                s.WithPicture("tap btn_PickImg", "sheet Photo Library");
+                StopServer(s);
+                s.Do("tap btn_Submit", "alert OK");
+                Assert.False(Busy(s));
+                Assert.True(Usable(s, "btn_Submit"));
+                // The list of pending requests, a page that nothing opens today.
+                s.Phone.Do(() => s.Phone.App.MainPage = new NavigationPage(new Tenant_UpdateServiceRequestList()));
+                s.Do("alert OK");
+                Assert.False(Busy(s));
+            }
         }
 
         [Fact]
