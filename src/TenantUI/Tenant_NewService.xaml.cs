@@ -134,20 +134,27 @@ namespace Civic.TenantUI
 
         private async void GetTenantPropertyName()
         {
-            loader.IsVisible = true;
-            prop = await appAPI.GetPropertyAndRoomSpace(this, BaseAPIs._UserID);
-            loader.IsVisible = false;
-
-            if (prop.roomspace.Count > 0)
+            try
             {
-                lbl_prop.Text = prop.PropertyName;
-                foreach (var v in prop.roomspace)
+                loader.IsVisible = true;
+                prop = await appAPI.GetPropertyAndRoomSpace(this, BaseAPIs._UserID);
+                loader.IsVisible = false;
+
+                if (prop.roomspace.Count > 0)
                 {
-                    pkr_space.Items.Add(v.Value);
+                    lbl_prop.Text = prop.PropertyName;
+                    foreach (var v in prop.roomspace)
+                    {
+                        pkr_space.Items.Add(v.Value);
+                    }
+                    // Features are loaded only when the property has at least one room or space;
+                    // otherwise the feature picker stays empty, without even the "<Blank>" entry.
+                    await GetPropertyFeaturebyPropID(prop.ID);
                 }
-                // Features are loaded only when the property has at least one room or space;
-                // otherwise the feature picker stays empty, without even the "<Blank>" entry.
-                await GetPropertyFeaturebyPropID(prop.ID);
+            }
+            catch (Exception)
+            {
+                loader.IsVisible = false;
             }
         }
 
@@ -229,30 +236,37 @@ namespace Civic.TenantUI
 
         private async void GetUploadedImgData(string id)
         {
-            List<PictureData> pictures = new List<PictureData>();
-            AnimationLoader.IsVisible = true;
-            var data = await appAPI.GetNodeImage(this, id);
-            AnimationLoader.IsVisible = false;
-            if (data.payload != null)
+            try
             {
-                // Each image gets 100 units of height, matching RowHeight, so 4 images give 400.
-                // With three columns per row this is more height than the rows need.
-                stack_img.HeightRequest = data.payload.Count * 100;
-                stack_img.IsVisible = true;
-                int a = 0;
-                foreach (var v in data.payload)
+                List<PictureData> pictures = new List<PictureData>();
+                AnimationLoader.IsVisible = true;
+                var data = await appAPI.GetNodeImage(this, id);
+                AnimationLoader.IsVisible = false;
+                if (data.payload != null)
                 {
-                    // Each payload entry's filename holds the image as Base64 text; it is decoded
-                    // to bytes for the ByteArrayToImage converter.
-                    var imgbytes = Convert.FromBase64String(v.filename);
-                    // Names are just running indexes 0, 1, 2 in payload order.
-                    pictures.Add(new PictureData { Name = a++.ToString(), ImageBytes = imgbytes });
+                    // Each image gets 100 units of height, matching RowHeight, so 4 images give 400.
+                    // With three columns per row this is more height than the rows need.
+                    stack_img.HeightRequest = data.payload.Count * 100;
+                    stack_img.IsVisible = true;
+                    int a = 0;
+                    foreach (var v in data.payload)
+                    {
+                        // Each payload entry's filename holds the image as Base64 text; it is decoded
+                        // to bytes for the ByteArrayToImage converter.
+                        var imgbytes = Convert.FromBase64String(v.filename);
+                        // Names are just running indexes 0, 1, 2 in payload order.
+                        pictures.Add(new PictureData { Name = a++.ToString(), ImageBytes = imgbytes });
+                    }
+                    imglist.FlowItemsSource = pictures; //list of objects
                 }
-                imglist.FlowItemsSource = pictures; //list of objects
+                else
+                {
+                    imglist.IsVisible = false;
+                }
             }
-            else
+            catch (Exception)
             {
-                imglist.IsVisible = false;
+                AnimationLoader.IsVisible = false;
             }
         }
 
