@@ -149,13 +149,25 @@ namespace Civic.Tests
         [Fact]
         public void ServerDown_FailedCallsHideLoader_SubmitsCanBeRetried()
         {
+            string[] fill = { "tap img_Add.png", "type txt_ReqTitle Broken window", "pick pkr_flex 2", "type txt_desc Cracked." };
             using (var s = Tenant())
             {
-                s.Do("tap img_Add.png", "type txt_ReqTitle Broken window", "pick pkr_flex 2", "type txt_desc Cracked.");
+                s.Do(fill);
                 StopServer(s);
                 s.Do("tap btn_Submit", "alert OK");
                 Assert.False(Busy(s));
                 Assert.True(Usable(s, "btn_Submit"));
+                s.Do("back", "alert OK", "tap img_Add.png", "alert OK");   // the page's property fails to load
+                Assert.False(Busy(s));
+                Assert.Empty(s.Phone.Errors);
+            }
+            using (var s = Tenant())
+            {
+                s.Do(fill);
+                s.Do("tap btn_Submit", "tap btn_Upload");
+                StopServer(s);
+                s.Do("back", "alert OK");                                  // the request's pictures fail to load
+                Assert.Empty(s.Phone.Errors);
             }
             using (var s = Tenant())
             {
