@@ -181,19 +181,17 @@ namespace Civic.StaffUI
                         DefaultCamera = CameraDevice.Rear,
                         CompressionQuality = 92,
                     });
-                    // The preview opens a new stream over the picked bytes each time it loads,
-                    // separate from the stream kept for upload.
+                    // The preview reads the photo's file on disk, which outlives the disposed
+                    // MediaFile, separate from the stream kept for upload.
                     _imageSource = ImageSource.FromStream(() => { return file.GetStream(); });
                     if (_imageSource != null)
                     {
-                        // The bytes are read before the file is disposed and kept in a field,
-                        // because Submit and the preview read them later and the picked file is
-                        // not kept anywhere else.
-                        var bytes = new System.IO.MemoryStream();
-                        file.GetStream().CopyTo(bytes);
                         img_Pick.Source =
-                     ImageSource.FromStream(() => { return new System.IO.MemoryStream(bytes.ToArray()); });
-                        stream = bytes;
+                     ImageSource.FromFile(file.Path);
+                        // The stream is taken before the file is disposed and kept in a field,
+                        // because Submit reads it later and the picked file is not kept anywhere
+                        // else.
+                        stream = file.GetStream();
 
                         file.Dispose();
                         img_Pick.IsVisible = true; stackImage.IsVisible = true;
@@ -244,11 +242,9 @@ namespace Civic.StaffUI
                     _imageSource = ImageSource.FromStream(() => { return photo.GetStream(); });
                     if (_imageSource != null)
                     {
-                        var bytes = new System.IO.MemoryStream();
-                        photo.GetStream().CopyTo(bytes);
                         img_Pick.Source =
-                    ImageSource.FromStream(() => { return new System.IO.MemoryStream(bytes.ToArray()); });
-                        stream = bytes;
+                    ImageSource.FromFile(photo.Path);
+                        stream = photo.GetStream();
                         photo.Dispose();
                         img_Pick.IsVisible = true;
                         stackImage.IsVisible = true;

@@ -74,11 +74,8 @@ namespace Plugin.Media.Abstractions
 
         public string Path { get; }
 
-        bool disposed;
+        public Stream GetStream() => new MemoryStream(bytes, false);
 
-        /// <summary>As on the phone, a disposed file gives no more streams (one taken before stays readable).</summary>
-        public Stream GetStream() => disposed ? throw new ObjectDisposedException(nameof(MediaFile)) : new MemoryStream(bytes, false);
-
-        public void Dispose() => disposed = true;
+        public void Dispose() { }
     }
 }

@@ -68,6 +68,8 @@ namespace Civic.Tests
         public string Picked(string picker) => (string)Phone.Find<Picker>(picker).SelectedItem;
         public List<string> Items(string picker) => Phone.Find<Picker>(picker).Items.ToList();
         public int ImageCount(string list) => Phone.Find<FlowListView>(list).FlowItemsSource?.Count ?? 0;
+        /// <summary>The bytes the picked-picture preview loads, after the page has disposed the picked file.</summary>
+        public byte[] Preview() => File.ReadAllBytes(((FileImageSource)Phone.Find<Image>("img_Pick").Source).File);
 
         public string Do(params string[] commands) => commands.Select(Phone.Execute).ToList().LastOrDefault();
 

@@ -156,10 +156,7 @@ namespace Civic.Tests
             foreach (var source in new[] { "Photo Library", "Take Photo" })
             {
                 s.WithPicture("tap btn_BeforeImages", "tap btn_PickImg", "sheet " + source);
-                var preview = (StreamImageSource)s.Phone.Find<Image>("img_Pick").Source;   // loaded after the picked file was disposed
-                using var picture = new MemoryStream();
-                preview.Stream(System.Threading.CancellationToken.None).GetAwaiter().GetResult().CopyTo(picture);
-                Assert.Equal(Session.Png, picture.ToArray());
+                Assert.Equal(Session.Png, s.Preview());
                 s.Do("tap btn_back");
             }
         }

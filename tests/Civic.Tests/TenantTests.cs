@@ -82,9 +82,13 @@ namespace Civic.Tests
         {
             using var s = Tenant();
             s.Do("row PendingList 1", "tap btn_img");
-            s.WithPicture("tap btn_PickImg", "sheet Photo Library", "tap btn_Submit");
+            s.WithPicture("tap btn_PickImg", "sheet Photo Library");
+            Assert.Equal(Session.Png, s.Preview());
+            s.Do("tap btn_Submit");
             Assert.Equal("Image Uploaded Successfully", s.Phone.Alerts.Single().Message);
-            s.WithPicture("alert OK", "tap btn_back", "tap btn_img", "tap btn_PickImg", "sheet Take Photo", "tap btn_Submit", "alert OK");
+            s.WithPicture("alert OK", "tap btn_back", "tap btn_img", "tap btn_PickImg", "sheet Take Photo");
+            Assert.Equal(Session.Png, s.Preview());
+            s.Do("tap btn_Submit", "alert OK");
             Assert.Equal(2, s.Read(st => st.Notes(TapRequest, files: true).Count(n => n.S("documentbody") == Convert.ToBase64String(Session.Png))));
             Assert.Contains("imglist: FlowListView 2 items", s.Do("tap btn_back"));
             s.Do("row imglist 0");
@@ -124,6 +128,7 @@ namespace Civic.Tests
             using var s = Tenant();
             s.Do("row PendingList 1", "tap ic_comments", "type txt_title Still dripping", "type txt_desc Worse today.");
             s.WithPicture("tap btn_img", "sheet Photo Library");
+            Assert.Equal(Session.Png, s.Preview());
             s.Do("tap btn_Submit");
             Assert.Equal(new[] { "Service request updated", "Image Uploaded Successfully" }, s.Phone.Toasts.TakeLast(2));
             s.Do("tap btn_Submit", "tap ic_comments", "type txt_title No image", "type txt_desc Plain comment.", "tap btn_Submit");
