@@ -33,7 +33,6 @@ namespace Civic.Tests
 
         static void OpenQuote(Session s) => s.Phone.Do(() => s.Phone.CurrentPage.Navigation.PushAsync(new Contractor_SerReqQuote(new ServiceRequestQuoteDetail
             { ServiceID = Quote, DescriptionWork = "Leaking kitchen tap", Property = "Harbour House", TimeFlexibility = 810120001 })));
-        static void StopServer(Session s) => System.Threading.Tasks.Task.Run(() => s.Server.StopAsync()).GetAwaiter().GetResult();
 
 
 
@@ -53,7 +52,7 @@ namespace Civic.Tests
         {
             using var s = Start();
             s.Do("row 0");
-            StopServer(s);
+            s.StopServer();
             s.Do("back", "alert OK");
             Assert.IsType<Contractor_Home>(s.Phone.CurrentPage);
             Assert.False(Shown(s, "loader"));
@@ -133,7 +132,7 @@ namespace Civic.Tests
         {
             using var s = Start();
             Open(s, "Fix bathroom light");
-            StopServer(s);
+            s.StopServer();
             s.Do("type txt_completionNotes Fitting replaced", "tap btn_Save", "alert OK");
             Assert.Empty(s.Phone.Errors);
             Assert.False(Shown(s, "loader"));
@@ -168,7 +167,7 @@ namespace Civic.Tests
             using var s = Start();
             Open(s, "Replace kitchen tap washer");
             s.Do("tap img_Add.png", "type txt_Title New mixer tap", "type txt_desc Cracked", "pick pkr_timingflex 1");
-            StopServer(s);
+            s.StopServer();
             s.Do("tap btn_Submit", "alert OK");
             Assert.False(Shown(s, "loader"));
             Assert.True(Shown(s, "btn_Submit"));
@@ -205,7 +204,7 @@ namespace Civic.Tests
         {
             using var s = Start();
             Open(s, "Fix bathroom light");
-            StopServer(s);
+            s.StopServer();
             s.Do("tap btn_AddEquip", "alert OK", "alert OK");
             Assert.IsType<Contractor_EquipProvided>(s.Phone.CurrentPage);
             Assert.False(Shown(s, "loader"));
@@ -222,7 +221,7 @@ namespace Civic.Tests
             Assert.Equal("Please enter a valid expiry date", s.Phone.Toasts.Single());
             Assert.Equal(before, s.Read(st => st.Records.Count));
 
-            StopServer(s);
+            s.StopServer();
             s.Do("type lbl_DateExpire 31-01-2028", "tap btn_Submit", "alert OK");
             Assert.Empty(s.Phone.Errors);
             Assert.False(Shown(s, "loader"));
@@ -262,7 +261,7 @@ namespace Civic.Tests
         public void C5_Quote_FailedCalls_DoNotCrash_AndHideTheLoader()
         {
             using var s = Start();
-            StopServer(s);
+            s.StopServer();
             OpenQuote(s);
             s.Do("alert OK", "type txt_Quantity 3", "tap btn_Submit", "alert OK");
             Assert.Empty(s.Phone.Errors);

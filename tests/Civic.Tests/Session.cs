@@ -71,6 +71,20 @@ namespace Civic.Tests
         /// <summary>The bytes the picked-picture preview loads, after the page has disposed the picked file.</summary>
         public byte[] Preview() => File.ReadAllBytes(((FileImageSource)Phone.Find<Image>("img_Pick").Source).File);
 
+        /// <summary>Stops the server stand-in, as when the phone loses its connection.</summary>
+        public void StopServer() => Task.Run(() => Server.StopAsync()).GetAwaiter().GetResult();
+
+        /// <summary>Whether the page's loader shows.</summary>
+        public bool Loading() => Phone.Find<VisualElement>("loader").IsVisible;
+
+        /// <summary>Answers each alert that opens with OK; returns their titles.</summary>
+        public string[] AnswerAlerts()
+        {
+            var titles = new List<string>();
+            while (Phone.Alerts.Count > 0) { titles.Add(Phone.Alerts[0].Title); Phone.AnswerAlert("OK"); }
+            return titles.ToArray();
+        }
+
         public string Do(params string[] commands) => commands.Select(Phone.Execute).ToList().LastOrDefault();
 
         public void Dispose()

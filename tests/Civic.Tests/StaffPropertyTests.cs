@@ -164,8 +164,6 @@ namespace Civic.Tests
                 s.Read(_ => (s.Store.Get(a).G("assetequipsupplier"), s.Store.Get(a).I("clean"), s.Store.Get(a).I("working"), s.Store.Get(a).D("warrantyexpires"))));
         }
 
-        static void StopServer(Session s) => System.Threading.Tasks.Task.Run(() => s.Server.StopAsync()).GetAwaiter().GetResult();
-        static void AnswerAlerts(Session s) { while (s.Phone.Alerts.Count > 0) s.Phone.AnswerAlert("OK"); }
         static readonly string LongNote = new string('n', 9000);   // too long for the notes query string: the notes call fails
 
         [Fact]
@@ -193,7 +191,7 @@ namespace Civic.Tests
             s.Do("alert OK");
             Assert.True(s.Phone.Find<Button>("btn_Submit").IsEnabled);
 
-            StopServer(s);
+            s.StopServer();
             s.Do("tap btn_Submit");
             Assert.Equal("Error", s.Phone.Alerts.Single().Title);
             s.Do("alert OK");
@@ -214,7 +212,7 @@ namespace Civic.Tests
             Assert.Equal((G("40000000-0000-0000-0000-000000000002"), (Guid?)null), s.Read(_ => (b.G("asset_category"), b.G("asset_subcategory_type"))));
 
             s.Do("tap btn_done", "tap img_Add.png");
-            StopServer(s);
+            s.StopServer();
             s.Do("tap btn_Submit");
             Assert.Equal("Error", s.Phone.Alerts.Single().Title);
             s.Do("alert OK");
@@ -226,13 +224,13 @@ namespace Civic.Tests
         {
             using var s = Staff();
             s.Do("tap Property List");
-            StopServer(s);
+            s.StopServer();
             s.Do("row 0");
-            AnswerAlerts(s);
+            s.AnswerAlerts();
             s.Do("tap Asset");
             Assert.False(s.Phone.Find<ActivityIndicator>("loader").IsVisible);
             s.Do("tap Asset List");
-            AnswerAlerts(s);
+            s.AnswerAlerts();
             Assert.IsType<Civic.StaffUI.Staff_AssetEquipList>(s.Phone.CurrentPage);
             Assert.False(s.Phone.Find<ActivityIndicator>("loader").IsVisible);
         }
@@ -251,10 +249,10 @@ namespace Civic.Tests
         public void PropertyList_ServerDown_ErrorShown_LoaderHidden()
         {
             using var s = Staff();
-            Stop(s);
+            s.StopServer();
             s.Do("tap Property List");
-            Assert.Equal(new[] { "Error" }, Ok(s));
-            Assert.False(Loading(s));
+            Assert.Equal(new[] { "Error" }, s.AnswerAlerts());
+            Assert.False(s.Loading());
         }
 
         [Fact]
@@ -262,19 +260,19 @@ namespace Civic.Tests
         {
             using var s = Staff();
             s.Do("tap New", "sheet New Property Service Request", "type txt_ReqTitle Broken window", "pick pkr_flex 1", "type txt_desc Lounge window cracked");
-            Stop(s);
+            s.StopServer();
             s.Do("pick pkr_prop 0");
-            Assert.Equal(new[] { "Error" }, Ok(s));
-            Assert.Equal((false, 0), (Loading(s), s.Phone.Errors.Count));
+            Assert.Equal(new[] { "Error" }, s.AnswerAlerts());
+            Assert.Equal((false, 0), (s.Loading(), s.Phone.Errors.Count));
             s.Do("tap btn_Submit");
-            Assert.Equal(new[] { "Error" }, Ok(s));
-            Assert.Equal((false, true), (Loading(s), s.Phone.Find<Button>("btn_Submit").IsEnabled));
+            Assert.Equal(new[] { "Error" }, s.AnswerAlerts());
+            Assert.Equal((false, true), (s.Loading(), s.Phone.Find<Button>("btn_Submit").IsEnabled));
 
             s.Do("back");
-            Ok(s);
+            s.AnswerAlerts();
             s.Do("tap New", "sheet New Property Service Request");
-            Assert.Equal("Error", Ok(s).First());
-            Assert.False(Loading(s));
+            Assert.Equal("Error", s.AnswerAlerts().First());
+            Assert.False(s.Loading());
         }
 
         [Fact]
@@ -282,10 +280,10 @@ namespace Civic.Tests
         {
             using var s = Staff();
             s.Do("row PropSerListView 0");
-            Stop(s);
+            s.StopServer();
             s.Do("tap btn_Submit");
-            Assert.Equal(new[] { "Error" }, Ok(s));
-            Assert.Equal((false, true), (Loading(s), s.Phone.Find<Button>("btn_Submit").IsEnabled));
+            Assert.Equal(new[] { "Error" }, s.AnswerAlerts());
+            Assert.Equal((false, true), (s.Loading(), s.Phone.Find<Button>("btn_Submit").IsEnabled));
         }
 
         [Fact]
@@ -293,20 +291,11 @@ namespace Civic.Tests
         {
             using var s = Staff();
             s.Do("tap Inspection", "row 0", "tap Inspection", "row 0");
-            Stop(s);
+            s.StopServer();
             s.Do("tap btn_Save");
-            Assert.Equal(new[] { "Error" }, Ok(s));
-            Assert.Equal((false, true), (Loading(s), s.Phone.Find<Button>("btn_Save").IsEnabled));
+            Assert.Equal(new[] { "Error" }, s.AnswerAlerts());
+            Assert.Equal((false, true), (s.Loading(), s.Phone.Find<Button>("btn_Save").IsEnabled));
         }
 
-        static void Stop(Session s) => System.Threading.Tasks.Task.Run(() => s.Server.StopAsync()).GetAwaiter().GetResult();
-        static bool Loading(Session s) => s.Phone.Find<VisualElement>("loader").IsVisible;
-        /// <summary>Answers each alert that opens with OK; returns their titles.</summary>
-        static string[] Ok(Session s)
-        {
-            var titles = new System.Collections.Generic.List<string>();
-            while (s.Phone.Alerts.Count > 0) { titles.Add(s.Phone.Alerts[0].Title); s.Phone.AnswerAlert("OK"); }
-            return titles.ToArray();
-        }
     }
 }

@@ -199,16 +199,16 @@ namespace Civic.Tests
         {
             using var s = Staff();
             s.Do("tap New", "sheet New Work Task", "pick pkr_category 0", "type txt_Title Roof check", "type txt_desc Look at the roof", "pick pkr_priority 3", "pick pkr_Prop 1");
-            Stop(s);
+            s.StopServer();
             s.Do("pick pkr_category 1");
-            Assert.Equal(new[] { "Error" }, Ok(s));
-            Assert.False(Loading(s));
+            Assert.Equal(new[] { "Error" }, s.AnswerAlerts());
+            Assert.False(s.Loading());
             s.Do("pick pkr_category 0", "pick pkr_Prop 0");
-            Assert.Equal(new[] { "Error" }, Ok(s));
-            Assert.Equal((false, 0), (Loading(s), s.Phone.Errors.Count));
+            Assert.Equal(new[] { "Error" }, s.AnswerAlerts());
+            Assert.Equal((false, 0), (s.Loading(), s.Phone.Errors.Count));
             s.Do("tap btn_CreateNew");
-            Assert.Equal(new[] { "Error" }, Ok(s));
-            Assert.False(Loading(s));
+            Assert.Equal(new[] { "Error" }, s.AnswerAlerts());
+            Assert.False(s.Loading());
         }
 
         [Fact]
@@ -237,20 +237,11 @@ namespace Civic.Tests
         {
             using var s = Staff();
             OpenTask(s, "Fix bathroom light");
-            Stop(s);
+            s.StopServer();
             s.Do("tap btn_Save");
-            Assert.Equal(new[] { "Error" }, Ok(s));
-            Assert.False(Loading(s));
+            Assert.Equal(new[] { "Error" }, s.AnswerAlerts());
+            Assert.False(s.Loading());
         }
 
-        static void Stop(Session s) => System.Threading.Tasks.Task.Run(() => s.Server.StopAsync()).GetAwaiter().GetResult();
-        static bool Loading(Session s) => s.Phone.Find<VisualElement>("loader").IsVisible;
-        /// <summary>Answers each alert that opens with OK; returns their titles.</summary>
-        static string[] Ok(Session s)
-        {
-            var titles = new List<string>();
-            while (s.Phone.Alerts.Count > 0) { titles.Add(s.Phone.Alerts[0].Title); s.Phone.AnswerAlert("OK"); }
-            return titles.ToArray();
-        }
     }
 }

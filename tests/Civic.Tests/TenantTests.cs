@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using Civic.CivicAPIs;
 using Civic.CivicUI;
 using Civic.Control;
@@ -144,11 +143,6 @@ namespace Civic.Tests
             Assert.Contains("imglist: FlowListView 1 items", screen);
         }
 
-        /// <summary>Stops the server stand-in, as when the phone loses its connection.</summary>
-        static void StopServer(Session s) => Task.Run(() => s.Server.StopAsync()).GetAwaiter().GetResult();
-
-        static bool Busy(Session s) => s.Phone.CurrentPage.FindByName<VisualElement>("loader").IsVisible;
-
         static bool Usable(Session s, string name) { var v = s.Phone.Find<VisualElement>(name); return v.IsVisible && v.IsEnabled; }
 
         [Fact]
@@ -158,28 +152,28 @@ namespace Civic.Tests
             using (var s = Tenant())
             {
                 s.Do(fill);
-                StopServer(s);
+                s.StopServer();
                 s.Do("tap btn_Submit", "alert OK");
-                Assert.False(Busy(s));
+                Assert.False(s.Loading());
                 Assert.True(Usable(s, "btn_Submit"));
                 s.Do("back", "alert OK", "tap img_Add.png", "alert OK");   // the page's property fails to load
-                Assert.False(Busy(s));
+                Assert.False(s.Loading());
                 Assert.Empty(s.Phone.Errors);
             }
             using (var s = Tenant())
             {
                 s.Do(fill);
                 s.Do("tap btn_Submit", "tap btn_Upload");
-                StopServer(s);
+                s.StopServer();
                 s.Do("back", "alert OK");                                  // the request's pictures fail to load
                 Assert.Empty(s.Phone.Errors);
             }
             using (var s = Tenant())
             {
                 s.Do("row PendingList 1", "tap ic_comments", "type txt_title Still dripping", "type txt_desc Worse today.");
-                StopServer(s);
+                s.StopServer();
                 s.Do("tap btn_Submit", "alert OK");
-                Assert.False(Busy(s));
+                Assert.False(s.Loading());
                 Assert.Equal("Submit", s.Phone.Find<Button>("btn_Submit").Text);
                 Assert.True(Usable(s, "btn_Submit") && Usable(s, "txt_title") && Usable(s, "txt_desc"));
             }
@@ -187,14 +181,14 @@ namespace Civic.Tests
             {
                 s.Do("row PendingList 1", "tap btn_img");
                 s.WithPicture("tap btn_PickImg", "sheet Photo Library");
-                StopServer(s);
+                s.StopServer();
                 s.Do("tap btn_Submit", "alert OK");
-                Assert.False(Busy(s));
+                Assert.False(s.Loading());
                 Assert.True(Usable(s, "btn_Submit"));
                 // The list of pending requests, a page that nothing opens today.
                 s.Phone.Do(() => s.Phone.App.MainPage = new NavigationPage(new Tenant_UpdateServiceRequestList()));
                 s.Do("alert OK");
-                Assert.False(Busy(s));
+                Assert.False(s.Loading());
             }
         }
 
