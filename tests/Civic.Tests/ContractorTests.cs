@@ -55,7 +55,7 @@ namespace Civic.Tests
             s.StopServer();
             s.Do("back", "alert OK");
             Assert.IsType<Contractor_Home>(s.Phone.CurrentPage);
-            Assert.False(Shown(s, "loader"));
+            Assert.False(s.Loading());
         }
 
         [Fact]
@@ -135,7 +135,7 @@ namespace Civic.Tests
             s.StopServer();
             s.Do("type txt_completionNotes Fitting replaced", "tap btn_Save", "alert OK");
             Assert.Empty(s.Phone.Errors);
-            Assert.False(Shown(s, "loader"));
+            Assert.False(s.Loading());
             Assert.True(Shown(s, "btn_Save"));
         }
 
@@ -169,7 +169,7 @@ namespace Civic.Tests
             s.Do("tap img_Add.png", "type txt_Title New mixer tap", "type txt_desc Cracked", "pick pkr_timingflex 1");
             s.StopServer();
             s.Do("tap btn_Submit", "alert OK");
-            Assert.False(Shown(s, "loader"));
+            Assert.False(s.Loading());
             Assert.True(Shown(s, "btn_Submit"));
         }
 
@@ -207,7 +207,7 @@ namespace Civic.Tests
             s.StopServer();
             s.Do("tap btn_AddEquip", "alert OK", "alert OK");
             Assert.IsType<Contractor_EquipProvided>(s.Phone.CurrentPage);
-            Assert.False(Shown(s, "loader"));
+            Assert.False(s.Loading());
         }
 
         [Fact]
@@ -224,7 +224,7 @@ namespace Civic.Tests
             s.StopServer();
             s.Do("type lbl_DateExpire 31-01-2028", "tap btn_Submit", "alert OK");
             Assert.Empty(s.Phone.Errors);
-            Assert.False(Shown(s, "loader"));
+            Assert.False(s.Loading());
             Assert.True(Shown(s, "btn_Submit"));
         }
 
@@ -265,7 +265,7 @@ namespace Civic.Tests
             OpenQuote(s);
             s.Do("alert OK", "type txt_Quantity 3", "tap btn_Submit", "alert OK");
             Assert.Empty(s.Phone.Errors);
-            Assert.False(Shown(s, "loader"));
+            Assert.False(s.Loading());
         }
 
         [Fact]

@@ -195,7 +195,7 @@ namespace Civic.Tests
             s.Do("tap btn_Submit");
             Assert.Equal("Error", s.Phone.Alerts.Single().Title);
             s.Do("alert OK");
-            Assert.Equal((true, false), (s.Phone.Find<Button>("btn_Submit").IsEnabled, s.Phone.Find<StackLayout>("loader").IsVisible));
+            Assert.Equal((true, false), (s.Phone.Find<Button>("btn_Submit").IsEnabled, s.Loading()));
         }
 
         [Fact]
@@ -216,7 +216,7 @@ namespace Civic.Tests
             s.Do("tap btn_Submit");
             Assert.Equal("Error", s.Phone.Alerts.Single().Title);
             s.Do("alert OK");
-            Assert.Equal((true, false), (s.Phone.Find<Button>("btn_Submit").IsEnabled, s.Phone.Find<StackLayout>("loader").IsVisible));
+            Assert.Equal((true, false), (s.Phone.Find<Button>("btn_Submit").IsEnabled, s.Loading()));
         }
 
         [Fact]
@@ -228,11 +228,11 @@ namespace Civic.Tests
             s.Do("row 0");
             s.AnswerAlerts();
             s.Do("tap Asset");
-            Assert.False(s.Phone.Find<ActivityIndicator>("loader").IsVisible);
+            Assert.False(s.Loading());
             s.Do("tap Asset List");
             s.AnswerAlerts();
             Assert.IsType<Civic.StaffUI.Staff_AssetEquipList>(s.Phone.CurrentPage);
-            Assert.False(s.Phone.Find<ActivityIndicator>("loader").IsVisible);
+            Assert.False(s.Loading());
         }
 
         [Fact]
