@@ -180,6 +180,16 @@ namespace Civic.Tests
                 s.Read(_ => (s.Store.Get(a).G("owner_contact"), s.Store.Get(a).G("asset_category"), s.Store.Get(a).G("asset_subcategory_type"))));
         }
 
+        /// <summary>With the server stopped, Submit shows the API client's error, then is enabled again with the loader hidden.</summary>
+        static void SubmitFailsWithServerDown_AndCanBeRetried(Session s)
+        {
+            s.StopServer();
+            s.Do("tap btn_Submit");
+            Assert.Equal("Error", s.Phone.Alerts.Single().Title);
+            s.Do("alert OK");
+            Assert.Equal((true, false), (s.Phone.Find<Button>("btn_Submit").IsEnabled, s.Loading()));
+        }
+
         [Fact]
         public void EditAsset_FailedNotesOrUpdate_AlertAndUpdateCanBeRetried()
         {
@@ -191,11 +201,7 @@ namespace Civic.Tests
             s.Do("alert OK");
             Assert.True(s.Phone.Find<Button>("btn_Submit").IsEnabled);
 
-            s.StopServer();
-            s.Do("tap btn_Submit");
-            Assert.Equal("Error", s.Phone.Alerts.Single().Title);
-            s.Do("alert OK");
-            Assert.Equal((true, false), (s.Phone.Find<Button>("btn_Submit").IsEnabled, s.Loading()));
+            SubmitFailsWithServerDown_AndCanBeRetried(s);
         }
 
         [Fact]
@@ -212,11 +218,7 @@ namespace Civic.Tests
             Assert.Equal((G("40000000-0000-0000-0000-000000000002"), (Guid?)null), s.Read(_ => (b.G("asset_category"), b.G("asset_subcategory_type"))));
 
             s.Do("tap btn_done", "tap img_Add.png");
-            s.StopServer();
-            s.Do("tap btn_Submit");
-            Assert.Equal("Error", s.Phone.Alerts.Single().Title);
-            s.Do("alert OK");
-            Assert.Equal((true, false), (s.Phone.Find<Button>("btn_Submit").IsEnabled, s.Loading()));
+            SubmitFailsWithServerDown_AndCanBeRetried(s);
         }
 
         [Fact]
