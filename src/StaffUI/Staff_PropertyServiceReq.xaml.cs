@@ -81,8 +81,16 @@ namespace Civic.StaffUI
 
                         Entity.fields = new Dictionary<string, CRMField>();
                         // ContactID is filled asynchronously by GetContactbyUserID. If that lookup
-                        // failed or has not finished, it is still empty, Guid.Parse throws, and
-                        // the catch below re-enables the button.
+                        // failed or has not finished, it is still empty and is fetched again here;
+                        // without one the submit stops with a message.
+                        if (string.IsNullOrEmpty(ContactID))
+                            await GetContactbyUserID();
+                        if (string.IsNullOrEmpty(ContactID))
+                        {
+                            btn_Submit.IsEnabled = true;
+                            await DisplayAlert("Error", "Something went wrong. Try again", "OK");
+                            return;
+                        }
                         CRMRefContact.id = Guid.Parse(ContactID);
                         CRMRefContact.RelatedEntityName = "contact";
                         Entity.fields.Add("ixnonex_requesting_contact", new CRMField(null, "Guid", CRMRefContact));
@@ -188,7 +196,7 @@ namespace Civic.StaffUI
                     
                 }
                 // The contact lookup runs only after the property list call succeeds. If that call
-                // throws, ContactID stays empty.
+                // throws, ContactID stays empty until Submit fetches it.
                 await GetContactbyUserID();
             }
             catch (Exception)

@@ -102,15 +102,27 @@ namespace Civic.StaffUI
 
                     entities.fields = new Dictionary<string, CRMField>();
                     // ContactID is set only at the end of GetPropertyFeaturebyPropID. If Save is
-                    // tapped before that, or the lookup failed, Guid.Parse throws and the catch
-                    // block re-enables the button without any message.
+                    // tapped before that, or the lookup failed, it is fetched again here; without
+                    // one the save stops with a message.
+                    if (string.IsNullOrEmpty(ContactID))
+                        await GetContactbyUserID();
+                    if (string.IsNullOrEmpty(ContactID))
+                    {
+                        btn_Submit.IsEnabled = true;
+                        await DisplayAlert("Error", "Something went wrong. Try again", "OK");
+                        return;
+                    }
                     requesting_contact.id = System.Guid.Parse(ContactID);
                     requesting_contact.RelatedEntityName = "contact";
                     entities.fields.Add("ixnonex_requesting_contact", new CRMField(null, "Guid", requesting_contact));
 
-                    reqWO.id = System.Guid.Parse(list.PropertyID);
-                    reqWO.RelatedEntityName = "dynamicproperty";
-                    entities.fields.Add("ixnonex_building", new CRMField(null, "Guid", reqWO));
+                    // A request may have been created with no property; it then sends none.
+                    if (!string.IsNullOrEmpty(list.PropertyID))
+                    {
+                        reqWO.id = System.Guid.Parse(list.PropertyID);
+                        reqWO.RelatedEntityName = "dynamicproperty";
+                        entities.fields.Add("ixnonex_building", new CRMField(null, "Guid", reqWO));
+                    }
 
                     // Index 0 is the "<Blank>" entry, so payload items sit one position higher in
                     // the picker. Selecting "<Blank>" leaves ixnonex_property_feature out of the
@@ -161,7 +173,7 @@ namespace Civic.StaffUI
         }
         /// <summary>
         /// This takes the first contact returned for the signed-in user. An empty payload or a
-        /// failed call is swallowed, and ContactID stays empty.
+        /// failed call is swallowed, and ContactID stays empty until Save fetches it again.
         /// </summary>
         private async Task GetContactbyUserID()
         {

@@ -289,6 +289,29 @@ namespace Civic.Tests
         }
 
         [Fact]
+        public void PropertyServiceRequestWithNoProperty_ContactLookupFailedOnOpen_SubmitAndSaveStillSave()
+        {
+            using var s = Staff();
+            string api = BaseAPIs.BaseURL;
+            void Offline(params string[] commands)
+            {
+                BaseAPIs.BaseURL = "http://127.0.0.1:9/api/";   // nothing listens: each call of these commands fails
+                try { s.Do(commands); s.AnswerAlerts(); } finally { BaseAPIs.BaseURL = api; }
+            }
+            Offline("tap New", "sheet New Property Service Request");
+            s.Do("type txt_ReqTitle Broken window", "pick pkr_flex 1", "type txt_desc Lounge window cracked", "tap btn_Submit");
+            Assert.Contains("New Property Service Request created", s.Phone.Toasts);
+            var r = Only(s, "building_service_request", "Broken window");
+            Assert.NotNull(s.Read(_ => r.G("requesting_contact")));
+
+            s.Do("tap btn_Done");
+            Offline("row PropSerListView 0");
+            s.Do("type txt_ReqTitle Broken lounge window", "tap btn_Submit");
+            Assert.Contains("Property Service Request Updated", s.Phone.Toasts);
+            Assert.Equal("Broken lounge window", s.Read(_ => r.S("name")));
+        }
+
+        [Fact]
         public void InspectionDetails_ServerDown_SaveShowsError_HidesLoader()
         {
             using var s = Staff();
