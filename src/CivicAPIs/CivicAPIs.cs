@@ -239,7 +239,7 @@ namespace Civic.CivicAPIs
             if (parsed == DateTime.MinValue)
                 return default(DateTime);
             var utc = DateTime.Parse(reader.Value.ToString());
-            return TimeZoneInfo.ConvertTimeFromUtc(utc, pacificZone);
+            return TimeZoneInfo.ConvertTimeFromUtc(utc, localZone);
         }
 
         /// <summary>
@@ -248,13 +248,13 @@ namespace Civic.CivicAPIs
         /// </summary>
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            writer.WriteValue(TimeZoneInfo.ConvertTimeFromUtc((DateTime)value, pacificZone));
+            writer.WriteValue(TimeZoneInfo.ConvertTimeFromUtc((DateTime)value, localZone));
         }
 
         /// <summary>
         /// The device's own zone, taken once per converter instance when it is created.
         /// </summary>
-        TimeZoneInfo pacificZone = TimeZoneInfo.Local;
+        TimeZoneInfo localZone = TimeZoneInfo.Local;
     }
 
 }
