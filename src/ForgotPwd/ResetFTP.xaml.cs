@@ -24,7 +24,7 @@ namespace Civic.ForgotPwd
                 IsVisible = false
             };
 
-            var table = new Label
+            var lblNewPassword = new Label
             {
                 Text = "Please Enter New Password",
                 HorizontalOptions = LayoutOptions.FillAndExpand,

@@ -40,7 +40,7 @@ namespace Civic.ForgotPwd
                 IsVisible = false
             };
 
-            var table1 = new Label
+            var lblMailID = new Label
             {
                 Text = "Enter Your Registered E-mail ID",
                 HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -58,11 +58,11 @@ namespace Civic.ForgotPwd
             {
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Padding = 20,
-                Children = { table1, txtMailID, btnSend, loader1 }
+                Children = { lblMailID, txtMailID, btnSend, loader1 }
             };
             // The address is empty when this label is built. The Send handler rewrites this text
             // once the address has been entered.
-            var table2 = new Label
+            var lblOTP = new Label
             {
                 Text = "Please enter the One Time Password that has been sent to your email " + txtMailID.Text,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -83,9 +83,9 @@ namespace Civic.ForgotPwd
             {
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Padding = 20,
-                Children = { table2, txtOTP, btnNext, loader2 }
+                Children = { lblOTP, txtOTP, btnNext, loader2 }
             };
-            var table = new Label
+            var lblNewPassword = new Label
             {
                 Text = "Please Enter New Password",
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -109,7 +109,7 @@ namespace Civic.ForgotPwd
             {
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Padding = 20,
-                Children = { table, txt_Password, txt_ConfirmPassword, btnResetPassword, loader3 }
+                Children = { lblNewPassword, txt_Password, txt_ConfirmPassword, btnResetPassword, loader3 }
             };
             // The page opens on the e-mail step.
             Content = stkForgotPassword;
@@ -131,7 +131,7 @@ namespace Civic.ForgotPwd
                         {
                             if (objResult.payload)
                             {
-                                table2.Text = "Please enter the One Time Password that has been sent to your email " + txtMailID.Text;
+                                lblOTP.Text = "Please enter the One Time Password that has been sent to your email " + txtMailID.Text;
                                 Content = stkValidateOTP;
                             }
                         }
@@ -209,9 +209,8 @@ namespace Civic.ForgotPwd
                         }
                     }
                 }
-                catch (Exception e2)
+                catch (Exception)
                 {
-                    _ = e2;
                     // The spinner is hidden only after this alert is dismissed.
                     await DisplayAlert("Error", "Something went wrong. Please Try again.", "OK");
                     loader3.IsVisible = false;
