@@ -100,9 +100,9 @@ namespace Civic.CivicUI
 
             // Runs every time the page appears, so the session is checked again after returning
             // from other pages.
-            var C_items = App.Database.GetItem();
+            var sessions = App.Database.GetItem();
             int count = 0;
-            foreach (var item in C_items)
+            foreach (var item in sessions)
             {
                 count += 1;
             }
@@ -115,7 +115,7 @@ namespace Civic.CivicUI
             {
                 // Each row overwrites the shared API fields, so with several rows the last one
                 // enumerated wins.
-                foreach(var item in C_items)
+                foreach(var item in sessions)
                 {
                     CivicAPIs.BaseAPIs._UserID = item.USER_ID;
                     CivicAPIs.BaseAPIs._UserName = item.USER_NAME;
