@@ -1,4 +1,4 @@
-// Tests of the contractor jobs (C1–C5) through the pages against the server stand-in, and of the status rules they rest on.
+// Tests of the contractor jobs (home, work task, suggested task, equipment, quote) through the pages against the server stand-in, and of the status rules they rest on.
 using System;
 using System.IO;
 using System.Linq;
@@ -37,7 +37,7 @@ namespace Civic.Tests
 
 
         [Fact]
-        public void C1_Home_ListsOwnTasksByStatus_TapOpensTask()
+        public void Home_ListsOwnTasksByStatus_TapOpensTask()
         {
             using var s = Start();
             Assert.IsType<Contractor_Home>(s.Phone.CurrentPage);
@@ -48,7 +48,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C1_Home_FailedListLoad_HidesTheLoader()
+        public void Home_FailedListLoad_HidesTheLoader()
         {
             using var s = Start();
             s.Do("row 0");
@@ -59,7 +59,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C2_Accept_StartJob_JobCompleted_AreStoredAndShownOnReopen()
+        public void Accept_StartJob_JobCompleted_AreStoredAndShownOnReopen()
         {
             using var s = Start();
             Open(s, "Replace kitchen tap washer");
@@ -94,7 +94,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C2_Decline_AfterConfirmation_IsStored()
+        public void Decline_AfterConfirmation_IsStored()
         {
             using var s = Start();
             Open(s, "Replace kitchen tap washer");
@@ -109,7 +109,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C2_CompletionNotes_AndAfterImageUpload_AreStoredAndListed()
+        public void CompletionNotes_AndAfterImageUpload_AreStoredAndListed()
         {
             using var s = Start();
             Open(s, "Fix bathroom light");
@@ -128,7 +128,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C2_CompletionNotes_WhenTheCallFails_DoNotCrash_AndHideTheLoader()
+        public void CompletionNotes_WhenTheCallFails_DoNotCrash_AndHideTheLoader()
         {
             using var s = Start();
             Open(s, "Fix bathroom light");
@@ -140,7 +140,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C3_SuggestedTask_FromATask_IsCreatedWithImage_AndListed()
+        public void SuggestedTask_FromATask_IsCreatedWithImage_AndListed()
         {
             using var s = Start();
             Open(s, "Replace kitchen tap washer");
@@ -162,7 +162,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C3_SuggestedTask_WhenTheCallFails_HidesTheLoader()
+        public void SuggestedTask_WhenTheCallFails_HidesTheLoader()
         {
             using var s = Start();
             Open(s, "Replace kitchen tap washer");
@@ -174,7 +174,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C4_EquipProvided_PickersLoadInTurn_AssetCreated_ImageListed()
+        public void EquipProvided_PickersLoadInTurn_AssetCreated_ImageListed()
         {
             using var s = Start();
             Open(s, "Fix bathroom light");
@@ -200,7 +200,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C4_EquipProvided_FailedLoad_HidesTheLoader()
+        public void EquipProvided_FailedLoad_HidesTheLoader()
         {
             using var s = Start();
             Open(s, "Fix bathroom light");
@@ -211,7 +211,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C4_EquipSubmit_WithATypedNonDate_OrAFailedCall_DoesNotCrash()
+        public void EquipSubmit_WithATypedNonDate_OrAFailedCall_DoesNotCrash()
         {
             using var s = Start();
             int before = s.Read(st => st.Records.Count);
@@ -229,7 +229,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C5_Quote_SaveStoresValues_AndAttachesThePickedFile()
+        public void Quote_SaveStoresValues_AndAttachesThePickedFile()
         {
             using var s = Start();
             OpenQuote(s);
@@ -248,7 +248,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C5_Quote_ShowsTheUploadedImages()
+        public void Quote_ShowsTheUploadedImages()
         {
             using var s = Start();
             lock (s.Store) s.Store.AddNote(Quote, "ixnonex_service_request_quote", "PropertyServiceReqImage", null, "tap.png", "image/png", Session.Png);
@@ -258,7 +258,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void C5_Quote_FailedCalls_DoNotCrash_AndHideTheLoader()
+        public void Quote_FailedCalls_DoNotCrash_AndHideTheLoader()
         {
             using var s = Start();
             s.StopServer();

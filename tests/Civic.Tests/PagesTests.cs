@@ -1,4 +1,4 @@
-// The pages that nothing in the app opens still build and open when constructed (PLAN.md).
+// The pages that nothing in the app opens still build and open when constructed.
 using System;
 using Civic.CivicAPIs;
 using Xamarin.Forms;

@@ -1,4 +1,4 @@
-// Tests of the sign-in jobs (S2–S5) through the pages against the server stand-in, and of the server's reset rules.
+// Tests of the sign-in jobs (sign-in, locked account, forgot password, drawer and logout) through the pages against the server stand-in, and of the server's reset rules.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of the staff jobs F4–F7 (property list, property service request, assets, inspection) and the rules they rest on.
+// Tests of the staff jobs on properties, property service requests, assets and inspections, and the rules they rest on.
 using System;
 using System.IO;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace Civic.Tests
 
 
         [Fact]
-        public void F4_PropertyList_DetailsCall_WorkTasks_AssetOpensForEditing()
+        public void PropertyList_DetailsCall_WorkTasks_AssetOpensForEditing()
         {
             using var s = Staff();
             s.Do("tap Property List");
@@ -40,7 +40,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void F5_PropertyServiceRequest_Created_Listed_Edited_WithImages()
+        public void PropertyServiceRequest_Created_Listed_Edited_WithImages()
         {
             using var s = Staff();
             s.Do("tap New", "sheet New Property Service Request", "type txt_ReqTitle Broken window", "pick pkr_flex 1", "pick pkr_prop 0",
@@ -66,7 +66,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void F6_NewAsset_Listed_ThenEditShowsStoredValues_AndSavesChanges()
+        public void NewAsset_Listed_ThenEditShowsStoredValues_AndSavesChanges()
         {
             using var s = Staff();
             s.Do("tap Asset List", "tap img_Add.png", "type txt_title Hallway heater", "pick pkr_AssetSub 2", "pick pkr_AssetType 1",
@@ -96,7 +96,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void F7_Inspection_NotesSaved_ItemsWithDates_ItemDetailsSavedAndShownAgain()
+        public void Inspection_NotesSaved_ItemsWithDates_ItemDetailsSavedAndShownAgain()
         {
             using var s = Staff();
             var task = G("70000000-0000-0000-0000-000000000003");

@@ -1,4 +1,4 @@
-// Tests of the staff home and work task jobs (F1–F3, F8) through the pages against the server stand-in.
+// Tests of the staff home and work task jobs (home tabs, new and open work task, image upload) through the pages against the server stand-in.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,7 +29,7 @@ namespace Civic.Tests
 
 
         [Fact]
-        public void F1_HomeTabsListNewestFirst_TapOpens_NewOffersBothPages()
+        public void HomeTabsListNewestFirst_TapOpens_NewOffersBothPages()
         {
             using var s = Staff();
             Assert.IsType<Staff_HomePropServiceReq>(s.Phone.CurrentPage);
@@ -54,7 +54,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void F2_NewWorkTask_CascadesCreatesListsNotesAndImages()
+        public void NewWorkTask_CascadesCreatesListsNotesAndImages()
         {
             using var s = Staff();
             s.Do("tap New", "sheet New Work Task", "pick pkr_category 1");
@@ -85,7 +85,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void F3_OpenWorkTask_ShowsStoredValues_SavedChangesShowOnReopen_BeforeAfterImages()
+        public void OpenWorkTask_ShowsStoredValues_SavedChangesShowOnReopen_BeforeAfterImages()
         {
             using var s = Staff();
             OpenTask(s, "Replace kitchen tap washer");
@@ -113,7 +113,7 @@ namespace Civic.Tests
         }
 
         [Fact]
-        public void F8_UploadImage_CancelLeavesPage_CameraUploadListsOnTask()
+        public void UploadImage_CancelLeavesPage_CameraUploadListsOnTask()
         {
             using var s = Staff();
             OpenTask(s, "Fix bathroom light");

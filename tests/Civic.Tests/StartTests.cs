@@ -1,4 +1,4 @@
-// Tests of job S1 (start) and of a sign-in with no server, through the phone stand-in.
+// Tests of the start (no stored session, stored session) and of a sign-in with no server, through the phone stand-in.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of the tenant jobs (T1–T5) through the pages against the server stand-in, and the rules they rest on.
+// Tests of the tenant jobs (home, new request, upload, request page, comments) through the pages against the server stand-in, and the rules they rest on.
 using System;
 using System.Collections;
 using System.IO;
