@@ -13,12 +13,12 @@ namespace Civic.TenantUI {
 		{
 			InitializeComponent ();
 
-			var tapGestureRecognizer = new ToolbarItem {
+			var addButton = new ToolbarItem {
 				Icon = "img_Add.png"
 			};
-			this.ToolbarItems.Add (tapGestureRecognizer);
+			this.ToolbarItems.Add (addButton);
 
-			tapGestureRecognizer.Clicked += async(s, e) => 
+			addButton.Clicked += async(s, e) => 
 			{
 				await Navigation.PushAsync (new Tenant_NewService ());
 			};
