@@ -98,10 +98,10 @@ namespace Civic.TenantUI
                     };
 
                     loader.IsVisible = true;
-                    var result1 = await appAPI.UpdateServiceReq(this, entity);
+                    var result = await appAPI.UpdateServiceReq(this, entity);
                     // A non-zero StatusCode counts as failure and re-enables Save for a retry; on
                     // success the button stays disabled.
-                    if (result1.StatusCode != 0)
+                    if (result.StatusCode != 0)
                     {
                         btn_Save.IsEnabled = true;
                     }
@@ -163,13 +163,13 @@ namespace Civic.TenantUI
         }
         void UpdateList_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            Payload list = (Payload)e.Item;
-            Navigation.PushAsync(new Tenant_UpdateDetails(list));
+            Payload update = (Payload)e.Item;
+            Navigation.PushAsync(new Tenant_UpdateDetails(update));
         }
         async void ImageList_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            PictureData list = (PictureData)e.Item;
-            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new ImageViewer(list), true);
+            PictureData picture = (PictureData)e.Item;
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new ImageViewer(picture), true);
         }
         protected override void OnAppearing()
         {
