@@ -105,8 +105,7 @@ namespace Civic.TenantUI
                     post.fields.Add("rsabuild_requestdetails", new CRMField(txt_desc.Text, "String", null));
 
                     loader.IsVisible = true;
-                    var status = await appAPI.NewServiceReq(this, post);
-                    res = status;
+                    res = await appAPI.NewServiceReq(this, post);
                     // A nonzero StatusCode re-enables Submit so the tenant can retry; zero shows
                     // the success toast and leaves Submit disabled so the request is not sent
                     // twice.
@@ -248,14 +247,14 @@ namespace Civic.TenantUI
                     // With three columns per row this is more height than the rows need.
                     stack_img.HeightRequest = data.payload.Count * 100;
                     stack_img.IsVisible = true;
-                    int a = 0;
+                    int count = 0;
                     foreach (var v in data.payload)
                     {
                         // Each payload entry's filename holds the image as Base64 text; it is decoded
                         // to bytes for the ByteArrayToImage converter.
                         var imgbytes = Convert.FromBase64String(v.filename);
                         // Names are just running indexes 0, 1, 2 in payload order.
-                        pictures.Add(new PictureData { Name = a++.ToString(), ImageBytes = imgbytes });
+                        pictures.Add(new PictureData { Name = count++.ToString(), ImageBytes = imgbytes });
                     }
                     imglist.FlowItemsSource = pictures; //list of objects
                 }
@@ -272,8 +271,8 @@ namespace Civic.TenantUI
 
         private async void ImageList_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var _ = (PictureData)e.Item;
-            await PopupNavigation.Instance.PushAsync(new ImageViewer(_), true);
+            var picture = (PictureData)e.Item;
+            await PopupNavigation.Instance.PushAsync(new ImageViewer(picture), true);
 
         }
 
