@@ -49,24 +49,24 @@ namespace Civic.TenantUI
 
                             //Create service request update entity
                             CRM_Entities MainEntity = new CRM_Entities();
-                            CRMReference BuildRef = new CRMReference();
+                            CRMReference contactRef = new CRMReference();
                             CRMReference FloorRef = new CRMReference();
-                            CRMReference createdbyRef = new CRMReference();
+                            CRMReference serviceReqRef = new CRMReference();
                             // Links the new update to the parent service request. Guid.Parse
                             // throws when list.ID is not a GUID, and the catch below then unlocks
                             // the fields and restores "Submit".
-                            createdbyRef.id = Guid.Parse(list.ID);
-                            createdbyRef.RelatedEntityName = "ixnonex_building_service_request";
+                            serviceReqRef.id = Guid.Parse(list.ID);
+                            serviceReqRef.RelatedEntityName = "ixnonex_building_service_request";
 
-                            BuildRef.id = BaseAPIs._UserID;
-                            BuildRef.RelatedEntityName = "contact";
+                            contactRef.id = BaseAPIs._UserID;
+                            contactRef.RelatedEntityName = "contact";
 
                             MainEntity.EntityLogicalName = "ixnonex_update_building_service_request";
                             MainEntity.createdby = BaseAPIs._UserID;
                             MainEntity.UserType = "contact";
                             MainEntity.fields = new System.Collections.Generic.Dictionary<string, CRMField>
                             {
-                                { "ixnonex_building_service_request",new CRMField(null,"Guid",createdbyRef)},
+                                { "ixnonex_building_service_request",new CRMField(null,"Guid",serviceReqRef)},
                                 { "ixnonex_name",new CRMField(txt_title.Text,"String",null)},
                                 { "ixnonex_description",new CRMField(txt_desc.Text,"String",null)},
                                 {"ixnonex_datetimeofupdate",new CRMField(DateTime.Now,"DateTime",null) }
@@ -277,8 +277,8 @@ namespace Civic.TenantUI
                 await Setup();
                 _imageSource = null;
 
-                var cameraStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
-                if (cameraStatus != PermissionStatus.Granted)
+                var storageStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
+                if (storageStatus != PermissionStatus.Granted)
                 {
                     if (await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Storage))
                     {
@@ -286,9 +286,9 @@ namespace Civic.TenantUI
                     }
                     var results = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Storage);
                     if (results.ContainsKey(Permission.Storage))
-                        cameraStatus = results[Permission.Storage];
+                        storageStatus = results[Permission.Storage];
                 }
-                if (cameraStatus == PermissionStatus.Granted)
+                if (storageStatus == PermissionStatus.Granted)
                 {
 
                     var file = await _mediaPicker.PickPhotoAsync(new Plugin.Media.Abstractions.PickMediaOptions
