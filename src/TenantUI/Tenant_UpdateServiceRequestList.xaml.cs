@@ -39,8 +39,7 @@ namespace Civic.TenantUI
                 {
                     // Keeps only requests whose ServiceStatus equals 810120000. The query is lazy,
                     // so the ListView runs the filter when it enumerates the items.
-                    var sortedData = reqListData.payload.Where(s => s.ServiceStatus == 810120000);
-                    ItemsListView.ItemsSource = sortedData;
+                    ItemsListView.ItemsSource = reqListData.payload.Where(s => s.ServiceStatus == 810120000);
                 }
                 else
                 {
