@@ -10,7 +10,7 @@ namespace Civic.Contractor
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Contractor_AddWorkTask : ContentPage
     {
-        AssetEquipInfo x = new AssetEquipInfo();
+        AssetEquipInfo assets = new AssetEquipInfo();
         AppAPIHandler appAPI = new AppAPIHandler();
         AssetRootObject RFSList = new AssetRootObject();
         PropfeatureObj propfeatList = new PropfeatureObj();
@@ -74,9 +74,9 @@ namespace Civic.Contractor
                         if (pkr_Asset.SelectedIndex >= 0)
                         {
                             // The asset picker has no blank row, so its index lines up directly
-                            // with x.payload; this relies on the picker being filled from
-                            // x.payload in the same order.
-                            asset.id = Guid.Parse(x.payload[pkr_Asset.SelectedIndex].AssetID);
+                            // with assets.payload; this relies on the picker being filled from
+                            // assets.payload in the same order.
+                            asset.id = Guid.Parse(assets.payload[pkr_Asset.SelectedIndex].AssetID);
                             asset.RelatedEntityName = "rsa_asset";
                             crm.fields.Add("rsabuild_related_asset", new CRMField(null, "Guid", asset));
                         }
@@ -202,10 +202,10 @@ namespace Civic.Contractor
             try
             {
                 loader.IsVisible = true;
-                x = await appAPI.GetAssetListbyPropID(this, id);
+                assets = await appAPI.GetAssetListbyPropID(this, id);
                 loader.IsVisible = false;
 
-                foreach (var item in x.payload)
+                foreach (var item in assets.payload)
                 {
                     pkr_Asset.Items.Add(item.Title);
                 }
