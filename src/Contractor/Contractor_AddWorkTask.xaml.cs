@@ -113,10 +113,9 @@ namespace Civic.Contractor
                         crm.fields.Add("rsa_whs_parentoperationstask", new CRMField(null, "Guid", workTask));
 
                         loader.IsVisible = true;
-                        SubmitResponse resp = await appAPI.NewServiceReq(this, crm);
                         // Kept in a field so that the image buttons and OnAppearing can reach the
                         // id of the created task.
-                        res = resp;
+                        res = await appAPI.NewServiceReq(this, crm);
                         loader.IsVisible = false;
 
                         if (res.StatusCode == 0)
