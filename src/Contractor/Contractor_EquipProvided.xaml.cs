@@ -20,7 +20,7 @@ namespace Civic.Contractor
     public partial class Contractor_EquipProvided : ContentPage
     {
         readonly AppAPIHandler appAPI = new AppAPIHandler();
-        AssetRootObject x = new AssetRootObject();
+        AssetRootObject assetCategories = new AssetRootObject();
         AssetRootObject subCat = new AssetRootObject();
         AssetRootObject subType = new AssetRootObject();
         AssetRootObject RFInfo = new AssetRootObject();
@@ -66,8 +66,8 @@ namespace Civic.Contractor
                 if (pkr_AssetCat.SelectedIndex >= 0 && !string.IsNullOrEmpty(txt_title.Text) && !string.IsNullOrEmpty(txt_desc.Text))
                 {
                     
-                    CRM_Entities x = new CRM_Entities();
-                    x.fields = new Dictionary<string, CRMField>();
+                    CRM_Entities crm = new CRM_Entities();
+                    crm.fields = new Dictionary<string, CRMField>();
                     CRMReference crmRef = new CRMReference();
                     CRMReference crmRef2 = new CRMReference();
                     CRMReference crmRef3 = new CRMReference();
@@ -75,24 +75,24 @@ namespace Civic.Contractor
                     CRMReference crmRef5 = new CRMReference();
                     if (pkr_AssetCat.SelectedIndex >= 0)
                     {
-                        // this.x is needed because the local CRM_Entities x hides the field
-                        // holding the category list; the picker items were filled in the same
-                        // order as that list, so the index selects the matching Key.
-                        crmRef3.id = Guid.Parse(this.x.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex].Key);
+                        // assetCategories is the field holding the category list; the picker
+                        // items were filled in the same order as that list, so the index selects
+                        // the matching Key.
+                        crmRef3.id = Guid.Parse(this.assetCategories.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex].Key);
                         crmRef3.RelatedEntityName = "rsabuild_asset_category1";
-                        x.fields.Add("rsabuild_asset_category", new CRMField(null, "Guid", crmRef3));
+                        crm.fields.Add("rsabuild_asset_category", new CRMField(null, "Guid", crmRef3));
                     }
                     if (pkr_AssetSub.SelectedIndex >= 0)
                     {
                         crmRef4.id = Guid.Parse(subCat.payload[0].AssetEquip[pkr_AssetSub.SelectedIndex].Key);
                         crmRef4.RelatedEntityName = "rsabuild_asset_subcategory";
-                        x.fields.Add("rsabuild_asset_subcategory", new CRMField(null, "Guid", crmRef4));
+                        crm.fields.Add("rsabuild_asset_subcategory", new CRMField(null, "Guid", crmRef4));
                     }
                     if (pkr_AssetSubType.SelectedIndex >= 0)
                     {
                         crmRef5.id = Guid.Parse(subType.payload[0].AssetEquip[pkr_AssetSubType.SelectedIndex].Key);
                         crmRef5.RelatedEntityName = "rsabuild_asset_subcategory_type";
-                        x.fields.Add("rsabuild_asset_subcategory_type", new CRMField(null, "Guid", crmRef5));
+                        crm.fields.Add("rsabuild_asset_subcategory_type", new CRMField(null, "Guid", crmRef5));
                     }
                     crmRef.id = Guid.Parse(obj.PropertyID);
                     crmRef.RelatedEntityName = "rsabuild_building";
@@ -106,23 +106,23 @@ namespace Civic.Contractor
                         // maps to payload[1].
                         crmRef2.id = Guid.Parse(propfeatList.payload[pkr_propfeature.SelectedIndex - 1].PropfeatureID);
                         crmRef2.RelatedEntityName = "rsabuild_profile_property_characteristic";
-                        x.fields.Add("rsabuild_property_feature", new CRMField(null, "Guid", crmRef2));
+                        crm.fields.Add("rsabuild_property_feature", new CRMField(null, "Guid", crmRef2));
                     }
                     else
                     {
-                        x.fields.Add("rsabuild_property_feature", new CRMField(null, "null", null));
+                        crm.fields.Add("rsabuild_property_feature", new CRMField(null, "null", null));
                     }
 
-                    x.RecordId = Guid.Parse(obj.WorkID);
-                    x.EntityLogicalName = "rsa_asset";
-                    x.createdby = BaseAPIs._UserID;
-                    x.UserType = "contact";
-                    x.fields.Add("rsabuild_building", new CRMField(null, "Guid", crmRef));
+                    crm.RecordId = Guid.Parse(obj.WorkID);
+                    crm.EntityLogicalName = "rsa_asset";
+                    crm.createdby = BaseAPIs._UserID;
+                    crm.UserType = "contact";
+                    crm.fields.Add("rsabuild_building", new CRMField(null, "Guid", crmRef));
 
-                    x.fields.Add("rsa_name", new CRMField(txt_title.Text, "String", null));
-                    x.fields.Add("rsabuild_assetequipmentdescription", new CRMField(txt_desc.Text, "String", null));
-                    x.fields.Add("rsandis_model", new CRMField(txt_model.Text, "String", null));
-                    x.fields.Add("rsandis_asset_serial_number", new CRMField(txt_SerialNo.Text, "String", null));
+                    crm.fields.Add("rsa_name", new CRMField(txt_title.Text, "String", null));
+                    crm.fields.Add("rsabuild_assetequipmentdescription", new CRMField(txt_desc.Text, "String", null));
+                    crm.fields.Add("rsandis_model", new CRMField(txt_model.Text, "String", null));
+                    crm.fields.Add("rsandis_asset_serial_number", new CRMField(txt_SerialNo.Text, "String", null));
                     if (!string.IsNullOrEmpty(lbl_DateExpire.Text))
                     {
                         DateTime expires;
@@ -135,15 +135,15 @@ namespace Civic.Contractor
                             DependencyService.Get<IToast>().Msg("Please enter a valid expiry date");
                             return;
                         }
-                        x.fields.Add("rsabuild_warrantyexpires", new CRMField(expires, "DateTime", null));
+                        crm.fields.Add("rsabuild_warrantyexpires", new CRMField(expires, "DateTime", null));
                     }
-                    x.fields.Add("rsandis_purchase_cost", new CRMField(txt_Cost.Text, "Money", null));
+                    crm.fields.Add("rsandis_purchase_cost", new CRMField(txt_Cost.Text, "Money", null));
                     loader.IsVisible = true;
                     // res is kept in a field because the Add Image button and OnAppearing both use
                     // res.EntityId to attach and show photos for the created record.
                     try
                     {
-                        res = await appAPI.NewServiceReq(this, x);
+                        res = await appAPI.NewServiceReq(this, crm);
                     }
                     catch (Exception)
                     {
@@ -178,7 +178,7 @@ namespace Civic.Contractor
                 {
                     pkr_AssetSub.Items.Clear();
                     loader.IsVisible = true;
-                    subCat = await appAPI.GetAssetEquipSubCat(this, x.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex].Key);
+                    subCat = await appAPI.GetAssetEquipSubCat(this, assetCategories.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex].Key);
                     loader.IsVisible = false;
                     if (subCat.payload[0].AssetEquip != null)
                     {
@@ -258,12 +258,12 @@ namespace Civic.Contractor
             try
             {
                 loader.IsVisible = true;
-                x = await appAPI.GetAssetbyEqupID(this, BaseAPIs._UserID);
+                assetCategories = await appAPI.GetAssetbyEqupID(this, BaseAPIs._UserID);
                 loader.IsVisible = false;
-                if (x.payload[0].AssetEquip != null)
+                if (assetCategories.payload[0].AssetEquip != null)
                 {
                     pkr_AssetCat.IsEnabled = true;
-                    foreach (var item in x.payload[0].AssetEquip)
+                    foreach (var item in assetCategories.payload[0].AssetEquip)
                     {
                         pkr_AssetCat.Items.Add(item.Value);
                     }
