@@ -68,34 +68,34 @@ namespace Civic.Contractor
                     
                     CRM_Entities crm = new CRM_Entities();
                     crm.fields = new Dictionary<string, CRMField>();
-                    CRMReference crmRef = new CRMReference();
-                    CRMReference crmRef2 = new CRMReference();
-                    CRMReference crmRef3 = new CRMReference();
-                    CRMReference crmRef4 = new CRMReference();
-                    CRMReference crmRef5 = new CRMReference();
+                    CRMReference buildingRef = new CRMReference();
+                    CRMReference propfeatRef = new CRMReference();
+                    CRMReference categoryRef = new CRMReference();
+                    CRMReference subCatRef = new CRMReference();
+                    CRMReference subTypeRef = new CRMReference();
                     if (pkr_AssetCat.SelectedIndex >= 0)
                     {
                         // assetCategories is the field holding the category list; the picker
                         // items were filled in the same order as that list, so the index selects
                         // the matching Key.
-                        crmRef3.id = Guid.Parse(this.assetCategories.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex].Key);
-                        crmRef3.RelatedEntityName = "rsabuild_asset_category1";
-                        crm.fields.Add("rsabuild_asset_category", new CRMField(null, "Guid", crmRef3));
+                        categoryRef.id = Guid.Parse(this.assetCategories.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex].Key);
+                        categoryRef.RelatedEntityName = "rsabuild_asset_category1";
+                        crm.fields.Add("rsabuild_asset_category", new CRMField(null, "Guid", categoryRef));
                     }
                     if (pkr_AssetSub.SelectedIndex >= 0)
                     {
-                        crmRef4.id = Guid.Parse(subCat.payload[0].AssetEquip[pkr_AssetSub.SelectedIndex].Key);
-                        crmRef4.RelatedEntityName = "rsabuild_asset_subcategory";
-                        crm.fields.Add("rsabuild_asset_subcategory", new CRMField(null, "Guid", crmRef4));
+                        subCatRef.id = Guid.Parse(subCat.payload[0].AssetEquip[pkr_AssetSub.SelectedIndex].Key);
+                        subCatRef.RelatedEntityName = "rsabuild_asset_subcategory";
+                        crm.fields.Add("rsabuild_asset_subcategory", new CRMField(null, "Guid", subCatRef));
                     }
                     if (pkr_AssetSubType.SelectedIndex >= 0)
                     {
-                        crmRef5.id = Guid.Parse(subType.payload[0].AssetEquip[pkr_AssetSubType.SelectedIndex].Key);
-                        crmRef5.RelatedEntityName = "rsabuild_asset_subcategory_type";
-                        crm.fields.Add("rsabuild_asset_subcategory_type", new CRMField(null, "Guid", crmRef5));
+                        subTypeRef.id = Guid.Parse(subType.payload[0].AssetEquip[pkr_AssetSubType.SelectedIndex].Key);
+                        subTypeRef.RelatedEntityName = "rsabuild_asset_subcategory_type";
+                        crm.fields.Add("rsabuild_asset_subcategory_type", new CRMField(null, "Guid", subTypeRef));
                     }
-                    crmRef.id = Guid.Parse(obj.PropertyID);
-                    crmRef.RelatedEntityName = "rsabuild_building";
+                    buildingRef.id = Guid.Parse(obj.PropertyID);
+                    buildingRef.RelatedEntityName = "rsabuild_building";
 
                     // Index 0 ("<Blank>") or no selection (-1) sends an explicit null property
                     // feature rather than leaving the field out.
@@ -104,9 +104,9 @@ namespace Civic.Contractor
                         // Index is shifted by one because item 0 of pkr_propfeature is the
                         // "<Blank>" entry added before the fetched features, so picker index 2
                         // maps to payload[1].
-                        crmRef2.id = Guid.Parse(propfeatList.payload[pkr_propfeature.SelectedIndex - 1].PropfeatureID);
-                        crmRef2.RelatedEntityName = "rsabuild_profile_property_characteristic";
-                        crm.fields.Add("rsabuild_property_feature", new CRMField(null, "Guid", crmRef2));
+                        propfeatRef.id = Guid.Parse(propfeatList.payload[pkr_propfeature.SelectedIndex - 1].PropfeatureID);
+                        propfeatRef.RelatedEntityName = "rsabuild_profile_property_characteristic";
+                        crm.fields.Add("rsabuild_property_feature", new CRMField(null, "Guid", propfeatRef));
                     }
                     else
                     {
@@ -117,7 +117,7 @@ namespace Civic.Contractor
                     crm.EntityLogicalName = "rsa_asset";
                     crm.createdby = BaseAPIs._UserID;
                     crm.UserType = "contact";
-                    crm.fields.Add("rsabuild_building", new CRMField(null, "Guid", crmRef));
+                    crm.fields.Add("rsabuild_building", new CRMField(null, "Guid", buildingRef));
 
                     crm.fields.Add("rsa_name", new CRMField(txt_title.Text, "String", null));
                     crm.fields.Add("rsabuild_assetequipmentdescription", new CRMField(txt_desc.Text, "String", null));
