@@ -222,8 +222,8 @@ namespace Civic.Contractor
         }
         private async void ImageList_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            PictureData addr = (PictureData)e.Item;
-            await PopupNavigation.Instance.PushAsync(new ImageViewer(addr));
+            PictureData picture = (PictureData)e.Item;
+            await PopupNavigation.Instance.PushAsync(new ImageViewer(picture));
         }
         private async Task GetUploadedImgData(string id)
         {
