@@ -34,13 +34,13 @@ namespace Civic.Contractor
             try
             {
                 loader.IsVisible = true;
-                ContractorObj Jason = await appAPI.GetContractorWorkList(this, BaseAPIs._UserID);
+                ContractorObj workList = await appAPI.GetContractorWorkList(this, BaseAPIs._UserID);
                 loader.IsVisible = false;
-                if (Jason.payload != null)
+                if (workList.payload != null)
                 {
 
                     //populate list with items
-                    worktasklist.ItemsSource = Jason.payload.OrderBy(s => s.WorkTaskStatus).ThenBy(s => s.ListAssignDate);
+                    worktasklist.ItemsSource = workList.payload.OrderBy(s => s.WorkTaskStatus).ThenBy(s => s.ListAssignDate);
                 }
             }
             catch (Exception exc) { loader.IsVisible = false; }
