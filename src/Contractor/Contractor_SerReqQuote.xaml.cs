@@ -76,10 +76,10 @@ namespace Civic.Contractor
                         }
                     }; 
                     loader.IsVisible = true;
-                    SubmitResponse job = await appAPI.UpdateServiceReq(this, formValues);
+                    SubmitResponse response = await appAPI.UpdateServiceReq(this, formValues);
                     // A non-zero StatusCode means the update failed; the loader stays visible in that
                     // case and no PDF is uploaded.
-                    if (job.StatusCode != 0)
+                    if (response.StatusCode != 0)
                     {
                         btn_Submit.IsEnabled = true;
                     }
@@ -88,7 +88,7 @@ namespace Civic.Contractor
                         DependencyService.Get<IToast>().Msg("Service request quotes updated");
                         // The upload needs the EntityId returned by the update, so it can only run
                         // after a successful submit.
-                        await UploadPdfQuotes(job.EntityId);
+                        await UploadPdfQuotes(response.EntityId);
                         loader.IsVisible = false;
                     }
                 }
