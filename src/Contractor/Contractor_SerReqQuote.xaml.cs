@@ -109,14 +109,14 @@ namespace Civic.Contractor
             {
                 List<PictureData> pictures = new List<PictureData>();
                 AnimationLoader.IsVisible = true;
-                NodeImageList job = await appAPI.GetNodeImage(this, id);
+                NodeImageList images = await appAPI.GetNodeImage(this, id);
                 // Sized from the fetched images, 100 per row of three.
-                stack_image.HeightRequest = ((job.payload?.Count ?? 0) + 2) / 3 * 100;
+                stack_image.HeightRequest = ((images.payload?.Count ?? 0) + 2) / 3 * 100;
                 AnimationLoader.IsVisible = false;
-                if (job.payload != null)
+                if (images.payload != null)
                 {
                     int count = 0;
-                    foreach (var obj in job.payload)
+                    foreach (var obj in images.payload)
                     {
                         // Each payload entry's filename is read as Base64 image data; text that is not
                         // valid Base64 throws here.
