@@ -182,12 +182,12 @@ namespace Civic.Contractor
                             };
 
                          loader.IsVisible = true;
-                         SubmitResponse subController = await appAPI.UpdateServiceReq(this, updateObj);
+                         SubmitResponse updateResponse = await appAPI.UpdateServiceReq(this, updateObj);
                          loader.IsVisible = false;
 
                          // A StatusCode of 0 is treated as success; on any other code Save stays
                          // visible and no message is shown.
-                         if (subController.StatusCode == 0)
+                         if (updateResponse.StatusCode == 0)
                          {
                              btn_Save.IsVisible = false;
                              DependencyService.Get<IToast>().Msg("Task Updated");
@@ -301,10 +301,10 @@ namespace Civic.Contractor
                         };
 
                         loader.IsVisible = true;
-                        SubmitResponse subController = await appAPI.UpdateServiceReq(this, updateObj);
+                        SubmitResponse updateResponse = await appAPI.UpdateServiceReq(this, updateObj);
                         loader.IsVisible = false;
 
-                        if (subController.StatusCode == 0)
+                        if (updateResponse.StatusCode == 0)
                         {
                             DependencyService.Get<IToast>().Msg("Done");
                         }
@@ -432,10 +432,10 @@ namespace Civic.Contractor
                 };
 
                 loader2.IsVisible = true;
-                SubmitResponse subController = await appAPI.UpdateServiceReq(this, updateObj);
+                SubmitResponse updateResponse = await appAPI.UpdateServiceReq(this, updateObj);
                 loader2.IsVisible = false;
 
-                if (subController.StatusCode == 0)
+                if (updateResponse.StatusCode == 0)
                 {
                     if (btn.BackgroundColor == Color.Green)
                     {
@@ -486,10 +486,10 @@ namespace Civic.Contractor
                     };
 
                     loader.IsVisible = true;
-                    SubmitResponse subController = await appAPI.UpdateServiceReq(this, updateObj);
+                    SubmitResponse updateResponse = await appAPI.UpdateServiceReq(this, updateObj);
                     loader.IsVisible = false;
 
-                    if (subController.StatusCode == 0)
+                    if (updateResponse.StatusCode == 0)
                     {
                         stk_TaskAcceptance.IsVisible = false;
                         DependencyService.Get<IToast>().Msg("Work Task Declined");
@@ -531,10 +531,10 @@ namespace Civic.Contractor
                     updateObj.fields.Add("rsa_whs_scheduledcompletiondateandtime", new CRMField(dp_EstimatedEnd.Date.Add(tp_EstimatedEnd.Time).ToUniversalTime(), BaseAPIs.LookUpdataType.DateTime.ToString()));
 
                 loader.IsVisible = true;
-                SubmitResponse subController = await appAPI.UpdateServiceReq(this, updateObj);
+                SubmitResponse updateResponse = await appAPI.UpdateServiceReq(this, updateObj);
                 loader.IsVisible = false;
 
-                if (subController.StatusCode == 0)
+                if (updateResponse.StatusCode == 0)
                 {
                     btn_WorkStatus.Text = "Start Job";
                     btn_WorkStatus.BackgroundColor = Color.Green;
