@@ -338,21 +338,21 @@ namespace Civic.Contractor
             {
                 List<PictureData> AfterPictures = new List<PictureData>(), BeforePictures = new List<PictureData>();
                 AnimationLoader.IsVisible = true;
-                ImageListbyUserID controller = await appAPI.GetNotesImagebyCat(this, id, "rsa_whs_operationaltask");
+                ImageListbyUserID images = await appAPI.GetNotesImagebyCat(this, id, "rsa_whs_operationaltask");
                 AnimationLoader.IsVisible = false;
                 int i = 0;
 
-                if (controller != null)
+                if (images != null)
                 {
                     // Each list gets 100 units per image as its height request, matching
                     // RowHeight, e.g. 4 images request 400 even though 3 columns fit per row.
-                    stack_AfterTask.HeightRequest = controller.AfterImage.Count * 100;
+                    stack_AfterTask.HeightRequest = images.AfterImage.Count * 100;
                     stack_AfterTask.IsVisible = true;
 
-                    stack_img.HeightRequest = controller.BeforeImage.Count * 100;
+                    stack_img.HeightRequest = images.BeforeImage.Count * 100;
                     stack_img.IsVisible = true;
 
-                    foreach (AfterImage afterImage in controller.AfterImage)
+                    foreach (AfterImage afterImage in images.AfterImage)
                     {
                         byte[] b64 = Convert.FromBase64String(afterImage.FileName);
                         AfterPictures.Add(new PictureData
@@ -362,7 +362,7 @@ namespace Civic.Contractor
                         });
                     }
 
-                    foreach (BeforeImage beforeImage in controller.BeforeImage)
+                    foreach (BeforeImage beforeImage in images.BeforeImage)
                     {
                         byte[] b64 = Convert.FromBase64String(beforeImage.FileName);
                         BeforePictures.Add(new PictureData
