@@ -73,7 +73,7 @@ namespace Civic.StaffUI
                     {
                         btn_Submit.IsEnabled = false;
                         CRM_Entities Entity = new CRM_Entities();
-                        CRMReference CRMRefCompany = new CRMReference();
+                        CRMReference CRMRefProperty = new CRMReference();
 
                         CRMReference CRMRefContact = new CRMReference();
                         CRMReference CRMRefPropFeature = new CRMReference();
@@ -100,9 +100,9 @@ namespace Civic.StaffUI
                             // Picker items are added in propList.payload order, so the selected
                             // index maps directly onto payload. The property is optional here even
                             // though the label marks it as required.
-                            CRMRefCompany.id = Guid.Parse(propList.payload[pkr_prop.SelectedIndex].propID);
-                            CRMRefCompany.RelatedEntityName = "dynamicproperty";
-                            Entity.fields.Add("ixnonex_building", new CRMField(null, "Guid", CRMRefCompany));
+                            CRMRefProperty.id = Guid.Parse(propList.payload[pkr_prop.SelectedIndex].propID);
+                            CRMRefProperty.RelatedEntityName = "dynamicproperty";
+                            Entity.fields.Add("ixnonex_building", new CRMField(null, "Guid", CRMRefProperty));
                         }
 
                         if (pkr_propfeature.SelectedIndex > 0)
@@ -127,11 +127,10 @@ namespace Civic.StaffUI
                         Entity.fields.Add("ixnonex_timing_flexibility", new CRMField(pkrUrgencyandReq.flxKey[pkr_flex.SelectedIndex], "OptionSet", null));
                         Entity.fields.Add("ixnonex_requestdetails", new CRMField(txt_desc.Text, "String", null));
                         loader.IsVisible = true;
-                        SubmitResponse temp = await appAPI.NewServiceReq(this, Entity);
                         // res is kept so btn_Upload and OnAppearing can use the created record's
                         // EntityId. It stays null until a submit returns, so neither action does
                         // anything before that.
-                        res = temp;
+                        res = await appAPI.NewServiceReq(this, Entity);
                         loader.IsVisible = false;
                         // A non-zero StatusCode means the create failed. The button is re-enabled
                         // so the user can retry without losing the entered fields.
