@@ -96,7 +96,7 @@ namespace Civic.StaffUI
                     // duplicate update. Every failure path below turns it back on.
                     btn_Submit.IsEnabled = false;
                     CRM_Entities entities = new CRM_Entities();
-                    CRMReference reqWO = new CRMReference();
+                    CRMReference property = new CRMReference();
                     CRMReference requesting_contact = new CRMReference();
                     CRMReference Property_feature = new CRMReference();
 
@@ -119,9 +119,9 @@ namespace Civic.StaffUI
                     // A request may have been created with no property; it then sends none.
                     if (!string.IsNullOrEmpty(list.PropertyID))
                     {
-                        reqWO.id = System.Guid.Parse(list.PropertyID);
-                        reqWO.RelatedEntityName = "dynamicproperty";
-                        entities.fields.Add("ixnonex_building", new CRMField(null, "Guid", reqWO));
+                        property.id = System.Guid.Parse(list.PropertyID);
+                        property.RelatedEntityName = "dynamicproperty";
+                        entities.fields.Add("ixnonex_building", new CRMField(null, "Guid", property));
                     }
 
                     // Index 0 is the "<Blank>" entry, so payload items sit one position higher in
@@ -148,8 +148,7 @@ namespace Civic.StaffUI
                     entities.fields.Add("ixnonex_timing_flexibility", new CRMField(pkr.flxKey[pkr_flex.SelectedIndex], "OptionSet", null));
                     entities.fields.Add("ixnonex_requestdetails", new CRMField(txt_desc.Text, "String", null));
                     loader.IsVisible = true;
-                    var restxt = await appAPI.UpdateServiceReq(this, entities);
-                    res = restxt;
+                    res = await appAPI.UpdateServiceReq(this, entities);
                     loader.IsVisible = false;
                     // Any non-zero StatusCode counts as failure. The button is re-enabled so the
                     // user can retry.
@@ -180,9 +179,9 @@ namespace Civic.StaffUI
             try
             {
                 loader.IsVisible = true;
-                var contactid = await appAPI.GetConatcIDbyUserID(this, BaseAPIs._UserID);
+                var result = await appAPI.GetConatcIDbyUserID(this, BaseAPIs._UserID);
                 loader.IsVisible = false;
-                ContactID = contactid.payload[0].ContactID;
+                ContactID = result.payload[0].ContactID;
             }
             catch (Exception) { loader.IsVisible = false; }
         }
@@ -235,9 +234,9 @@ namespace Civic.StaffUI
             loader.IsVisible = false;
             if (propfeatList.payload != null)
             {
-                foreach (PropfeaturePayload indvClass in propfeatList.payload)
+                foreach (PropfeaturePayload feature in propfeatList.payload)
                 {
-                    pkr_propfeature.Items.Add(indvClass.PropCharacteristic);
+                    pkr_propfeature.Items.Add(feature.PropCharacteristic);
                 }
 
                 // propertyfeature is assigned in the constructor after this method has already
