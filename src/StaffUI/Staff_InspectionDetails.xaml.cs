@@ -111,9 +111,9 @@ namespace Civic.StaffUI
 
                     loader.IsVisible = true;
                     {
-                        SubmitResponse x = await appAPI.UpdateServiceReq(this,saveObj);
+                        SubmitResponse response = await appAPI.UpdateServiceReq(this,saveObj);
                         loader.IsVisible = false;
-                        if (x.StatusCode == 0)
+                        if (response.StatusCode == 0)
                         {
                             this.btn_Save.IsEnabled = true;
                             this.btn_Next.IsEnabled = true;
@@ -251,9 +251,9 @@ namespace Civic.StaffUI
                 foreach (var item in data.payload)
                 {
                     // Each item's filename holds base64 image data, not a file name.
-                    byte[] logoImg = Convert.FromBase64String(item.filename);
+                    byte[] imageBytes = Convert.FromBase64String(item.filename);
                     // Names are just running numbers: "0", "1", "2".
-                    pictures.Add(new PictureData { Name = "" + count++, ImageBytes = logoImg });
+                    pictures.Add(new PictureData { Name = "" + count++, ImageBytes = imageBytes });
                 }
             }
             // Set even when the payload is null, so the previous item's images do not stay.
