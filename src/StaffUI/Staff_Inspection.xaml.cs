@@ -12,7 +12,7 @@ namespace Civic.StaffUI
     public partial class Staff_Inspection : ContentPage
     {
         private AppAPIHandler appAPI = new AppAPIHandler();
-        Civic.CivicAPIs.InspectionObj obj = new CivicAPIs.InspectionObj();
+        Civic.CivicAPIs.InspectionObj inspections = new CivicAPIs.InspectionObj();
         string _WorkTaskId = string.Empty;
         IEnumerable<Civic.CivicAPIs.InspectionInfo> listItm;
 
@@ -25,14 +25,14 @@ namespace Civic.StaffUI
         async Task GetInspectionList(string workTaskId)
         {
             loader.IsVisible = true;
-            obj = await appAPI.GetInspectionList(this, workTaskId);
+            inspections = await appAPI.GetInspectionList(this, workTaskId);
             loader.IsVisible = false;
-            if (obj.payload != null)
+            if (inspections.payload != null)
             {
                 // OrderBy is deferred, so each enumeration re-sorts the same payload objects.
                 // Because OrderBy is stable, the order matches every time, and the indexes set
                 // below stay valid.
-                listItm = obj.payload.OrderBy(s => s.OrderItem);
+                listItm = inspections.payload.OrderBy(s => s.OrderItem);
                 InspectionListView.ItemsSource = listItm;
                 var i = 0;
                 foreach (var data in listItm)
@@ -49,7 +49,7 @@ namespace Civic.StaffUI
             Civic.CivicAPIs.InspectionInfo obj = (Civic.CivicAPIs.InspectionInfo)e.Item;
             // The list and the count both come from the same payload, so the tapped index is in
             // range.
-            Navigation.PushAsync(new Staff_InspectionDetails(listItm.ToList(), obj.IndexofList, this.obj.payload.Count, _WorkTaskId));
+            Navigation.PushAsync(new Staff_InspectionDetails(listItm.ToList(), obj.IndexofList, this.inspections.payload.Count, _WorkTaskId));
         }
 
         protected override void OnAppearing()
