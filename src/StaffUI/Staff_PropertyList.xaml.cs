@@ -27,13 +27,13 @@ namespace Civic.StaffUI
             {
                 var _appAPI = new AppAPIHandler();
                 loader.IsVisible = true;
-                PropertyListInfo rest = await _appAPI.GetPropertyListbyStaff(this, BaseAPIs._UserID);
+                PropertyListInfo result = await _appAPI.GetPropertyListbyStaff(this, BaseAPIs._UserID);
 
                 loader.IsVisible = false;
                 // A null payload leaves the list unbound rather than clearing it.
-                if (rest.payload != null)
+                if (result.payload != null)
                 {
-                    propListView.ItemsSource = rest.payload;
+                    propListView.ItemsSource = result.payload;
                 }
             }
             catch (Exception)
