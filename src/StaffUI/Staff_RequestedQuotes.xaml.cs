@@ -14,8 +14,8 @@ namespace Civic.StaffUI
 
             // The list handed to the ListView is built from temp by copying each item, so the two
             // lists hold the same QuotesInfo objects while the ListView keeps its own reference to
-            // memberents.
-            List<QuotesInfo> memberents = new List<QuotesInfo>();
+            // quotes.
+            List<QuotesInfo> quotes = new List<QuotesInfo>();
             List<QuotesInfo> temp = new List<QuotesInfo>();
             temp.Add(new QuotesInfo
             {
@@ -38,12 +38,12 @@ namespace Civic.StaffUI
 
             foreach (var obj in temp)
             {
-                memberents.Add(obj);
+                quotes.Add(obj);
             }
 
             // A plain List raises no change notifications, so items added after this assignment
             // will not appear unless ItemsSource is set again.
-            listviewQuotes.ItemsSource = memberents;
+            listviewQuotes.ItemsSource = quotes;
         }
 
 
