@@ -231,7 +231,7 @@ namespace Civic.Contractor
                 // images give 400.
                 stack_img.HeightRequest = (res.BeforeImage.Count * 100);
                 stack_img.IsVisible = true;
-                int i = 00;
+                int i = 0;
                 foreach (var item in res.BeforeImage)
                 {
                     // FileName holds the image as base64 text, and it is decoded into bytes here.

@@ -354,21 +354,21 @@ namespace Civic.Contractor
 
                     foreach (AfterImage afterImage in images.AfterImage)
                     {
-                        byte[] b64 = Convert.FromBase64String(afterImage.FileName);
+                        byte[] imageBytes = Convert.FromBase64String(afterImage.FileName);
                         AfterPictures.Add(new PictureData
                         {
                             Name = (i++).ToString(),
-                            ImageBytes = b64
+                            ImageBytes = imageBytes
                         });
                     }
 
                     foreach (BeforeImage beforeImage in images.BeforeImage)
                     {
-                        byte[] b64 = Convert.FromBase64String(beforeImage.FileName);
+                        byte[] imageBytes = Convert.FromBase64String(beforeImage.FileName);
                         BeforePictures.Add(new PictureData
                         {
                             Name = (i++).ToString(),
-                            ImageBytes = b64
+                            ImageBytes = imageBytes
                         });
                     }
                 }
