@@ -86,8 +86,7 @@ namespace Civic.StaffUI
                         // The category picker was filled from TaskList.payload[0].Task in order,
                         // so its index is also the index into that list. Picking a category
                         // reloads the subcategories and reselects the task's saved one.
-                        var t_sc = await appAPI.GetTaskSubCategory(this, TaskList.payload[0].Task[pkr_taskCat.SelectedIndex].Key);
-                        subCatObj = t_sc;
+                        subCatObj = await appAPI.GetTaskSubCategory(this, TaskList.payload[0].Task[pkr_taskCat.SelectedIndex].Key);
                         loader.IsVisible = false;
                         if (subCatObj.payload[0].Task != null)
                         {
