@@ -340,10 +340,10 @@ namespace Civic.StaffUI
             imgAfter.FlowItemsSource = AfterPictures;
             imgBefore.FlowItemsSource = BeforePictures;
         }
-        private async System.Threading.Tasks.Task GetNotesTextData(string workID, string v)
+        private async System.Threading.Tasks.Task GetNotesTextData(string workID, string entityName)
         {
             loader.IsVisible = true;
-            var notesobj = await appAPI.GetNotesText(this, Guid.Parse(workID), v);
+            var notesobj = await appAPI.GetNotesText(this, Guid.Parse(workID), entityName);
             loader.IsVisible = false;
             // The first payload entry fills the Reason box only when the status code is 0.
             if (notesobj.StatusCode == 0)
