@@ -27,23 +27,23 @@ namespace Civic.StaffUI
             _obj = obj;
 
 
-            var frequency = new CivicAPIs.PkrUrgencyandReqList();
-            pkr_Quality.ItemsSource = frequency.QtyValue;
-            pkr_priority.ItemsSource = frequency.UrValue;
-            for (int i = 0; i < frequency.UrValue.Count; i++)
+            var pickerOptions = new CivicAPIs.PkrUrgencyandReqList();
+            pkr_Quality.ItemsSource = pickerOptions.QtyValue;
+            pkr_priority.ItemsSource = pickerOptions.UrValue;
+            for (int i = 0; i < pickerOptions.UrValue.Count; i++)
             {
                 // Each selection loop keeps the last match if a key or name appears more than
                 // once.
-                if (frequency.Urkey[i] == obj.Priority)
+                if (pickerOptions.Urkey[i] == obj.Priority)
                 {
                     pkr_priority.SelectedIndex = i;
                 }
             }
-            pkr_Status.ItemsSource = frequency.ServiceStatusValue;
+            pkr_Status.ItemsSource = pickerOptions.ServiceStatusValue;
 
-            for (int i = 0; i < frequency.ServiceStatusKey.Count; i++)
+            for (int i = 0; i < pickerOptions.ServiceStatusKey.Count; i++)
             {
-                if (frequency.ServiceStatusKey[i] == obj.WorkTaskStatus)
+                if (pickerOptions.ServiceStatusKey[i] == obj.WorkTaskStatus)
                 {
                     pkr_Status.SelectedIndex = i;
                 }
@@ -122,7 +122,7 @@ namespace Civic.StaffUI
             // hides it, but text already typed is still sent on Save if it is not empty.
             pkr_Quality.SelectedIndexChanged += (object e, EventArgs s) =>
             {
-                if (frequency.QtyKey[pkr_Quality.SelectedIndex] == 810120001)
+                if (pickerOptions.QtyKey[pkr_Quality.SelectedIndex] == 810120001)
                 {
                     stack_Reason.IsVisible = true;
                 }
@@ -224,15 +224,15 @@ namespace Civic.StaffUI
                         cRM_Entities.fields.Add("rsa_whs_name", new CivicAPIs.CRMField(txt_title.Text, "String", null));
                         cRM_Entities.fields.Add("rsa_whs_description", new CivicAPIs.CRMField(txt_description.Text, "String", null));
                         if (pkr_priority.SelectedIndex >= 0)
-                            cRM_Entities.fields.Add("ixnonex_urgency", new CivicAPIs.CRMField(frequency.Urkey[pkr_priority.SelectedIndex], "OptionSet", null));
+                            cRM_Entities.fields.Add("ixnonex_urgency", new CivicAPIs.CRMField(pickerOptions.Urkey[pkr_priority.SelectedIndex], "OptionSet", null));
                         if (pkr_Status.SelectedIndex >= 0)
-                            cRM_Entities.fields.Add("ixnonex_work_task_status", new CivicAPIs.CRMField(frequency.ServiceStatusKey[pkr_Status.SelectedIndex], "OptionSet", null));
+                            cRM_Entities.fields.Add("ixnonex_work_task_status", new CivicAPIs.CRMField(pickerOptions.ServiceStatusKey[pkr_Status.SelectedIndex], "OptionSet", null));
 
                         // Index 0 of the quality list is never sent, so the first quality option
                         // acts as "no value".
                         if (pkr_Quality.SelectedIndex > 0)
                         {
-                            cRM_Entities.fields.Add("ixnonex_quality_of_work", new CivicAPIs.CRMField(frequency.QtyKey[pkr_Quality.SelectedIndex], "OptionSet", null));
+                            cRM_Entities.fields.Add("ixnonex_quality_of_work", new CivicAPIs.CRMField(pickerOptions.QtyKey[pkr_Quality.SelectedIndex], "OptionSet", null));
                         }
 
                         if (!string.IsNullOrEmpty(txt_Reason.Text))
