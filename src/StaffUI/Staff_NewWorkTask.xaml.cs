@@ -32,7 +32,7 @@ namespace Civic.StaffUI
             // This instance supplies the option keys at submit time. The picker's items come from
             // the separate instance set as BindingContext, so both must build their lists the same
             // way.
-            PkrUrgencyandReqList frequency = new PkrUrgencyandReqList();
+            PkrUrgencyandReqList pickerOptions = new PkrUrgencyandReqList();
             this.BindingContext = new PkrUrgencyandReqList();
             // Constructors cannot await, so both loads start here and the constructor carries on.
             // The property preselection runs only after its fetch completes, which lets the
@@ -198,8 +198,8 @@ namespace Civic.StaffUI
                             // One priority choice sets both urgency and timing flexibility, so
                             // Urkey, flxKey and the bound UrValue list must stay in the same order
                             // and length.
-                            body.fields.Add("rsabuild_urgency", new CRMField(frequency.Urkey[pkr_priority.SelectedIndex], "OptionSet", null));
-                            body.fields.Add("rsabuild_timing_flexibility", new CRMField(frequency.flxKey[pkr_priority.SelectedIndex], "OptionSet", null));
+                            body.fields.Add("rsabuild_urgency", new CRMField(pickerOptions.Urkey[pkr_priority.SelectedIndex], "OptionSet", null));
+                            body.fields.Add("rsabuild_timing_flexibility", new CRMField(pickerOptions.flxKey[pkr_priority.SelectedIndex], "OptionSet", null));
                         }
                         body.fields.Add("rsabuild_personal_notes", new CRMField(txt_Notes.Text, "String", null));
                         loader.IsVisible = true;
