@@ -17,7 +17,7 @@ namespace Civic.StaffUI
     {
         AssetRootObject RFInfo = new AssetRootObject();
         AppAPIHandler appAPI = new AppAPIHandler();
-        PropertyListInfo info = new PropertyListInfo();
+        PropertyListInfo propList = new PropertyListInfo();
         PropfeatureObj propfeatList = new PropfeatureObj();
         AssetEquipInfo relatedAsset = new AssetEquipInfo();
         WorkTaskCatInfo TaskList = new WorkTaskCatInfo();
@@ -160,7 +160,7 @@ namespace Civic.StaffUI
                         }
                         if (pkr_Prop.SelectedIndex >= 0)
                         {
-                            prop.id = Guid.Parse(info.payload[pkr_Prop.SelectedIndex].propID);
+                            prop.id = Guid.Parse(propList.payload[pkr_Prop.SelectedIndex].propID);
                             prop.RelatedEntityName = "rsabuild_building";
                             body.fields.Add("rsabuild_building", new CRMField(null, "Guid", prop));
                         }
@@ -237,9 +237,9 @@ namespace Civic.StaffUI
                     if (pkr_Prop.SelectedIndex >= 0)
                     {
                         // Run one after another. Each helper shows and then hides the shared loader.
-                        await GetPropertyFeaturebyPropID(info.payload[pkr_Prop.SelectedIndex].propID);
-                        await GetAssetListByPropID(info.payload[pkr_Prop.SelectedIndex].propID);
-                        await GetSiteMgrandMaintenance(info.payload[pkr_Prop.SelectedIndex].propID);
+                        await GetPropertyFeaturebyPropID(propList.payload[pkr_Prop.SelectedIndex].propID);
+                        await GetAssetListByPropID(propList.payload[pkr_Prop.SelectedIndex].propID);
+                        await GetSiteMgrandMaintenance(propList.payload[pkr_Prop.SelectedIndex].propID);
                     }
                 }
                 catch (Exception)
@@ -260,19 +260,19 @@ namespace Civic.StaffUI
         async Task GetPropertyList(string propID)
         {
             loader.IsVisible = true;
-            info = await appAPI.GetPropertyListbyStaff(this, BaseAPIs._UserID);
+            propList = await appAPI.GetPropertyListbyStaff(this, BaseAPIs._UserID);
             loader.IsVisible = false;
-            if (info.payload != null)
+            if (propList.payload != null)
             {
-                foreach (var dt in info.payload)
+                foreach (var dt in propList.payload)
                 {
                     pkr_Prop.Items.Add(dt.PropName);
                 }
                 if (!string.IsNullOrEmpty(propID))
                 {
-                    for (int i = 0; i < info.payload.Count; i++)
+                    for (int i = 0; i < propList.payload.Count; i++)
                     {
-                        if (info.payload[i].propID == propID)
+                        if (propList.payload[i].propID == propID)
                         {
                             pkr_Prop.SelectedIndex = i;
                             break;
