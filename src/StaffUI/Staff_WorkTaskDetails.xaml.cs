@@ -55,8 +55,7 @@ namespace Civic.StaffUI
                 };
                 // Guid.Parse throws on a WorkTaskId that is not a GUID, before the loader is
                 // shown.
-                Guid guid = Guid.Parse(this._obj.WorkTaskId);
-                entities.RecordId = guid;
+                entities.RecordId = Guid.Parse(this._obj.WorkTaskId);
                 // Only the notes field is sent; every other field shown is read-only.
                 entities.fields.Add("ixnonex_personal_notes", new CRMField(this.txt_personalNotes.Text, "String", null));
                 this.loader.IsVisible = true;
