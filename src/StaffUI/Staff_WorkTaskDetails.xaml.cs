@@ -80,20 +80,20 @@ namespace Civic.StaffUI
             List<PictureData> AfterPictures = new List<PictureData>();
             List<PictureData> BeforePictures = new List<PictureData>();
             this.AnimationLoader.IsVisible = true;
-            ImageListbyUserID userIDbyCat = await this.appAPI.GetNotesImagebyCat(this, id, "rsa_whs_operationaltask");
+            ImageListbyUserID images = await this.appAPI.GetNotesImagebyCat(this, id, "rsa_whs_operationaltask");
             this.AnimationLoader.IsVisible = false;
             // One counter runs across both lists, so with 2 after images the first before image is
             // named "2"; names never repeat on the page.
             int num = 0;
-            if (userIDbyCat != null)
+            if (images != null)
             {
                 // Each grid shows three per row at 100 high, so a row per image over-sizes the
                 // grid; 7 images give 700 though 3 rows need only 300.
-                this.st_After.HeightRequest = userIDbyCat.AfterImage.Count * 100;
-                this.stack_img.HeightRequest = userIDbyCat.BeforeImage.Count * 100;
+                this.st_After.HeightRequest = images.AfterImage.Count * 100;
+                this.stack_img.HeightRequest = images.BeforeImage.Count * 100;
                 this.st_After.IsVisible = true;
                 this.stack_img.IsVisible = true;
-                foreach (AfterImage image in userIDbyCat.AfterImage)
+                foreach (AfterImage image in images.AfterImage)
                 {
                     // FileName carries the image as base64 text; a malformed value throws
                     // FormatException, which escapes this unawaited task and leaves both grids
@@ -104,7 +104,7 @@ namespace Civic.StaffUI
                         ImageBytes = imageBytes
                     });
                 }
-                foreach (BeforeImage image2 in userIDbyCat.BeforeImage)
+                foreach (BeforeImage image2 in images.BeforeImage)
                 {
                     byte[] buffer2 = Convert.FromBase64String(image2.FileName);
                     BeforePictures.Add(new PictureData { 
