@@ -84,7 +84,7 @@ namespace Civic.StaffUI
             this.AnimationLoader.IsVisible = false;
             // One counter runs across both lists, so with 2 after images the first before image is
             // named "2"; names never repeat on the page.
-            int num = 0;
+            int pictureIndex = 0;
             if (images != null)
             {
                 // Each grid shows three per row at 100 high, so a row per image over-sizes the
@@ -100,7 +100,7 @@ namespace Civic.StaffUI
                     // empty.
                     byte[] imageBytes = Convert.FromBase64String(image.FileName);
                     AfterPictures.Add(new PictureData { 
-                        Name = (num++).ToString(),
+                        Name = (pictureIndex++).ToString(),
                         ImageBytes = imageBytes
                     });
                 }
@@ -108,7 +108,7 @@ namespace Civic.StaffUI
                 {
                     byte[] buffer2 = Convert.FromBase64String(image2.FileName);
                     BeforePictures.Add(new PictureData { 
-                        Name = (num++).ToString(),
+                        Name = (pictureIndex++).ToString(),
                         ImageBytes = buffer2
                     });
                 }
