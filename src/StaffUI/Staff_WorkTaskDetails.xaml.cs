@@ -104,12 +104,12 @@ namespace Civic.StaffUI
                         ImageBytes = imageBytes
                     });
                 }
-                foreach (BeforeImage image2 in images.BeforeImage)
+                foreach (BeforeImage image in images.BeforeImage)
                 {
-                    byte[] buffer2 = Convert.FromBase64String(image2.FileName);
+                    byte[] imageBytes = Convert.FromBase64String(image.FileName);
                     BeforePictures.Add(new PictureData { 
                         Name = (pictureIndex++).ToString(),
-                        ImageBytes = buffer2
+                        ImageBytes = imageBytes
                     });
                 }
             }
