@@ -11,14 +11,14 @@ namespace Civic.StaffUI
         {
             InitializeComponent();
 
-            ToolbarItem btn1 = new ToolbarItem()
+            ToolbarItem newButton = new ToolbarItem()
             {
                 Text = "New"
             };
 
-            ToolbarItems.Add(btn1);
+            ToolbarItems.Add(newButton);
 
-            btn1.Clicked += async (e, s) =>
+            newButton.Clicked += async (e, s) =>
             {
                 // DisplayActionSheet returns the chosen button text, or "Cancel" when dismissed,
                 // so the case labels must match these strings exactly.
