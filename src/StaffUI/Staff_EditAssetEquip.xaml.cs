@@ -22,7 +22,7 @@ namespace Civic.StaffUI
         Stream stream;
         AssetListInfo obj;
         AppAPIHandler appAPI = new AppAPIHandler();
-        AssetRootObject x = new AssetRootObject();
+        AssetRootObject assetCategories = new AssetRootObject();
         AssetRootObject subCat = new AssetRootObject();
         AssetRootObject subType = new AssetRootObject();
         PropertyListInfo propList = new PropertyListInfo();
@@ -67,8 +67,7 @@ namespace Civic.StaffUI
             // OnAppearing, which reloads the image list.
             btn_PickImg.Clicked += async (e, s) =>
             {
-                var id = data.AssetID;
-                await Navigation.PushAsync(new Staff_UploadImage(id.ToString(), "rsa_asset", "*AfterTaskImage*"));
+                await Navigation.PushAsync(new Staff_UploadImage(data.AssetID.ToString(), "rsa_asset", "*AfterTaskImage*"));
                 
             };
 
@@ -95,11 +94,11 @@ namespace Civic.StaffUI
                 try
                 {
                     CRM_Entities crmEntities = new CRM_Entities();
-                    CRMReference AssetID = new CRMReference();
+                    CRMReference AssetCatID = new CRMReference();
                     CRMReference AssetSubID = new CRMReference();
                     CRMReference AssetCatTypeID = new CRMReference();
-                    CRMReference PropertyName = new CRMReference();
-                    CRMReference Property = new CRMReference();
+                    CRMReference PropertyID = new CRMReference();
+                    CRMReference PropFeature = new CRMReference();
                     CRMReference Manu = new CRMReference();
                     CRMReference MainRes = new CRMReference();
                     CRMReference AssetOwner = new CRMReference();
@@ -113,9 +112,9 @@ namespace Civic.StaffUI
                     // a "null" field, which clears that lookup on the record.
                     if (pkr_AssetCat.SelectedIndex > 0)
                     {
-                        AssetID.id = Guid.Parse(x.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
-                        AssetID.RelatedEntityName = "rsabuild_asset_category1";
-                        crmEntities.fields.Add("rsabuild_asset_category", new CRMField(null, "Guid", AssetID));
+                        AssetCatID.id = Guid.Parse(assetCategories.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
+                        AssetCatID.RelatedEntityName = "rsabuild_asset_category1";
+                        crmEntities.fields.Add("rsabuild_asset_category", new CRMField(null, "Guid", AssetCatID));
                     }
                     else
                     {
@@ -151,9 +150,9 @@ namespace Civic.StaffUI
                     // throws and lands in the catch below.
                     if (pkr_prop.SelectedIndex > 0)
                     {
-                        PropertyName.id = Guid.Parse(propList.payload[pkr_prop.SelectedIndex - 1].propID);
-                        PropertyName.RelatedEntityName = "rsabuild_building";
-                        crmEntities.fields.Add("rsabuild_building", new CRMField(null, "Guid", PropertyName));
+                        PropertyID.id = Guid.Parse(propList.payload[pkr_prop.SelectedIndex - 1].propID);
+                        PropertyID.RelatedEntityName = "rsabuild_building";
+                        crmEntities.fields.Add("rsabuild_building", new CRMField(null, "Guid", PropertyID));
                     }
                     else
                     {
@@ -164,9 +163,9 @@ namespace Civic.StaffUI
                     // the property changes.
                     if (dp_propFeature.SelectedIndex > 0)
                     {
-                        Property.id = Guid.Parse(propfeature.payload[dp_propFeature.SelectedIndex - 1].PropfeatureID);
-                        Property.RelatedEntityName = "rsabuild_profile_property_characteristic";
-                        crmEntities.fields.Add("rsabuild_property_feature", new CRMField(null, "Guid", Property));
+                        PropFeature.id = Guid.Parse(propfeature.payload[dp_propFeature.SelectedIndex - 1].PropfeatureID);
+                        PropFeature.RelatedEntityName = "rsabuild_profile_property_characteristic";
+                        crmEntities.fields.Add("rsabuild_property_feature", new CRMField(null, "Guid", PropFeature));
                     }
                     else
                     {
@@ -355,7 +354,7 @@ namespace Civic.StaffUI
                         pkr_AssetSub.Items.Clear();
                         pkr_AssetType.Items.Clear();
                         loader.IsVisible = true;
-                        subCat = await appAPI.GetAssetEquipSubCat(this, x.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
+                        subCat = await appAPI.GetAssetEquipSubCat(this, assetCategories.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
                         loader.IsVisible = false;
                         if (subCat.payload[0].AssetEquip != null)
                         {
@@ -397,10 +396,10 @@ namespace Civic.StaffUI
                         if(propfeature.payload != null)
                         {
                             dp_propFeature.Items.Add("<Blank>");
-                            foreach (PropfeaturePayload properry in propfeature.payload)
+                            foreach (PropfeaturePayload feature in propfeature.payload)
                             {
 
-                                dp_propFeature.Items.Add(properry.PropCharacteristic);
+                                dp_propFeature.Items.Add(feature.PropCharacteristic);
                             }
                             // Preselects the stored feature, offset by one for "<Blank>".
                             for (int i = 0; i < propfeature.payload.Count; i++)
@@ -548,21 +547,21 @@ namespace Civic.StaffUI
             {
                 pkr_AssetCat.Items.Clear();
                 loader.IsVisible = true;
-                x = await appAPI.GetAssetCatStaff(this, BaseAPIs._UserID);
+                assetCategories = await appAPI.GetAssetCatStaff(this, BaseAPIs._UserID);
                 loader.IsVisible = false;
-                if (x.payload[0].AssetEquip != null)
+                if (assetCategories.payload[0].AssetEquip != null)
                 {
                     pkr_AssetCat.IsEnabled = true;
                     pkr_AssetCat.Items.Add("<Blank>");
-                    foreach (var value in x.payload[0].AssetEquip)
+                    foreach (var value in assetCategories.payload[0].AssetEquip)
                     {
                         pkr_AssetCat.Items.Add(value.Value);
                     }
                     // With duplicate keys, the last match wins because the loop keeps overwriting
                     // SelectedIndex.
-                    for (int i = 0; i < x.payload[0].AssetEquip.Count; i++)
+                    for (int i = 0; i < assetCategories.payload[0].AssetEquip.Count; i++)
                     {
-                        if (x.payload[0].AssetEquip[i].Key == obj.AssetCategory.ToString())
+                        if (assetCategories.payload[0].AssetEquip[i].Key == obj.AssetCategory.ToString())
                         {
                             pkr_AssetCat.SelectedIndex = i + 1;
                         }
