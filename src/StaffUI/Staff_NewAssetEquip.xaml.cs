@@ -20,7 +20,7 @@ namespace Civic.StaffUI
     {
         #region initialise
         AppAPIHandler appAPI = new AppAPIHandler();
-        AssetRootObject x = new AssetRootObject();
+        AssetRootObject assetCategories = new AssetRootObject();
         AssetRootObject subCat = new AssetRootObject();
         AssetRootObject subType = new AssetRootObject();
         PropertyListInfo propList = new PropertyListInfo();
@@ -84,16 +84,16 @@ namespace Civic.StaffUI
                 {
 
                     var _entities = new CRM_Entities();
-                    var _fields = new CRMReference();
-                    var _fields1 = new CRMReference();
-                    var _fields2 = new CRMReference();
-                    var _fields3 = new CRMReference();
-                    var _fields4 = new CRMReference();
-                    var _fields5 = new CRMReference();
-                    var _fields6 = new CRMReference();
-                    var _fields7 = new CRMReference();
-                    var _fields8 = new CRMReference();
-                    var _fields9 = new CRMReference();
+                    var assetCategory = new CRMReference();
+                    var assetSubCategory = new CRMReference();
+                    var assetType = new CRMReference();
+                    var property = new CRMReference();
+                    var propertyFeature = new CRMReference();
+                    var manufacturer = new CRMReference();
+                    var assetOwner = new CRMReference();
+                    var supplier = new CRMReference();
+                    var recordOwner = new CRMReference();
+                    var maintenanceResponsibility = new CRMReference();
 
                     _entities.fields = new Dictionary<string, CRMField>();
 
@@ -102,69 +102,69 @@ namespace Civic.StaffUI
                         // Every picker lists a "<Blank>" entry at index 0, so index n maps to
                         // payload entry n - 1, and index 0 (or -1 when nothing is picked) leaves
                         // the field out of the request.
-                        _fields.id = System.Guid.Parse(x.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
-                        _fields.RelatedEntityName = "rsabuild_asset_category1";
-                        _entities.fields.Add("rsabuild_asset_category", new CRMField(null, "Guid", _fields));
+                        assetCategory.id = System.Guid.Parse(assetCategories.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
+                        assetCategory.RelatedEntityName = "rsabuild_asset_category1";
+                        _entities.fields.Add("rsabuild_asset_category", new CRMField(null, "Guid", assetCategory));
                     }
 
                     if (pkr_AssetSub.SelectedIndex > 0)
                     {
-                        _fields1.id = System.Guid.Parse(subCat.payload[0].AssetEquip[pkr_AssetSub.SelectedIndex - 1].Key);
-                        _fields1.RelatedEntityName = "rsabuild_asset_subcategory";
-                        _entities.fields.Add("rsabuild_asset_subcategory", new CRMField(null, "Guid", _fields1));
+                        assetSubCategory.id = System.Guid.Parse(subCat.payload[0].AssetEquip[pkr_AssetSub.SelectedIndex - 1].Key);
+                        assetSubCategory.RelatedEntityName = "rsabuild_asset_subcategory";
+                        _entities.fields.Add("rsabuild_asset_subcategory", new CRMField(null, "Guid", assetSubCategory));
                     }
                     if (pkr_AssetType.SelectedIndex > 0)
                     {
-                        _fields2.id = System.Guid.Parse(subType.payload[0].AssetEquip[pkr_AssetType.SelectedIndex - 1].Key);
-                        _fields2.RelatedEntityName = "rsabuild_asset_subcategory_type";
-                        _entities.fields.Add("rsabuild_asset_subcategory_type", new CRMField(null, "Guid", _fields2));
+                        assetType.id = System.Guid.Parse(subType.payload[0].AssetEquip[pkr_AssetType.SelectedIndex - 1].Key);
+                        assetType.RelatedEntityName = "rsabuild_asset_subcategory_type";
+                        _entities.fields.Add("rsabuild_asset_subcategory_type", new CRMField(null, "Guid", assetType));
                     }
                     if (pkr_prop.SelectedIndex > 0)
                     {
-                        _fields3.id = System.Guid.Parse(propList.payload[pkr_prop.SelectedIndex - 1].propID);
-                        _fields3.RelatedEntityName = "rsabuild_building";
-                        _entities.fields.Add("rsabuild_building", new CRMField(null, "Guid", _fields3));
+                        property.id = System.Guid.Parse(propList.payload[pkr_prop.SelectedIndex - 1].propID);
+                        property.RelatedEntityName = "rsabuild_building";
+                        _entities.fields.Add("rsabuild_building", new CRMField(null, "Guid", property));
                     }
                     if (dp_propFeature.SelectedIndex > 0)
                     {
-                        _fields4.id = System.Guid.Parse(propfeature.payload[dp_propFeature.SelectedIndex - 1].PropfeatureID);
-                        _fields4.RelatedEntityName = "rsabuild_profile_property_characteristic";
-                        _entities.fields.Add("rsabuild_property_feature", new CRMField(null, "Guid", _fields4));
+                        propertyFeature.id = System.Guid.Parse(propfeature.payload[dp_propFeature.SelectedIndex - 1].PropfeatureID);
+                        propertyFeature.RelatedEntityName = "rsabuild_profile_property_characteristic";
+                        _entities.fields.Add("rsabuild_property_feature", new CRMField(null, "Guid", propertyFeature));
                     }
                     if (pkr_Manufacture.SelectedIndex > 0)
                     {
                         // AccountID is used as is, with no Guid.Parse, unlike the other lookups.
-                        _fields5.id = ManufactureList.payload[pkr_Manufacture.SelectedIndex - 1].AccountID;
-                        _fields5.RelatedEntityName = "account";
-                        _entities.fields.Add("rsandis_manufacturer", new CRMField(null, "Guid", _fields5));
+                        manufacturer.id = ManufactureList.payload[pkr_Manufacture.SelectedIndex - 1].AccountID;
+                        manufacturer.RelatedEntityName = "account";
+                        _entities.fields.Add("rsandis_manufacturer", new CRMField(null, "Guid", manufacturer));
                     }
                     if (pkr_MainResponse.SelectedIndex > 0)
                     {
                         // Maintenance responsibility shares the manufacturer payload, because
                         // GetManufactureList fills both pickers from the same list in the same
                         // order.
-                        _fields9.id = ManufactureList.payload[pkr_MainResponse.SelectedIndex - 1].AccountID;
-                        _fields9.RelatedEntityName = "account";
-                        _entities.fields.Add("rsabuild_maintenance_responsibility", new CRMField(null, "Guid", _fields9));
+                        maintenanceResponsibility.id = ManufactureList.payload[pkr_MainResponse.SelectedIndex - 1].AccountID;
+                        maintenanceResponsibility.RelatedEntityName = "account";
+                        _entities.fields.Add("rsabuild_maintenance_responsibility", new CRMField(null, "Guid", maintenanceResponsibility));
                     }
                     if (pkr_AssetOwner.SelectedIndex > 0)
                     {
                         // Positions in this picker come from the tenant list filled by
                         // GetAssetOwnerList.
-                        _fields6.id = System.Guid.Parse(ownerList.payload[0].Tenantlist[pkr_AssetOwner.SelectedIndex - 1].Key);
-                        _fields6.RelatedEntityName = "contact";
-                        _entities.fields.Add("rsabuild_owner_contact", new CRMField(null, "Guid", _fields6));
+                        assetOwner.id = System.Guid.Parse(ownerList.payload[0].Tenantlist[pkr_AssetOwner.SelectedIndex - 1].Key);
+                        assetOwner.RelatedEntityName = "contact";
+                        _entities.fields.Add("rsabuild_owner_contact", new CRMField(null, "Guid", assetOwner));
                     }
 
                     if (pkr_Supplier.SelectedIndex > 0)
                     {
-                        _fields7.id = System.Guid.Parse(supplierList.payload[0].SuppList[pkr_Supplier.SelectedIndex - 1].Key);
-                        _fields7.RelatedEntityName = "account";
-                        _entities.fields.Add("rsabuild_assetequipsupplier", new CRMField(null, "Guid", _fields7));
+                        supplier.id = System.Guid.Parse(supplierList.payload[0].SuppList[pkr_Supplier.SelectedIndex - 1].Key);
+                        supplier.RelatedEntityName = "account";
+                        _entities.fields.Add("rsabuild_assetequipsupplier", new CRMField(null, "Guid", supplier));
                     }
 
-                    _fields8.id = BaseAPIs._UserID;
-                    _fields8.RelatedEntityName = "systemuser";
+                    recordOwner.id = BaseAPIs._UserID;
+                    recordOwner.RelatedEntityName = "systemuser";
 
                     _entities.EntityLogicalName = "rsa_asset";
                     _entities.createdby = BaseAPIs._UserID;
@@ -189,7 +189,7 @@ namespace Civic.StaffUI
                     {
                         _entities.fields.Add("rsabuild_warrantyexpires", new CRMField(DateTime.ParseExact(lbl_DateExpire.Text, "dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture), "DateTime", null));
                     }
-                    _entities.fields.Add("ownerid", new CRMField(null, "Guid", _fields8));
+                    _entities.fields.Add("ownerid", new CRMField(null, "Guid", recordOwner));
                     _entities.fields.Add("rsabuild_owned_by_a_tenant", new CRMField(isOwned, "OptionSet", null));
                     _entities.fields.Add("rsabuild_clean", new CRMField(isClean, "OptionSet", null));
                     _entities.fields.Add("rsabuild_working", new CRMField(isWorking, "OptionSet", null));
@@ -284,7 +284,7 @@ namespace Civic.StaffUI
                         pkr_AssetType.Items.Clear();
                         loader.IsVisible = true;
                         subCat = await appAPI.GetAssetEquipSubCat(this,
-                                  x.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
+                                  assetCategories.payload[0].AssetEquip[pkr_AssetCat.SelectedIndex - 1].Key);
 
                         loader.IsVisible = false;
                         if (subCat.payload[0].AssetEquip != null)
@@ -318,9 +318,9 @@ namespace Civic.StaffUI
                         if (propfeature.payload != null)
                         {
                             dp_propFeature.Items.Add("<Blank>");
-                            foreach (var _pkr in propfeature.payload)
+                            foreach (var feature in propfeature.payload)
                             {
-                                dp_propFeature.Items.Add(_pkr.PropCharacteristic);
+                                dp_propFeature.Items.Add(feature.PropCharacteristic);
                             }
                         }
 
@@ -382,16 +382,16 @@ namespace Civic.StaffUI
             var dataList = new List<PictureData>();
 
             AnimationLoader.IsVisible = true;
-            var x = await appAPI.GetNodeImagebyAssetID(this, id);
+            var images = await appAPI.GetNodeImagebyAssetID(this, id);
             AnimationLoader.IsVisible = false;
-            if (x.payload != null)
+            if (images.payload != null)
             {
                 // The height is 100 per returned image even though the list shows three per row,
                 // so 6 images give a height of 600 for 2 rows.
-                stack_img.HeightRequest = x.payload.Count * 100;
+                stack_img.HeightRequest = images.payload.Count * 100;
                 stack_img.IsVisible = true;
                 int i = 0;
-                foreach (var item in x.payload)
+                foreach (var item in images.payload)
                 {
 
                     byte[] imageAsBytes = Convert.FromBase64String(item.filename);
@@ -476,15 +476,15 @@ namespace Civic.StaffUI
             {
                 pkr_AssetCat.Items.Clear();
                 loader.IsVisible = true;
-                x = await appAPI.GetAssetCatStaff(this, BaseAPIs._UserID);
+                assetCategories = await appAPI.GetAssetCatStaff(this, BaseAPIs._UserID);
                 loader.IsVisible = false;
-                if (x.payload[0].AssetEquip != null)
+                if (assetCategories.payload[0].AssetEquip != null)
                 {
                     pkr_AssetCat.IsEnabled = true;
 
                     pkr_AssetCat.Items.Add("<Blank>");
 
-                    foreach (var item in x.payload[0].AssetEquip)
+                    foreach (var item in assetCategories.payload[0].AssetEquip)
                     {
                         pkr_AssetCat.Items.Add(item.Value);
                     }
