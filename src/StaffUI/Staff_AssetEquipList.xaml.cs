@@ -13,14 +13,14 @@ namespace Civic.StaffUI
         {
             InitializeComponent();
 
-            ToolbarItem btn1 = new ToolbarItem()
+            ToolbarItem btnAdd = new ToolbarItem()
             {
                 Icon = "img_Add.png"
             };
 
-            this.ToolbarItems.Add(btn1);
+            this.ToolbarItems.Add(btnAdd);
 
-            btn1.Clicked += async (e, s) =>
+            btnAdd.Clicked += async (e, s) =>
             {
                 await Navigation.PushAsync(new Staff_NewAssetEquip(string.Empty));
             };
