@@ -215,8 +215,8 @@ namespace Civic.StaffUI
             {
 
                 //Photo Gallery Permissions
-                var cameraPermission = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
-                if (cameraPermission == PermissionStatus.Granted)
+                var storagePermission = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
+                if (storagePermission == PermissionStatus.Granted)
                 {
 
                 }
@@ -232,10 +232,10 @@ namespace Civic.StaffUI
                     var results = await CrossPermissions.Current.RequestPermissionsAsync(new[] { Permission.Storage });
                     //Best practice to always check that the key exists
                     if (results.ContainsKey(Permission.Storage))
-                        cameraPermission = results[Permission.Storage];
+                        storagePermission = results[Permission.Storage];
                 }
 
-                if (cameraPermission == PermissionStatus.Granted)
+                if (storagePermission == PermissionStatus.Granted)
                 {
                     var photo = await _mediaPicker.PickPhotoAsync(new PickMediaOptions
                     { CompressionQuality = 92 });
