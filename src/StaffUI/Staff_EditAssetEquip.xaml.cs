@@ -678,7 +678,6 @@ namespace Civic.StaffUI
         {
             base.OnAppearing();
            
-                var id = obj.AssetID;
                 imglist.IsVisible = true;
                 GetUploadedImgData(obj.AssetID.ToString());
           
